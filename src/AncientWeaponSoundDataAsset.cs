@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AncientWeaponSoundDataAsset : ScriptableObject
+{
+	public GameManager.AncientWeaponSoundData[]	data;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class EnvironmentObstacle : MonoBehaviour
+{
+    public float range;
+}

@@ -1,0 +1,268 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+
+namespace FensaRel.Downloader
+{
+    /// <summary>
+    /// Downloads a URL to a file in a blocking way, appending to any file already there to resume.
+    /// Progress, status and error are reported through events on the calling thread.
+    /// </summary>
+    public class FileDownload
+    {
+        private string fileLink;
+        private string fileSavePath;
+        private bool autoResumeDownload;
+        private bool resumable;
+        private bool stopDownload = true;
+
+        public FileDownload()
+        {
+            autoResumeDownload = false;
+        }
+
+        public FileDownload(bool resumeIfResumable)
+        {
+            autoResumeDownload = resumeIfResumable;
+        }
+
+        public event EventHandler<DownloadProgressChangedEventArgs> DownloadProgressChanged;
+
+        public event EventHandler<DownloadErrorEventArgs> DownloadError;
+
+        public event EventHandler DownloadCompleted;
+
+        public event EventHandler<DownloadStatusChangedEventArgs> DownloadStatusChanged;
+
+        public void DownloadFile(String url, String savePath)
+        {
+            stopDownload = false;
+            fileLink = url;
+            fileSavePath = savePath;
+            long ContentLength = 0L;
+            // A file that already exists and is non-empty is treated as a partial download and
+            // appended to. Otherwise the file is created fresh.
+            FileStream ws;
+            if (File.Exists(savePath))
+            {
+                FileInfo fiTemp = new FileInfo(savePath);
+                ContentLength = fiTemp.Length;
+            }
+            if (ContentLength > 0)
+            {
+                ws = new FileStream(savePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+            }
+            else
+            {
+                ws = new FileStream(savePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+            }
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
+            req.Proxy = null;
+            // Requests only the bytes after those already saved. The cast to int limits resume
+            // offsets to int.MaxValue.
+            req.AddRange((int)ContentLength);
+            try
+            {
+                // This sets a process-wide callback, so it affects every HTTPS request made after
+                // this point, not just this download.
+                ServicePointManager.ServerCertificateValidationCallback = MonoRemoteCertificateValidationCallback;
+                using (HttpWebResponse response = (HttpWebResponse)req.GetResponse())
+                {
+                    // Total size is the bytes already saved plus the bytes left in this response.
+                    // It is wrong when the server ignores the range and sends the whole file.
+                    long tot = ContentLength + response.ContentLength;
+
+                    // Status 206 means the server honoured the range, so the data is appended. Any
+                    // other success status sends the whole file, so the saved part is cleared and
+                    // writing starts at zero.
+                    if ((int)response.StatusCode == 206)
+                    {
+                        resumable = true;
+                        var eventChanged = new DownloadStatusChangedEventArgs();
+                        eventChanged.canResume = resumable;
+                        OnDownloadStatusChanged(eventChanged);
+                    }
+                    else
+                    {
+                        ContentLength = 0L;
+                        resumable = false;
+                        var eventChanged = new DownloadStatusChangedEventArgs();
+                        eventChanged.canResume = false;
+                        OnDownloadStatusChanged(eventChanged);
+                        ws.Dispose();
+                        File.WriteAllText(savePath, string.Empty);
+                        ws = new FileStream(savePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                    }
+                    using (Stream str = response.GetResponseStream())
+                    {
+                        byte[] buffer = new byte[4048];
+                        int size;
+                        long rd = 0 + ContentLength;
+
+                        Stopwatch stopWatch = new Stopwatch();
+                        stopWatch.Start();
+         
+                        while ((size = str.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            ws.Write(buffer, 0, size);
+                            rd += size;
+
+
+                            
+                            var progressEvent = new DownloadProgressChangedEventArgs();
+                            progressEvent.bytesReceived = rd;                               //Current received bytes and bytes to recevive
+                            progressEvent.bytesToReceive = tot;
+                            // Speed is bytes per second for this chunk alone, measured from the
+                            // start of the loop. The stopwatch is stopped after the first chunk,
+                            // so later readings use a frozen elapsed time.
+                            progressEvent.currentSpeed = size / (float)stopWatch.Elapsed.TotalSeconds;         //Download speed in bytes per second
+                            // Percentage and time left are set only for resumed (206) responses
+                            // and stay zero otherwise.
+                            if (resumable)
+                            {
+                                progressEvent.progressPercentage = (((float)(rd)) / ((float)tot)) * 100;            //Progress from 0.0f to 100.0f
+                                long remainingBytes = tot - rd;
+                                // Time left is remaining bytes divided by chunk speed. For
+                                // example, 1,000,000 bytes left at 100,000 B/s gives 10 s.
+                                progressEvent.timeLeft = (long)(remainingBytes / (size / (float)stopWatch.Elapsed.TotalSeconds));         //Estimated time Left in amount of seconds
+                            }
+                            
+
+                            OnDownloadProgressChanged(progressEvent);
+                            // The stop flag is checked only after a full chunk is written.
+                            // Stopping returns without the completed event and leaves a partial
+                            // file for the next resume.
+                            if (stopDownload)
+                            {
+                                return;
+                            }
+                            stopWatch.Stop();
+                        }
+                    }
+                }
+                ws.Dispose();
+                ws.Close();
+                OnDownloadComplete(new System.EventArgs());
+            }
+            catch (WebException ex)
+            {
+                // Only WebException is caught. I/O and other exceptions reach the caller after
+                // finally closes the file.
+                OnDownloadError(new DownloadErrorEventArgs(ex));
+            }
+            finally
+            {
+                ws.Dispose();
+            }
+        }
+
+        public void StopDownload()
+        {
+            stopDownload = true;
+        }
+
+        protected virtual void OnDownloadStatusChanged(DownloadStatusChangedEventArgs e)
+        {
+            EventHandler<DownloadStatusChangedEventArgs> handler = DownloadStatusChanged;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+
+        protected virtual void OnDownloadProgressChanged(DownloadProgressChangedEventArgs e)
+        {
+            EventHandler<DownloadProgressChangedEventArgs> handler = DownloadProgressChanged;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+
+        protected virtual void OnDownloadComplete(EventArgs e)
+        {
+            EventHandler handler = DownloadCompleted;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+
+        protected virtual void OnDownloadError(DownloadErrorEventArgs e)
+        {
+            EventHandler<DownloadErrorEventArgs> handler = DownloadError;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+
+            // Auto-resume calls DownloadFile again recursively from inside the error handler, so
+            // repeated failures grow the call stack.
+            if (autoResumeDownload)
+            {
+                if (resumable)
+                {
+                    DownloadFile(fileLink, fileSavePath);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Accepts certificates with no policy errors. When the only error is chain errors, it
+        /// rebuilds the chain with online revocation checks and a one-minute fetch timeout, and
+        /// every rebuild must pass. Any other error is rejected.
+        /// </summary>
+        private bool MonoRemoteCertificateValidationCallback(System.Object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
+        {
+            bool isOk = true;
+            // If there are errors in the certificate chain, rebuild the chain to verify it.
+            if (errors != SslPolicyErrors.None)
+            {
+                if (errors != SslPolicyErrors.RemoteCertificateChainErrors || chain == null)
+                {
+                    return false;
+                }
+                for (int i = 0; i < chain.ChainStatus.Length; i++)
+                {
+                    chain.ChainPolicy.RevocationFlag = X509RevocationFlag.EntireChain;
+                    chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
+                    chain.ChainPolicy.UrlRetrievalTimeout = new TimeSpan(0, 1, 0);
+                    chain.ChainPolicy.VerificationFlags = X509VerificationFlags.NoFlag;
+                    bool chainIsValid = chain.Build((X509Certificate2)certificate);
+                    if (!chainIsValid)
+                    {
+                        isOk = false;
+                    }
+                }
+            }
+            return isOk;
+        }
+    }
+
+    public class DownloadStatusChangedEventArgs : EventArgs
+    {
+        public bool canResume;
+    }
+
+    public class DownloadProgressChangedEventArgs : EventArgs
+    {
+        public long bytesReceived;                              //Bytes received, bytes to receive
+        public long bytesToReceive;
+        public float progressPercentage;                        //From 0 - 100%
+        public float currentSpeed;                              //Current speed   
+        public long timeLeft;                                   //Remaining time
+    }
+
+    public class DownloadErrorEventArgs : EventArgs
+    {
+        public WebException exception;
+
+        public DownloadErrorEventArgs(WebException e)
+        {
+            exception = e;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// This attribute has no members of its own.
+/// </summary>
+public class LeftToggleAttribute : PropertyAttribute
+{
+}

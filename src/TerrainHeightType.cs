@@ -1,0 +1,6 @@
+public enum TerrainHeightType
+{
+    Flat,
+    Plains,
+    Hills
+}

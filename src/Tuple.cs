@@ -1,0 +1,105 @@
+using System;
+using System.Xml.Serialization;
+
+/// <summary>
+/// XmlAttribute names map the lower-case properties to Item1..Item6 in XML; the empty constructor
+/// exists for the XmlSerializer.
+/// </summary>
+public class Tuple<T1, T2, T3, T4, T5, T6> {
+    public Tuple(T1 item1, T2 item2, T3 item3, T4 item4, T5 item5, T6 item6) {
+        this.item1 = item1;
+        this.item2 = item2;
+        this.item3 = item3;
+        this.item4 = item4;
+        this.item5 = item5;
+        this.item6 = item6;
+    }
+    public Tuple() { }
+    
+    [XmlAttribute("Item1")]
+    public T1 item1 { get; private set;}
+
+    [XmlAttribute("Item2")]
+    public T2 item2 { get; private set; }
+    [XmlAttribute("Item3")]
+    public T3 item3 { get; private set; }
+
+    [XmlAttribute("Item4")]
+    public T4 item4 { get; private set; }
+
+    [XmlAttribute("Item5")]
+    public T5 item5 { get; private set; }
+    [XmlAttribute("Item6")]
+    public T6 item6 { get; private set; }
+}
+
+/// <summary>
+/// Seven-item form of the same XML tuple.
+/// </summary>
+public class Tuple<T1, T2, T3, T4, T5, T6,T7> {
+    public Tuple(T1 item1, T2 item2, T3 item3, T4 item4, T5 item5, T6 item6,T7 item7) {
+        this.item1 = item1;
+        this.item2 = item2;
+        this.item3 = item3;
+        this.item4 = item4;
+        this.item5 = item5;
+        this.item6 = item6;
+        this.item7 = item7;
+    }
+    public Tuple() { }
+
+    [XmlAttribute("Item1")]
+    public T1 item1 { get; private set; }
+
+    [XmlAttribute("Item2")]
+    public T2 item2 { get; private set; }
+    [XmlAttribute("Item3")]
+    public T3 item3 { get; private set; }
+
+    [XmlAttribute("Item4")]
+    public T4 item4 { get; private set; }
+
+    [XmlAttribute("Item5")]
+    public T5 item5 { get; private set; }
+    [XmlAttribute("Item6")]
+    public T6 item6 { get; private set; }
+    [XmlAttribute("Item7")]
+    public T7 item7 { get; private set; }
+}
+
+/// <summary>
+/// Eight-item form of the same XML tuple.
+/// </summary>
+public class Tuple<T1, T2, T3, T4, T5, T6, T7,T8> {
+    public Tuple(T1 item1, T2 item2, T3 item3, T4 item4, T5 item5, T6 item6, T7 item7,T8 item8) {
+        this.item1 = item1;
+        this.item2 = item2;
+        this.item3 = item3;
+        this.item4 = item4;
+        this.item5 = item5;
+        this.item6 = item6;
+        this.item7 = item7;
+        this.item8 = item8;
+    }
+    public Tuple() { }
+
+    [XmlAttribute("Item1")]
+    public T1 item1 { get; private set; }
+
+    [XmlAttribute("Item2")]
+    public T2 item2 { get; private set; }
+    [XmlAttribute("Item3")]
+    public T3 item3 { get; private set; }
+
+    [XmlAttribute("Item4")]
+    public T4 item4 { get; private set; }
+
+    [XmlAttribute("Item5")]
+    public T5 item5 { get; private set; }
+    [XmlAttribute("Item6")]
+    public T6 item6 { get; private set; }
+    [XmlAttribute("Item7")]
+    public T7 item7 { get; private set; }
+    [XmlAttribute("Item8")]
+    public T8 item8 { get; private set; }
+}

@@ -1,0 +1,89 @@
+using UnityEngine;
+using System.Collections;
+using UnityEngine.UI;
+
+public class UI_Flyout : MonoBehaviour {
+
+    /// <summary>
+    /// Speed is the Lerp factor per second, so movement slows down as the panel nears its target.
+    /// </summary>
+    public float speed = 5;
+    public Vector2 defaultPosition;
+    public Vector2 hiddenPosition;
+    public Button flyOutButton;
+    public Button flyInButton;
+
+    public bool dontHideFlyOutButton;
+    public bool dontHideFlyInButton;
+
+    Coroutine c1;
+    Coroutine c2;
+
+	// Use this for initialization
+	void Start () {
+        if(flyInButton != null) {
+            flyInButton.onClick.AddListener(flyOut);
+        }
+        if(flyOutButton != null) {
+            flyOutButton.onClick.AddListener(flyIn);
+        }
+        if (!dontHideFlyInButton) {
+            flyInButton.gameObject.SetActive(false);
+        }
+    }
+
+    /// <summary>
+    /// Both slide coroutines are stopped first, so an in and an out slide never fight over the
+    /// position.
+    /// </summary>
+    public void flyIn () {
+        if(c1 != null) {
+            StopCoroutine(c1);
+        }
+        if(c2 != null) {
+            StopCoroutine(c2);
+        }
+        c1 = StartCoroutine(flyInSmooth());
+    }
+
+    public void flyOut () {
+        if (c1 != null) {
+            StopCoroutine(c1);
+        }
+        if (c2 != null) {
+            StopCoroutine(c2);
+        }
+        c2 = StartCoroutine(flyOutSmooth());
+    }
+
+    IEnumerator flyInSmooth () {
+        // The loop ends within 3 units of the target and then snaps there, because Lerp alone only
+        // approaches the target. x is read from anchoredPosition but y from localPosition.
+        while(Mathf.Abs(gameObject.GetComponent<RectTransform>().anchoredPosition.x - defaultPosition.x) > 3 || Mathf.Abs(gameObject.GetComponent<RectTransform>().localPosition.y - defaultPosition.y) > 3) {
+            gameObject.GetComponent<RectTransform>().anchoredPosition = Vector2.Lerp(gameObject.GetComponent<RectTransform>().anchoredPosition, defaultPosition, Time.deltaTime * speed);
+            yield return null;
+        }
+        gameObject.GetComponent<RectTransform>().anchoredPosition = defaultPosition;
+        if (!dontHideFlyOutButton) {
+            flyOutButton.gameObject.SetActive(false);
+        }
+        if (!dontHideFlyInButton) {
+            flyInButton.gameObject.SetActive(false);
+        }
+    }
+
+    IEnumerator flyOutSmooth () {
+        while (Mathf.Abs(gameObject.GetComponent<RectTransform>().anchoredPosition.x - hiddenPosition.x) > 3 || Mathf.Abs(gameObject.GetComponent<RectTransform>().localPosition.y - hiddenPosition.y) > 3) {
+            gameObject.GetComponent<RectTransform>().anchoredPosition = Vector2.Lerp(gameObject.GetComponent<RectTransform>().anchoredPosition, hiddenPosition, Time.deltaTime * speed);
+            yield return null;
+        }
+        gameObject.GetComponent<RectTransform>().anchoredPosition = hiddenPosition;
+        if (!dontHideFlyInButton) {
+            flyInButton.gameObject.SetActive(false);
+        }
+        // The flyout button is shown again once the panel is hidden, so the panel can be reopened.
+        if (flyOutButton != null) {
+            flyOutButton.gameObject.SetActive(true);
+        }
+    }
+}

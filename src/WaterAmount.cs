@@ -1,0 +1,6 @@
+public enum WaterAmount
+{
+    None,
+    River,
+    Swamp
+}

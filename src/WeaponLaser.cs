@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Toggleable attachment drawn with a line renderer.
+/// </summary>
+public class WeaponLaser : WeaponModification
+{
+    public LineRenderer lineRenderer;
+}
