@@ -103,3 +103,40 @@ public class Tuple<T1, T2, T3, T4, T5, T6, T7,T8> {
     [XmlAttribute("Item8")]
     public T8 item8 { get; private set; }
 }
+
+/// <summary>
+/// Two-item form; item2 is set in place (ammunition counts).
+/// </summary>
+public class Tuple<T1, T2> {
+    public Tuple(T1 item1, T2 item2) {
+        this.item1 = item1;
+        this.item2 = item2;
+    }
+    public Tuple() { }
+
+    [XmlAttribute("Item1")]
+    public T1 item1 { get; set; }
+
+    [XmlAttribute("Item2")]
+    public T2 item2 { get; set; }
+}
+
+/// <summary>
+/// Three-item form; saved with the battle (army composition), so its setters are public for the XmlSerializer.
+/// </summary>
+public class Tuple<T1, T2, T3> {
+    public Tuple(T1 item1, T2 item2, T3 item3) {
+        this.item1 = item1;
+        this.item2 = item2;
+        this.item3 = item3;
+    }
+    public Tuple() { }
+
+    [XmlAttribute("Item1")]
+    public T1 item1 { get; set; }
+
+    [XmlAttribute("Item2")]
+    public T2 item2 { get; set; }
+    [XmlAttribute("Item3")]
+    public T3 item3 { get; set; }
+}
