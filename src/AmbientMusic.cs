@@ -65,6 +65,7 @@ public class AmbientMusic : MonoBehaviour
         if(!Settings.music)
         {
             timer = 5f;
+            return;
         }
 
         try

@@ -127,7 +127,7 @@ public class Arena : MonoBehaviour
         }
 
         //PLayer
-        GameObject player = Armorizer.CreatePlayer(Settings.playerType, new EquipmentPanel.EquipmentPanelData(4));
+        GameObject player = Armorizer.CreatePlayer(Settings.playerType, new EquipmentPanel.EquipmentPanelData(4, -1, -1, -1, -1, -1, -1, false, false, 0));
         player.transform.position = Vector3.zero;
         player.transform.Rotate(0, 90, 0);
 

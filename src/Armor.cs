@@ -42,9 +42,9 @@ public class Armor : MonoBehaviour
     public bool isRightPlate;
 
     /// <summary>
-    /// True when melee protection is exactly 0.
+    /// True when melee protection is above 0.
     /// </summary>
-    public bool HasMeleeWeaponProtection => meleeWeaponProtection == 0;
+    public bool HasMeleeWeaponProtection => meleeWeaponProtection > 0;
 
     public float MeleeWeaponMultiplier => 1 - meleeWeaponProtection;
 

@@ -51,8 +51,8 @@ public class BloodManager : MonoBehaviour {
             preparedPrefabs = true;
         }
         GameObject b = GameObject.Instantiate(bloodPrefab);
-        // Soldiers get blue blood and every other unit type gets red.
-        b.GetComponent<ParticleSystemRenderer>().sharedMaterial = type == Unit.UnitType.Soldier ? blueBloodMaterial : redBloodMaterial;
+        // Blue units get blue blood and every other unit type gets red.
+        b.GetComponent<ParticleSystemRenderer>().sharedMaterial = type == Unit.UnitType.Blue ? blueBloodMaterial : redBloodMaterial;
         registerBloodParticleSystem(b);
 		return b;
     }

@@ -56,6 +56,8 @@ public class Catapult : SiegeWeapon {
 		// Clearing the reference blocks further attacks and shots until Reload runs 3 seconds
 		// later.
 		currentProjectile = null;
+		// The player's aim holds for this one shot; the AI aims at its target again.
+		_ipC = false;
 		Invoke("Reload", 3);
 	}
 	public void Reload () {

@@ -436,7 +436,7 @@ public class CharacterAnimationHelper : MonoBehaviour
 				this.SuperInvoke(delegate
 				{
 					Invoke("AttackFinished", anim.GetCurrentAnimatorStateInfo(currentLayer).length);
-				});
+				}, 1);
 			}
 		}
 	}
@@ -480,7 +480,7 @@ public class CharacterAnimationHelper : MonoBehaviour
 		this.SuperInvoke(delegate
 		{
 			lastAttackType = AttackType.None;
-		});
+		}, 1);
 	}
 
 }

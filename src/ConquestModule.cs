@@ -107,8 +107,7 @@ public class ConquestModule : GamemodeModule
 
     /// <summary>
     /// Targets the nearest flag not owned by type, or the nearest flag overall when the team owns
-    /// them all. flags must not be empty, and unitIndex must be below that flag's spawnPoints
-    /// length.
+    /// them all. flags must not be empty.
     /// </summary>
     public override Vector3 GetTargetPoint(Unit.UnitType type, int unitIndex, Vector3 unitPos)
     {
@@ -140,6 +139,6 @@ public class ConquestModule : GamemodeModule
             }
         }
 
-        return flags[targetFlag].spawnPoints[unitIndex];
+        return flags[targetFlag].spawnPoints[unitIndex % flags[targetFlag].spawnPoints.Length];
     }
 }

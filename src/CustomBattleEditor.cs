@@ -560,9 +560,10 @@ public class CustomBattleEditor : MonoBehaviour
                         g.transform.position = data.transform.position;
                         g.transform.rotation = data.transform.rotation;
 
-                        // PrepareUnit copies currentId into the new editor unit, so it keeps the
-                        // original id.
+                        // PrepareUnit copies currentId and currentIsObject into the new editor
+                        // unit, so it keeps the original id and is saved as a unit.
                         currentId = data.id;
+                        currentIsObject = false;
                         PrepareUnit(g);
 
                         g.GetComponent<CustomBattleEditorUnit>().behaviour = data.behaviour;
@@ -1314,9 +1315,9 @@ public class CustomBattleEditor : MonoBehaviour
         }
         Unit.UnitEra targetArea = unitAreaDropdown.GetEnumValue<Unit.UnitEra>();
 
-        // Era None shows every era. The text filter is case-insensitive and matches either the
+        // Era All shows every era. The text filter is case-insensitive and matches either the
         // name or the description.
-        var sortData = toSort.Where(n => n.item2 == targetType && (targetArea == Unit.UnitEra.None || n.item7 == targetArea) && (unitFilterInputField.text == string.Empty || n.item4.ToLower().Contains(unitFilterInputField.text.ToLower()) || n.item5.ToLower().Contains(unitFilterInputField.text.ToLower())));
+        var sortData = toSort.Where(n => n.item2 == targetType && (targetArea == Unit.UnitEra.All || n.item7 == targetArea) && (unitFilterInputField.text == string.Empty || n.item4.ToLower().Contains(unitFilterInputField.text.ToLower()) || n.item5.ToLower().Contains(unitFilterInputField.text.ToLower())));
         if (sortData != null)
         {
             toSort = sortData.ToList();

@@ -5,7 +5,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.IO;
 using System.Linq;
-using UnityEngine.Networking;
 using System;
 
 /// <summary>

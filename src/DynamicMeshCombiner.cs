@@ -16,7 +16,7 @@ public sealed class DynamicMeshCombiner
     /// the destroy or deactivate flags. Returns one new object per batch, named with its batch
     /// index.
     /// </summary>
-    public static GameObject[] CombineObjects(GameObject[] sourceObjects, GameObject parent, bool destroySource, bool deactivateSource, bool deactivateRenderer, bool deactivateCollider, bool addCollider)
+    public static GameObject[] CombineObjects(GameObject[] sourceObjects, GameObject parent, bool destroySource, bool deactivateSource = false, bool deactivateRenderer = false, bool deactivateCollider = false, bool addCollider = false)
     {
         //Remove gameobjects with multiple materials
         for (int i = sourceObjects.Length - 1; i >= 0; --i)

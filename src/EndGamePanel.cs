@@ -101,7 +101,7 @@ public class EndGamePanel : MonoBehaviour {
         }
     }
 
-    public void Init(Unit player, int gamemodeIndex, GameObject targetMarker, List<GameObject> flags, Tuple<string, System.Action, bool>[] buttonSettings) {
+    public void Init(Unit player, int gamemodeIndex, GameObject targetMarker, List<GameObject> flags, params Tuple<string, System.Action, bool>[] buttonSettings) {
         this.player = player;
         this.gamemodeIndex = gamemodeIndex;
         this.targetMarker = targetMarker;

@@ -76,7 +76,7 @@ public class EquipmentDatabase : ScriptableObject
         return null;
     }
 
-    public GameObject GetRandomEquipment(EquipmentType[] allowedTypes)
+    public GameObject GetRandomEquipment(params EquipmentType[] allowedTypes)
     {
         // Throws when no entry matches the allowed types, because Random.Range(0, 0) returns 0 and
         // index 0 of an empty array is out of range.

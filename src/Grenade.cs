@@ -109,10 +109,9 @@ public class Grenade : MonoBehaviour
 			
 			foreach (Collider col in affectedObjects) {
 				if (col.GetComponent<HealthComponent>() != null) {
-					// Operator precedence makes this impactDamage * (range - distance / range),
-					// not a linear falloff to zero: with range 5 and distance 2.5, the factor is 5
-					// - 0.5 = 4.5.
-					col.GetComponent<HealthComponent>().AddDamage(impactDamage * (impactDamageRange - Vector3.Distance(center, col.transform.position) / impactDamageRange));
+					// Linear falloff to zero at the range: with range 5 and distance 2.5, the
+					// factor is 0.5.
+					col.GetComponent<HealthComponent>().AddDamage(impactDamage * ((impactDamageRange - Vector3.Distance(center, col.transform.position)) / impactDamageRange));
 					
 					foreach (Rigidbody rb in col.GetComponentsInChildren<Rigidbody>()) {
 						rb.AddExplosionForce(500f, center, impactDamageRange, explosionUpForce * 0.5f);
@@ -122,7 +121,7 @@ public class Grenade : MonoBehaviour
 				// A collider carrying a HealthComponent on a Tower root is damaged a second time
 				// here, once on itself and once on the root.
 				if (col.transform.root.GetComponent<Tower>() != null && col.transform.root.GetComponent<HealthComponent>() != null) {
-					col.transform.root.GetComponent<HealthComponent>().AddDamage(impactDamage * (impactDamageRange - Vector3.Distance(center, col.transform.position) / impactDamageRange));
+					col.transform.root.GetComponent<HealthComponent>().AddDamage(impactDamage * ((impactDamageRange - Vector3.Distance(center, col.transform.position)) / impactDamageRange));
 					
 					foreach (Rigidbody rb in col.GetComponentsInChildren<Rigidbody>()) {
 						rb.AddExplosionForce(500f, center, impactDamageRange, explosionUpForce * 0.5f);

@@ -37,10 +37,11 @@ public class HealthComponent : MonoBehaviour
 	}
 
 	public void AddDamage(float damage) {
+		// The dead take no more hits, so the kill below is handled once.
+		if (health <= 0f) return;
 		health -= damage * damageMultiplier;
 
-		// Every hit that leaves health at or below zero repeats the kill handling, including the
-		// ragdoll and onKill.
+		// The hit that leaves health at or below zero handles the kill: the ragdoll and onKill.
 		if (health <= 0f) {
 			if (GameManager.IsGladiatorArena) {
 				// In gladiator arena mode this object must carry a Unit.

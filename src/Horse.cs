@@ -38,7 +38,7 @@ public class Horse : Animal
 		if (Vector3.Distance(currentTargetPos, currentPos) < attackStartDistance && !riderAI.isModern && t2 <= 0f) {
 			// Strikes on whichever side is nearer the target, then rides 30 units past it; t1 = 3
 			// keeps the flanking path from overriding that run-through.
-			riderAncientAnimationHelper.Attack((Vector3.Distance(currentPos + t.right, currentTargetPos) < Vector3.Distance(currentPos - t.right, currentTargetPos) ? CharacterAnimationHelper.AttackType.DoubleAttackRight : CharacterAnimationHelper.AttackType.DoubleAttackLeft));
+			riderAncientAnimationHelper.Attack((Vector3.Distance(currentPos + t.right, currentTargetPos) < Vector3.Distance(currentPos - t.right, currentTargetPos) ? CharacterAnimationHelper.AttackType.Riding_Right : CharacterAnimationHelper.AttackType.Riding_Left));
 			agent.SetDestination(currentTargetPos + (!left ? t.right : -t.right) * attackOffset + t.forward * 30f);
             
 			t2 = 1.5f;

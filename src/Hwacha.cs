@@ -42,6 +42,12 @@ public class Hwacha : SiegeWeapon
     {
     }
 
+    protected override void OnUpdate()
+    {
+        if (timer > 0.0f)
+            timer -= Time.deltaTime;
+    }
+
     protected override void OnAttackPossible()
     {
         if (timer > 0.0f)
@@ -97,6 +103,8 @@ public class Hwacha : SiegeWeapon
             yield return null;
         }
 
+        // The empty rack is filled again reloadTime after the volley.
+        Invoke("Reload", reloadTime);
         yield return null;
     }
 

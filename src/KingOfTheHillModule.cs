@@ -93,7 +93,6 @@ public class KingOfTheHillModule : GamemodeModule
 
     public override Vector3 GetTargetPoint(Unit.UnitType type, int unitIndex, Vector3 unitPos)
     {
-        // unitIndex has to be within the range of flag.spawnPoints.
-        return flag.spawnPoints[unitIndex];
+        return flag.spawnPoints[unitIndex % flag.spawnPoints.Length];
     }
 }

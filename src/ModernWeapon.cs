@@ -509,9 +509,9 @@ public class ModernWeapon : Weapon
             }
             else
             {
-                // A pooled projectile is reused first. A new one is created only when the pool
-                // returns null.
-                projectile = GameManager.PROJECTILE_DEFAULT.Get();
+                // A weapon using the default projectile reuses a pooled one first. A new one is
+                // created when there is none.
+                projectile = useDefaultProjectile ? GameManager.PROJECTILE_DEFAULT.Get() : null;
                 if (projectile == null)
                 {
                     projectile = Instantiate(projectilePrefab);

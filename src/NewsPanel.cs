@@ -17,7 +17,7 @@ public class NewsPanel : MonoBehaviour {
     public GameObject progressBarBackground;
     public GameModeSelectionPanel gmsp;
 
-    private const string devblogPath = "https://www.studio.example/devblog/";
+    public static string devblogPath = "https://www.studio.example/devblog/";
     private const string basePath = "https://www.studio.example/devblog/ancientwarfaredevblog";
     /// <summary>
     /// Written by the download callback and read in Update, always in the range 0 to 1.

@@ -142,13 +142,9 @@ public class Projectile : MonoBehaviour {
         if(t.GetComponent<HealthComponent>() != null) {
             t.GetComponent<HealthComponent>().AddDamage(dmgMultplier);
 
-            if(!destroyDelayed) {
-                if(isDefaultProjectile) {
-                    GameManager.PROJECTILE_DEFAULT.Add(gameObject);
-                }
-                else {
-                    Destroy(gameObject);
-                }
+            // Default projectiles are pooled once, by the Invoke below.
+            if(!destroyDelayed && !isDefaultProjectile) {
+                Destroy(gameObject);
             }
         }
 
@@ -196,6 +192,8 @@ public class Projectile : MonoBehaviour {
             Destroy(gameObject, destroyDelayedTime);
         }
         else if(isDefaultProjectile) {
+            // Replaces the 7.5 s return from Start, so the projectile enters the pool only once.
+            CancelInvoke("AddToPool");
             Invoke("AddToPool", 3);
         }
         else {

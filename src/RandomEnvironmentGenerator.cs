@@ -161,7 +161,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 
 		// Digging a river or swamp changes vertex heights in place. The height lists are reread
 		// afterwards so that they match the dug mesh.
-		if (water != WaterAmount.Default) {
+		if (water != WaterAmount.None) {
 			DigRandomRiver(ref data, seed, water);
 			hasWater = true;
 
@@ -253,7 +253,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 			}
 		}
 
-		if (cloudAmount != CloudAmount.Default) {
+		if (cloudAmount != CloudAmount.None) {
 			CreateClouds(plane, seed, gridSize, gridSize, weather && data2.darkCloudMaterial != null, cloudAmount, data2);
 		}
 
@@ -550,7 +550,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 				instance.GetComponent<Collider>().enabled = false;
 			}
 
-			if (obj.placementType == RandomEnvironmentData.EnvironmentObject.PlacementType.DefaultPlacement) {
+			if (obj.placementType == RandomEnvironmentData.EnvironmentObject.PlacementType.OriginPlacement) {
 				srcVec.y += obj.heightModifier;
 			}
 			else if (obj.placementType == RandomEnvironmentData.EnvironmentObject.PlacementType.BoundsPlacement) {
@@ -661,7 +661,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 
 			var obj = objects[Random.Range(0, objects.Length)];
 
-			if (obj.placementType == RandomEnvironmentData.EnvironmentObject.PlacementType.DefaultPlacement) {
+			if (obj.placementType == RandomEnvironmentData.EnvironmentObject.PlacementType.OriginPlacement) {
 				srcVec.y += obj.heightModifier;
 			}
 			else if (obj.placementType == RandomEnvironmentData.EnvironmentObject.PlacementType.BoundsPlacement) {

@@ -400,8 +400,8 @@ public class UnitBehaviourPanel : MonoBehaviour
         sceneWaypoints.Clear();
 
         // Only the first unit's path is drawn. After SetWaypoint or DeleteWaypoint, all units hold
-        // the same slots.
-        if (units.Count > 0)
+        // the same slots. A unit that never patrolled has no waypoints.
+        if (units.Count > 0 && units[0].behaviour.wayPoints != null)
         {
             //Spawn new waypoints
             for (int i = 0; i < units[0].behaviour.wayPoints.Length; i++)

@@ -141,6 +141,14 @@ namespace UnityEngine
             localPos = other.localPos;
             localRot = other.localRot;
             localScl = other.localScl;
+            // A copy of a UI object keeps its rectangle.
+            if (this is RectTransform rect && other is RectTransform source)
+            {
+                rect.anchorMin = source.anchorMin;
+                rect.anchorMax = source.anchorMax;
+                rect.pivot = source.pivot;
+                rect.sizeDelta = source.sizeDelta;
+            }
         }
 
         // AddComponent<RectTransform>: the new transform takes this one's place in the hierarchy.
