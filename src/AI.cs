@@ -127,10 +127,12 @@ public abstract class AI : MonoBehaviour
     private void Update()
     {
         currentPos = thisTransform.position;
-        // A destroyed target compares equal to null, so a dead enemy is dropped here.
-        if (target != null)
+        // Read once, as the worker thread may replace it meanwhile. A destroyed target compares
+        // equal to null, so a dead enemy is no longer followed.
+        Unit currentTarget = target;
+        if (currentTarget != null)
         {
-            currentTargetPos = target.transform.position;
+            currentTargetPos = currentTarget.transform.position;
         }
 
         OnUpdate();
@@ -141,16 +143,16 @@ public abstract class AI : MonoBehaviour
             {
                 if (onUpdateExternalNavigation != null)
                 {
-                    onUpdateExternalNavigation(moveToPosition, positionTarget, target);
+                    onUpdateExternalNavigation(moveToPosition, positionTarget, currentTarget);
                 }
             }
             else if (agent != null)
             {
-                Navigate();
+                Navigate(currentTarget);
             }
 
             // The siege weapon attacks for its operator and the mount for an ancient rider.
-            if (target != null && !isSiegeControlUnit && (!isRider || isModern))
+            if (currentTarget != null && !isSiegeControlUnit && (!isRider || isModern))
             {
                 float distance = Vector3.Distance(currentPos, currentTargetPos);
                 if (distance <= attackDistance && distance >= minAttackDistance)
@@ -167,11 +169,11 @@ public abstract class AI : MonoBehaviour
     /// Walks toward the target until it is within attackDistance, or toward the position target
     /// at 70% of the speed; stops otherwise. Units seated in a vehicle or placed on a tower stay.
     /// </summary>
-    private void Navigate()
+    private void Navigate(Unit currentTarget)
     {
         bool stop = true;
         bool mayMove = !isInVehicle && !isOnTower;
-        if (target != null)
+        if (currentTarget != null)
         {
             if (mayMove && Vector3.Distance(currentPos, currentTargetPos) > attackDistance)
             {

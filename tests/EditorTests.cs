@@ -1,0 +1,407 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The custom battle editor driven as a player drives it, in the scene EditorScene builds.
+/// </summary>
+[Collection("Engine")]
+public class EditorTests
+{
+    // Points inside terrain cells (the grid is 3 units wide), not on their edges.
+    static readonly Vector3 A = new Vector3(139, 0, 151), B = new Vector3(160, 0, 151), C = new Vector3(151, 0, 175);
+
+    static Vector3[] Heights(GameObject terrain)
+    {
+        return terrain.GetComponent<MeshFilter>().sharedMesh.vertices;
+    }
+
+    static void TypeSeed(EditorScene s, string seed)
+    {
+        s.Click(s.editor.seedInputField);
+        s.editor.seedInputField.text = seed;
+        s.Click(s.editor.transform.parent);      // a click elsewhere ends the edit
+    }
+
+    // Job 1: the settings go through RequestTerrainRebuild to GenerateTerrain.
+    [Fact]
+    public void TerrainFollowsTheSettingsAndTheSeed()
+    {
+        EditorScene s = EditorScene.Open();
+        CustomBattleEditor e = s.editor;
+
+        TypeSeed(s, "123");
+        Vector3[] first = Heights(e.currentTerrain);
+        e.seedButton.onClick.Invoke();                  // a random seed
+        TypeSeed(s, "123");
+        Assert.Equal(first, Heights(e.currentTerrain));
+        TypeSeed(s, "124");
+        Assert.NotEqual(first, Heights(e.currentTerrain));
+
+        e.terrainBiomeDropdown.Dropdown.value = e.terrainBiomeDropdown.Dropdown.options.FindIndex(o => o.text == "Desert");
+        e.terrainTopologyDropdown.SetDisplayValue("Hills");
+        Assert.True(Heights(e.currentTerrain).Max(v => v.y) > first.Max(v => v.y) + 1);
+        e.cloudAmountDropdown.SetDisplayValue("Less");
+        e.waterAmountDropdown.SetDisplayValue("River");
+        e.placeTreesToggle.isOn = true;
+        e.timeSlider.value = 0.75f;
+        EditorScene.Run();
+        GameObject terrain = e.currentTerrain;
+        Assert.Equal("DesertTerrain", terrain.GetComponent<MeshRenderer>().sharedMaterial.name);
+        Assert.NotNull(terrain.GetComponentInChildren<LPWAsset.LowPolyWaterScript>());
+        Assert.Contains(terrain.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Tree"));
+        Assert.Contains(terrain.GetComponentsInChildren<MeshRenderer>(), r => r.sharedMaterial != null && r.sharedMaterial.name == "Cloud");
+        Assert.Equal(0.75f, s.generator.currentTime);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<CustomTerrain>());
+
+        // A seed that is not a number: the parse error is what the engine would log; the terrain
+        // stays and the next number rebuilds it.
+        Assert.Throws<FormatException>(() => TypeSeed(s, "abc"));
+        EditorScene.Run();
+        Assert.Same(terrain, e.currentTerrain);
+        TypeSeed(s, "124");
+        Assert.NotSame(terrain, e.currentTerrain);
+    }
+
+    // Job 2: the placement list by side, era and text; objects; the demo lock stays.
+    [Fact]
+    public void PlacementListFiltersBySideEraAndText()
+    {
+        EditorScene s = EditorScene.Open();
+        CustomBattleEditor e = s.editor;
+        Func<string[]> names = () => e.placementListView.data.Select(d => ((PlacementItemData)d).name).ToArray();
+
+        Assert.Equal(new[] { "Knight Unit", "Rifleman Unit" }, names());
+        Assert.All(e.placementListView.data, d => Assert.Equal(Unit.UnitType.Blue, ((PlacementItemData)d).type));
+        s.Click(e.placementTypeSwitch.buttons[1]);
+        Assert.All(e.placementListView.data, d => Assert.Equal(Unit.UnitType.Red, ((PlacementItemData)d).type));
+
+        e.unitAreaDropdown.SetDisplayValue("Modern");
+        Assert.Equal(new[] { "Rifleman Unit" }, names());
+        e.unitAreaDropdown.SetDisplayValue("All");
+        e.unitFilterInputField.text = "SWORD";
+        Assert.Equal(new[] { "Knight Unit" }, names());
+        e.unitFilterInputField.text = "";
+
+        s.Click(e.placementTypeSwitch.buttons[2]);
+        Assert.Equal(new[] { "Wooden wall", "Tower" }, names());
+        PlacementItem tower = e.placementListView.GetComponentsInChildren<PlacementItem>().Single(i => i.nameText.text == "Tower");
+        Assert.True(Version.isDemo);
+        Assert.True(tower.deactivated);
+        Assert.NotNull(tower.transform.Find("DemoLocked"));
+        s.Click(tower);                                 // a locked row ignores the click
+        EditorScene.Run();
+        Assert.Empty(s.Placed());
+    }
+
+    // Job 3: placing units, objects, the player, a flag and a target on the terrain.
+    [Fact]
+    public void ItemsArePlacedWhereTheMouseRayMeetsTheTerrain()
+    {
+        EditorScene s = EditorScene.Open();
+        CustomBattleEditor e = s.editor;
+
+        s.ChoosePlacement(EditorScene.Knight, Unit.UnitType.Blue);
+        s.MouseTo(A);
+        CustomBattleEditorUnit preview = s.Placed().Single();
+        Assert.Equal(A.x, preview.transform.position.x, 1);
+        Assert.Equal(A.z, preview.transform.position.z, 1);
+        s.MouseTo(B);
+        Assert.Equal(B.x, preview.transform.position.x, 1);
+        s.ClickAt(B);
+        s.Escape();
+        CustomBattleEditorUnit knight = s.Placed().Single();
+        Assert.Equal(new object[] { EditorScene.Knight, Unit.UnitType.Blue, false }, new object[] { knight.id, knight.unitType, knight.isObject });
+        Assert.Null(knight.GetComponent<Unit>());
+        Assert.Equal("1", e.blueUnitAmountText.text);
+
+        CustomBattleEditorUnit wall = s.Place(EditorScene.Wall, Unit.UnitType.None, A);
+        Assert.True(wall.isObject);
+
+        s.Click(e.placePlayerButton);
+        s.ClickAt(C);
+        e.gameModeDropdown.value = (int)CustomBattleEditor.GAMEMODE.KingOfTheHill;
+        s.Click(e.placeFlagButton);
+        s.ClickAt(A + new Vector3(0, 0, 21));
+        Assert.Single(s.Placed(), u => u.id == -2 && u.isObject && u.GetComponent<Flag>() != null);
+        e.gameModeDropdown.value = (int)CustomBattleEditor.GAMEMODE.ReachPoint;   // clears the flag
+        s.Click(e.placeTargetButton);
+        s.ClickAt(B + new Vector3(0, 0, 21));
+        EditorScene.Run(20);
+        Assert.Equal(new[] { -3, -1, 1, 5 }, s.Placed().Select(u => u.id).OrderBy(i => i).ToArray());
+    }
+
+    // Job 3: selection by click and by rectangle, rotate, swap faction, delete.
+    [Fact]
+    public void SelectedUnitsAreRotatedSwappedAndDeleted()
+    {
+        EditorScene s = EditorScene.Open();
+        CustomBattleEditor e = s.editor;
+        CustomBattleEditorUnit a = s.Place(EditorScene.Knight, Unit.UnitType.Blue, A);
+        CustomBattleEditorUnit b = s.Place(EditorScene.Knight, Unit.UnitType.Red, B);
+        EditorScene.Run(20);
+
+        s.ClickAt(a.transform.position);
+        Assert.Equal(new[] { a.gameObject }, e.SelectedUnits);
+        Assert.True(e.rotate45Button.interactable);
+        float y = a.transform.eulerAngles.y;
+        s.Click(e.rotate90Button);
+        Assert.Equal((y + 90) % 360, a.transform.eulerAngles.y, 1);
+
+        // A rectangle from the lower left to the upper right of both units.
+        Vector3 lowLeft = s.camera.WorldToScreenPoint(A + new Vector3(-10, 0, -10));
+        Vector3 upRight = s.camera.WorldToScreenPoint(B + new Vector3(10, 0, 10));
+        s.input.PointAt(null);
+        Input.mousePosition = lowLeft;
+        EditorScene.Run();
+        Input.SetMouseButton(0, true);
+        EditorScene.Run();
+        Input.mousePosition = upRight;
+        EditorScene.Run();
+        Input.SetMouseButton(0, false);
+        EditorScene.Run();
+        Assert.Equal(2, e.SelectedUnits.Count);
+
+        s.Click(e.swapFactionButton);
+        EditorScene.Run();
+        Assert.Equal(new[] { Unit.UnitType.Blue, Unit.UnitType.Red }, s.Placed().Select(u => u.unitType).OrderBy(t => t).ToArray());
+        Assert.Equal(Unit.UnitType.Red, s.Placed().Single(u => u.transform.position.x < 150).unitType);
+
+        s.ClickAt(s.Placed().First().transform.position);
+        s.Click(e.deleteUnitsButton);
+        EditorScene.Run();
+        Assert.Single(s.Placed());
+    }
+
+    // Job 3: the unit behaviour panel writes through to every selected unit.
+    [Fact]
+    public void BehaviourPanelSetsPatrolWaypointsRangeAndSkill()
+    {
+        EditorScene s = EditorScene.Open();
+        UnitBehaviourPanel p = s.unitBehaviourPanel;
+        CustomBattleEditorUnit a = s.Place(EditorScene.Knight, Unit.UnitType.Blue, A);
+        EditorScene.Run(20);
+        s.ClickAt(a.transform.position);
+        EditorScene.Run();
+        Assert.True(p.gameObject.activeSelf);
+
+        s.Click(p.behaviourSwitch.buttons[2]);
+        s.Click(p.wayPointButtons[0]);
+        s.ClickAt(C);
+        s.Click(p.wayPointButtons[1]);
+        s.ClickAt(B + new Vector3(0, 0, 27));
+        s.Click(p.attackRangeSwitch.buttons[2]);
+        s.Click(p.movementSwitch.buttons[1]);
+        EditorScene.Run(10);
+        p.skillSlider.value = 0.9f;
+
+        CustomBattleData.CustomBattleObject.UnitBehaviour behaviour = a.behaviour;
+        Assert.Equal(CustomBattleData.CustomBattleObject.UnitBehaviour.BehaviourType.Patrol, behaviour.behaviourType);
+        Assert.Equal(C.x, behaviour.wayPoints[0].x, 1);
+        Assert.NotEqual(Vector3.zero, behaviour.wayPoints[1]);
+        Assert.Equal(CustomBattleData.CustomBattleObject.UnitBehaviour.AttackRange.Long, behaviour.attackRange);
+        Assert.True(behaviour.repeat);
+        Assert.Equal(0.9f, behaviour.skill);
+        Assert.Equal(p.blueUIColor, p.wayPointButtons[1].targetGraphic.color);
+        s.Click(p.wayPointDeleteButtons[1]);
+        Assert.Equal(Vector3.zero, behaviour.wayPoints[1]);
+    }
+
+    // Fault: a unit that never patrolled has no waypoints; changing its movement drew them anyway.
+    [Fact]
+    public void MovementSwitchOnAUnitWithoutWaypointsDrawsNothing()
+    {
+        EditorScene s = EditorScene.Open();
+        CustomBattleEditorUnit a = s.Place(EditorScene.Knight, Unit.UnitType.Blue, A);
+        EditorScene.Run(20);
+        s.ClickAt(a.transform.position);
+        EditorScene.Run();
+
+        s.Click(s.unitBehaviourPanel.movementSwitch.buttons[1]);
+
+        Assert.True(a.behaviour.repeat);
+        Assert.Null(a.behaviour.wayPoints);
+    }
+
+    // Fault: swapping faction after a flag placement saved the swapped unit as an object.
+    [Fact]
+    public void SwappedUnitStaysAUnitAfterAFlagPlacement()
+    {
+        EditorScene s = EditorScene.Open();
+        CustomBattleEditor e = s.editor;
+        CustomBattleEditorUnit a = s.Place(EditorScene.Knight, Unit.UnitType.Blue, A);
+        e.gameModeDropdown.value = (int)CustomBattleEditor.GAMEMODE.KingOfTheHill;
+        s.Click(e.placeFlagButton);
+        s.ClickAt(C);
+        EditorScene.Run(20);
+
+        s.ClickAt(a.transform.position);
+        s.Click(e.swapFactionButton);
+        EditorScene.Run();
+
+        CustomBattleEditorUnit swapped = s.Placed().Single(u => u.id == EditorScene.Knight);
+        Assert.Equal(Unit.UnitType.Red, swapped.unitType);
+        Assert.False(swapped.isObject);
+    }
+
+    // Job 3: the unit settings panel (army), the equipment panel (player loadout) and the edit
+    // terrain panel.
+    [Fact]
+    public void PanelsSetArmyLoadoutAndTerrainHeights()
+    {
+        EditorScene s = EditorScene.Open();
+        CustomBattleEditor e = s.editor;
+
+        e.gameModeDropdown.value = (int)CustomBattleEditor.GAMEMODE.Conquest;
+        s.Click(e.unitSettingsButton);
+        Assert.True(s.unitSettingsPanel.gameObject.activeSelf);
+        s.Click(s.unitSettingsPanel.randomEqualButton);
+        Assert.Equal(10, s.unitSettingsPanel.BlueUnitsAmount);
+        Assert.Equal(10, s.unitSettingsPanel.RedUnitsAmount);
+        Assert.Equal("400", s.unitSettingsPanel.ticketsSliderValueToText.text.text);
+
+        s.Click(e.placePlayerButton);
+        s.ClickAt(C);
+        s.Click(e.equipmentPanelButton);
+        EditorScene.Run();
+        s.Click(s.equipmentPanel.categorySwitch.buttons[4]);
+        UI_ListView helmets = s.equipmentPanel.helmetScrollView;
+        helmets.ItemClicked(helmets.data.FindIndex(d => ((EquipmentPanel.EquipmentPanelItemData)d).item.id == EditorScene.Helmet));
+        EditorScene.Run();
+        Assert.Equal(EditorScene.Helmet, s.equipmentPanel.CurrentData.helmetId);
+        GameObject player = s.Placed().Single(u => u.id == -1).gameObject;
+        Assert.Equal(C.x, player.transform.position.x, 1);
+        Assert.NotNull(player.transform.Find("Head_end/Helmet(Clone)"));
+
+        s.RaiseTerrain(A);
+        Assert.False(s.editTerrainPanel.gameObject.activeSelf);
+        Assert.NotEmpty(e.currentHeightPoints);
+        Assert.Equal(e.currentHeightPoints.Select(p => p.index), e.currentTerrain.GetComponent<CustomTerrain>().GetModifiedPoints().Select(p => p.index));
+    }
+
+    // Job 4: save as, then load in the editor opened again: the same battle comes back.
+    [Fact]
+    public void SavedBattleLoadsBackTheSame()
+    {
+        EditorScene s = EditorScene.Open();
+        CustomBattleEditor e = s.editor;
+        string folder = Path.Combine(s.dataPath, "battles");
+        Directory.CreateDirectory(folder);
+
+        e.gameModeDropdown.value = (int)CustomBattleEditor.GAMEMODE.KingOfTheHill;
+        TypeSeed(s, "777");
+        s.RaiseTerrain(B);
+        e.terrainBiomeDropdown.SetDisplayValue("Desert");
+        var heights = e.currentTerrain.GetComponent<CustomTerrain>().GetModifiedPoints().Select(p => p.index + "/" + p.height).ToArray();
+        Assert.NotEmpty(heights);
+        CustomBattleEditorUnit knight = s.Place(EditorScene.Knight, Unit.UnitType.Red, A);
+        s.Click(e.placeFlagButton);
+        s.ClickAt(C);
+        EditorScene.Run(20);
+        s.ClickAt(knight.transform.position);
+        s.Click(s.unitBehaviourPanel.behaviourSwitch.buttons[1]);
+        s.Click(e.equipmentPanelButton);
+        EditorScene.Run();
+        s.Click(s.equipmentPanel.categorySwitch.buttons[4]);
+        UI_ListView helmets = s.equipmentPanel.helmetScrollView;
+        helmets.ItemClicked(helmets.data.FindIndex(d => ((EquipmentPanel.EquipmentPanelItemData)d).item.id == EditorScene.Helmet));
+        var army = e.unitSettingsPanel.SelectedUnits.Select(t => t.item1 + "/" + t.item2 + "/" + t.item3).ToArray();
+        Vector3 knightAt = knight.transform.position;
+
+        s.Click(e.saveAsButton);
+        EditorScene.Run();
+        s.Click(s.fileBrowser.pathInputField);
+        s.fileBrowser.pathInputField.text = folder;
+        s.Click(s.fileBrowser.createFileNameInputField);   // ends the path edit: the browser shows the folder
+        s.fileBrowser.createFileNameInputField.text = "battle";
+        s.Click(s.fileBrowser.saveButton);
+        string file = Path.Combine(folder, "battle.xml");
+        Assert.True(File.Exists(file));
+        Assert.False(s.fileBrowser.gameObject.activeSelf);
+
+        // The editor opened again, as after a restart: load the file.
+        SceneManager.Open("CustomBattleEditor");
+        EditorScene.Run(3);
+        e = s.editor;
+        Assert.Empty(s.Placed());
+        Assert.Equal((int)CustomBattleEditor.GAMEMODE.Deathmatch, e.gameModeDropdown.value);
+
+        s.Click(e.loadButton);
+        EditorScene.Run();
+        UI_FileBrowserItem entry = s.fileBrowser.GetComponentsInChildren<UI_FileBrowserItem>().Single(i => i.path.EndsWith("battle.xml"));
+        s.Click(entry);
+        EditorScene.Run(10);
+
+        Assert.Equal((int)CustomBattleEditor.GAMEMODE.KingOfTheHill, e.gameModeDropdown.value);
+        Assert.Equal("777", e.seedInputField.text);
+        Assert.Equal(TerrainType.Desert, e.terrainBiomeDropdown.GetEnumValue<TerrainType>());
+        Assert.Equal(heights, e.currentHeightPoints.Select(p => p.index + "/" + p.height).ToArray());
+        Assert.Equal(heights, e.currentTerrain.GetComponent<CustomTerrain>().GetModifiedPoints().Select(p => p.index + "/" + p.height).ToArray());
+        CustomBattleEditorUnit loaded = s.Placed().Single(u => u.id == EditorScene.Knight);
+        Assert.Equal(Unit.UnitType.Red, loaded.unitType);
+        Assert.Equal(knightAt.x, loaded.transform.position.x, 2);
+        Assert.Equal(CustomBattleData.CustomBattleObject.UnitBehaviour.BehaviourType.Guard, loaded.behaviour.behaviourType);
+        Assert.Single(s.Placed(), u => u.id == -2);
+        Assert.Equal(EditorScene.Helmet, s.equipmentPanel.CurrentData.helmetId);
+        Assert.Equal(army, e.unitSettingsPanel.SelectedUnits.Select(t => t.item1 + "/" + t.item2 + "/" + t.item3).ToArray());
+
+        // Save writes to the same file again.
+        File.Delete(file);
+        s.Click(e.saveButton);
+        Assert.True(File.Exists(file));
+    }
+
+    // Job 5: the checks of each game mode, then the runtime scene with the battle data.
+    [Fact]
+    public void PlayChecksTheModeThenStartsTheBattle()
+    {
+        EditorScene s = EditorScene.Open();
+        CustomBattleEditor e = s.editor;
+        Func<string> message = () => s.messages.GetComponentInChildren<Text>().text;
+
+        e.gameModeDropdown.value = (int)CustomBattleEditor.GAMEMODE.ReachPoint;
+        s.Click(e.playButton);
+        Assert.Equal("You have to place a target", message());
+        s.Click(e.placeTargetButton);
+        s.ClickAt(C);
+        s.Click(e.playButton);
+        Assert.Equal("You have to place a player", message());
+
+        e.gameModeDropdown.value = (int)CustomBattleEditor.GAMEMODE.Conquest;
+        s.Click(e.playButton);
+        Assert.Equal("You have to place five flags to play", message());
+        e.gameModeDropdown.value = (int)CustomBattleEditor.GAMEMODE.KingOfTheHill;
+        s.Click(e.playButton);
+        Assert.Equal("You have to place a flag to play this gamemode", message());
+        s.Click(e.placeFlagButton);
+        s.ClickAt(C);
+        EditorScene.Run(20);
+        s.Click(e.unitSettingsButton);
+        s.Click(s.unitSettingsPanel.deleteButton);
+        s.Click(e.playButton);
+        Assert.Equal("You have to choose units from the settings panel", message());
+        Assert.Null(CurrentCustomBattleData.data);
+
+        s.Click(s.unitSettingsPanel.randomButton);
+        s.Click(e.playButton);
+        EditorScene.Run();
+        Assert.Equal("CustomBattleRuntime", SceneManager.GetActiveScene().name);
+        CustomBattleData data = CurrentCustomBattleData.data;
+        Assert.Equal((int)CustomBattleEditor.GAMEMODE.KingOfTheHill, data.gameModeIndex);
+        Assert.Single(data.objects, o => o.id == -2);
+        Assert.Equal(20, data.unitSpawnData.Sum(t => t.item3));
+    }
+
+    [Fact]
+    public void MainMenuButtonLoadsTheMainMenu()
+    {
+        EditorScene s = EditorScene.Open();
+        s.Click(s.editor.mainMenuButton);
+        EditorScene.Run();
+        Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+    }
+}
