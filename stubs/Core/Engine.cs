@@ -185,6 +185,7 @@ namespace UnityEngine
             Time.Reset();
             SceneManager.Reset();
             Resources.Reset();
+            AI.NavMesh.added.Clear();
         }
     }
 

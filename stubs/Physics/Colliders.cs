@@ -198,6 +198,8 @@ namespace UnityEngine
             if (sharedMesh == null) return false;
             Vector3[] v = sharedMesh.vertices;
             int[] tris = sharedMesh.triangles;
+            // A ray along a shared edge hits one of its two triangles.
+            const float EdgeTolerance = 1e-5f;
             Matrix4x4 toLocal = transform.worldToLocalMatrix;
             Vector3 o = toLocal.MultiplyPoint3x4(origin), d = toLocal.MultiplyVector(direction);
             float best = maxDistance;
@@ -210,10 +212,10 @@ namespace UnityEngine
                 if (det <= 1e-12f) continue;
                 Vector3 s = o - v0;
                 float u = Vector3.Dot(s, p) / det;
-                if (u < 0f || u > 1f) continue;
+                if (u < -EdgeTolerance || u > 1f + EdgeTolerance) continue;
                 Vector3 q = Vector3.Cross(s, e1);
                 float w = Vector3.Dot(d, q) / det;
-                if (w < 0f || u + w > 1f) continue;
+                if (w < -EdgeTolerance || u + w > 1f + EdgeTolerance) continue;
                 float t = Vector3.Dot(e2, q) / det;
                 if (t < 0f || t > best) continue;
                 best = t;

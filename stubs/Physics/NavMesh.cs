@@ -129,11 +129,54 @@ namespace UnityEngine.AI
     {
         internal static readonly List<NavMeshData> added = new List<NavMeshData>();
 
+        public const int AllAreas = -1;
+
         public static NavMeshDataInstance AddNavMeshData(NavMeshData navMeshData)
         {
             added.Add(navMeshData);
             return new NavMeshDataInstance { data = navMeshData };
         }
+
+        // The nearest point of a built box or mesh (its bounds) source of an area in the mask, within
+        // maxDistance; area 1 (Not Walkable) sources cut the surface where they stand.
+        public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
+        {
+            hit = new NavMeshHit { position = sourcePosition, distance = float.PositiveInfinity };
+            var sources = new List<NavMeshBuildSource>();
+            foreach (NavMeshData data in added) sources.AddRange(data.sources);
+            foreach (NavMeshBuildSource s in sources)
+            {
+                if (s.area == 1 || (areaMask & (1 << s.area)) == 0 || !LocalBox(s, out Bounds box)) continue;
+                Vector3 local = s.transform.inverse.MultiplyPoint(sourcePosition);
+                var closest = new Vector3(Mathf.Clamp(local.x, box.min.x, box.max.x), Mathf.Clamp(local.y, box.min.y, box.max.y), Mathf.Clamp(local.z, box.min.z, box.max.z));
+                Vector3 point = s.transform.MultiplyPoint(closest);
+                float distance = Vector3.Distance(point, sourcePosition);
+                if (distance > maxDistance || distance >= hit.distance) continue;
+                if (sources.Exists(cut => cut.area == 1 && LocalBox(cut, out Bounds b) && Inside(b, cut.transform.inverse.MultiplyPoint(point)))) continue;
+                hit = new NavMeshHit { position = point, distance = distance, hit = true, mask = 1 << s.area };
+            }
+            return hit.hit;
+        }
+
+        static bool LocalBox(NavMeshBuildSource s, out Bounds box)
+        {
+            box = s.shape == NavMeshBuildSourceShape.Box ? new Bounds(Vector3.zero, s.size) : s.sourceObject is Mesh m ? m.bounds : new Bounds();
+            return s.shape == NavMeshBuildSourceShape.Box || s.sourceObject is Mesh;
+        }
+
+        static bool Inside(Bounds b, Vector3 p)
+        {
+            const float e = 1e-4f;
+            return p.x >= b.min.x - e && p.y >= b.min.y - e && p.z >= b.min.z - e && p.x <= b.max.x + e && p.y <= b.max.y + e && p.z <= b.max.z + e;
+        }
+    }
+
+    public struct NavMeshHit
+    {
+        public Vector3 position { get; set; }
+        public float distance { get; set; }
+        public bool hit { get; set; }
+        public int mask { get; set; }
     }
 
     public static class NavMeshBuilder

@@ -1,0 +1,886 @@
+// Units fight: the AIs, their weapons and the damage they deal, run as a battle joins them
+// (UnitManager.AddUnit and StartWork, the units' components), with the collisions the engine would
+// deliver.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.AI;
+using Xunit;
+using static CombatFixtures;
+
+[Collection("Engine")]
+public class CombatTests : System.IDisposable
+{
+    // The battle ends with the test: its worker thread stops with the UnitManager, and the
+    // settings the battles change go back to their defaults.
+    public void Dispose()
+    {
+        Engine.Reset();
+        Settings.despawnSpeed = DespawnData.DespawnSpeed.Slow;
+        Settings.dismemberment = Settings.blood = true;
+    }
+
+    [Fact]
+    public void MeleeSidesCloseInAndFightUntilOneSideIsDeadThenTheBodiesDespawn()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        GameObject blue = Character<Ancient_AI>("BlueSwordsman", Unit.UnitType.Blue, h => Mace(h, 25f));
+        GameObject red = Character<Ancient_AI>("RedSwordsman", Unit.UnitType.Red, h => Mace(h, 25f));
+        Unit[] blues = { Spawn(blue, new Vector3(0, 0, 0)), Spawn(blue, new Vector3(3, 0, 0)) };
+        Unit[] reds = { Spawn(red, new Vector3(0, 0, 30), 180), Spawn(red, new Vector3(3, 0, 30), 180) };
+        GameObject[] all = blues.Concat(reds).Select(u => u.gameObject).ToArray();
+        manager.StartWork();
+
+        var physics = new MeleePhysics();
+        bool oneSideDead = RunUntil(() => blues.All(u => u == null) || reds.All(u => u == null), 120f, physics: physics.Step);
+
+        Assert.True(oneSideDead);
+        Assert.True(physics.hits >= 4);
+        GameObject[] dead = all.Where(g => g.GetComponent<Unit>() == null).ToArray();
+        Assert.True(dead.Length >= 2);
+        Assert.All(dead, g => Assert.Null(g.GetComponent<AI>()));
+        Assert.All(dead, g => Assert.False(g.GetComponent<Animator>().enabled));
+        Assert.All(dead, g => Assert.False(g.GetComponentsInChildren<BodyPart>()[0].GetComponent<Rigidbody>().isKinematic));
+        RunUntil(() => dead.All(g => g == null), 30f);
+        Assert.All(dead, g => Assert.True(g == null));
+    }
+
+    [Fact]
+    public void RiflemenShootWithSpreadFromThePoolsReloadAndTheirBulletsHurtWhatTheyHit()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        GameObject bullet = Bullet();
+        GameObject blue = Character<Modern_AI>("BlueRifleman", Unit.UnitType.Blue, h => Rifle(h, bullet, 3, 10f));
+        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 25f), 200f);
+        blue.GetComponent<AI>().attackDistance = 30f;
+        blue.GetComponent<AI>().followDistance = 40f;
+        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        red.GetComponent<AI>().followDistance = 5f;
+        Unit b = Spawn(blue, new Vector3(0, 0, 0), 90);
+        Unit r = Spawn(red, new Vector3(0, 0, 25), 90);
+        HealthComponent redHealth = r.GetComponent<HealthComponent>();
+        ModernWeapon rifle = b.GetComponent<CharacterHelpComponent>().currentModernWeapon;
+        manager.StartWork();
+
+        var physics = new RangedPhysics();
+        bool emptied = false, reloaded = false;
+        RunUntil(() => r == null, 60f, physics: () =>
+        {
+            physics.Step();
+            if (rifle != null && rifle.MagazineContent == 0) emptied = true;
+            if (emptied && rifle != null && rifle.MagazineContent == 3) reloaded = true;
+        });
+
+        Assert.True(r == null);
+        Assert.True(emptied && reloaded);
+        // Head shots: 10 damage times the head's 2, so ten hits kill the guard's 200.
+        Assert.Equal(10, physics.hits);
+        Assert.True(redHealth.Health <= 0f);
+        Assert.True(physics.projectiles.Count < physics.hits);
+        Assert.True(physics.shells.Count < physics.hits);
+        Assert.True(physics.shotDirections.Distinct().Count() > 1);
+        Assert.Contains(Object.FindObjectsOfType<Rigidbody>(), rb => rb.name == "Magazine(Clone)" && rb.transform.parent == null);
+    }
+
+    [Theory]
+    [InlineData(0.5f, true)]
+    [InlineData(0f, false)]
+    public void ASwordCutsOnlyThroughArmourWithoutMeleeProtection(float protection, bool survives)
+    {
+        Fresh();
+        Settings.dismemberment = false;
+        Manager();
+        GameObject blue = Character<Ancient_AI>("BlueSwordsman", Unit.UnitType.Blue, h => Mace(h, 40f, cut: true));
+        GameObject red = Character<Ancient_AI>("RedKnight", Unit.UnitType.Red, h => Mace(h, 25f));
+        Asset(() => AddArmor(red.GetComponentsInChildren<BodyPart>().First(p => p.name == "Head_end").transform, protection));
+        Unit b = Spawn(blue, Vector3.zero);
+        Unit r = Spawn(red, new Vector3(0, 0, 1.5f), 180);
+        HealthComponent redHealth = r.GetComponent<HealthComponent>();
+        Engine.RunFrame();
+
+        AncientWeapon sword = b.GetComponent<CharacterHelpComponent>().currentAncientWeapon;
+        b.GetComponent<CharacterAnimationHelper>().Attack(CharacterAnimationHelper.AttackType.TopToBottom);
+        Send(sword, "OnCollisionEnter", new Collision(sword.GetComponent<Collider>(), r.GetComponentInChildren<Armor>().GetComponent<Collider>()));
+        Engine.RunFrame();
+
+        Assert.Equal(survives, r != null);
+        Assert.Equal(100f - 40f * (1f - protection), redHealth.Health, 3);
+    }
+
+    [Fact]
+    public void AThrownGrenadeHurtsLessWithDistanceDownToNothingAtItsRange()
+    {
+        Fresh();
+        Manager();
+        GameObject red = Character<Ancient_AI>("RedSoldier", Unit.UnitType.Red, h => Mace(h, 10f), 1000f);
+        Unit thrower = Spawn(Character<Ancient_AI>("BlueGrenadier", Unit.UnitType.Blue, h => Mace(h, 10f)), new Vector3(0, 0, -15));
+        HealthComponent near = Spawn(red, new Vector3(0, 0, 5)).GetComponent<HealthComponent>();
+        HealthComponent far = Spawn(red, new Vector3(0, 0, 12)).GetComponent<HealthComponent>();
+        GameObject ground = new GameObject("Ground");
+        ground.AddComponent<BoxCollider>().size = new Vector3(100, 0.1f, 100);
+        Grenade grenade = Object.Instantiate(GrenadePrefab(100f, 10f)).GetComponent<Grenade>();
+        thrower.GetComponent<CharacterWeaponTracker>().support = grenade.GetComponent<SupportEquipment>();
+        Engine.RunFrame();
+
+        // The throw animation's events: the grenade into the left hand, then released.
+        CharacterAnimationHelper hands = thrower.GetComponent<CharacterAnimationHelper>();
+        hands.ThrowGrenade();
+        Send(hands, "GrabSupport");
+        Send(hands, "ThrowSupport");
+        Assert.Equal(12f, grenade.GetComponent<Rigidbody>().velocity.magnitude, 3);
+        grenade.transform.position = Vector3.zero;
+        grenade.OnCollisionEnter(new Collision(grenade.GetComponent<Collider>(), ground.GetComponent<Collider>()));
+        Engine.RunFrame();
+
+        Assert.Equal(950f, near.Health, 3);
+        Assert.Equal(1000f, far.Health);
+        Assert.True(grenade == null);
+    }
+
+    [Fact]
+    public void APooledBulletGoesBackToThePoolOnceAfterItHits()
+    {
+        Fresh();
+        Manager();
+        Unit b = Spawn(Character<Modern_AI>("BlueRifleman", Unit.UnitType.Blue, h => Rifle(h, Bullet(), 30, 10f)), Vector3.zero);
+        Unit r = Spawn(Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f), 1000f), new Vector3(0, 0, 10));
+        Engine.RunFrame();
+
+        b.GetComponent<AnimationHelper>().Shoot(1, new Vector3(0, 0, 10));
+        Engine.RunFrame();
+        Projectile bullet = Object.FindObjectOfType<Projectile>();
+        Send(bullet, "OnCollisionEnter", new Collision(bullet.GetComponent<Collider>(), BodyCollider(r.gameObject)));
+        Assert.Equal(990f, r.GetComponent<HealthComponent>().Health);
+
+        RunUntil(() => false, 4f);
+        // Back in the pool 3 s after the hit; taken out again, it flies.
+        Assert.Same(bullet.gameObject, GameManager.PROJECTILE_DEFAULT.Get());
+        RunUntil(() => false, 5f);
+        Assert.Null(GameManager.PROJECTILE_DEFAULT.Get());
+    }
+
+    [Fact]
+    public void AUnitIsKilledOnceHoweverManyHitsFollow()
+    {
+        Fresh();
+        Manager();
+        Unit b = Spawn(Character<Modern_AI>("BlueRifleman", Unit.UnitType.Blue, h => Rifle(h, Bullet(), 30, 10f)), Vector3.zero);
+        Unit r = Spawn(Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f), 10f), new Vector3(0, 0, 10));
+        int kills = 0;
+        r.GetComponent<HealthComponent>().onKill += () => kills++;
+        Engine.RunFrame();
+
+        // Two bullets of one burst hit in the same frame: the first kills.
+        foreach (int shot in new[] { 1, 2 })
+        {
+            Engine.RunFrame(0.2f);
+            b.GetComponent<AnimationHelper>().Shoot(1, new Vector3(0, 0, 10));
+        }
+        foreach (Projectile bullet in Object.FindObjectsOfType<Projectile>())
+            Send(bullet, "OnCollisionEnter", new Collision(bullet.GetComponent<Collider>(), BodyCollider(r.gameObject)));
+
+        Assert.Equal(1, kills);
+    }
+
+    [Fact]
+    public void AWeaponWithItsOwnProjectileLeavesThePooledDefaultProjectiles()
+    {
+        Fresh();
+        Manager();
+        Unit b = Spawn(Character<Modern_AI>("BlueCrossbowman", Unit.UnitType.Blue, h => Crossbow(h, Bolt())), Vector3.zero);
+        GameObject pooled = Object.Instantiate(Bullet());
+        GameManager.PROJECTILE_DEFAULT.Add(pooled);
+        Engine.RunFrame();
+
+        b.GetComponent<AnimationHelper>().Shoot(1, new Vector3(0, 0, 10));
+
+        Projectile bolt = Object.FindObjectOfType<Projectile>();
+        Assert.Equal("Bolt(Clone)", bolt.name);
+        Assert.Equal(60f, bolt.GetComponent<Rigidbody>().velocity.magnitude, 3);
+        Assert.Same(pooled, GameManager.PROJECTILE_DEFAULT.Get());
+    }
+
+    [Fact]
+    public void AHwachaWithAnOperatorFiresItsVolleyAtTheTargetAndReloads()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        Hwacha hwacha = Object.Instantiate(HwachaPrefab());
+        GameObject blue = Character<Ancient_AI>("BlueOperator", Unit.UnitType.Blue, h => Mace(h, 10f));
+        blue.GetComponent<AI>().attackDistance = blue.GetComponent<AI>().followDistance = 40f;
+        Unit operatorUnit = Spawn(blue, new Vector3(0, 0, -2));
+        hwacha.SetControlUnit(operatorUnit);
+        Unit red = Spawn(Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f)), new Vector3(0, 0, 30));
+        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        manager.StartWork();
+
+        Projectile[] Loaded() { return hwacha.bulletSpawnPoints.SelectMany(t => t.GetComponentsInChildren<Projectile>()).ToArray(); }
+        Assert.True(RunUntil(() => Loaded().Length == 3, 1f));
+        Projectile[] volley = Loaded();
+        Assert.True(RunUntil(() => volley.All(p => !p.deactivated && p.GetComponent<Rigidbody>().velocity.z > 0), 5f));
+        Assert.Empty(Loaded());
+        Assert.True(RunUntil(() => Loaded().Length == 3, 3f));
+        Assert.All(Loaded(), p => Assert.True(p.deactivated));
+    }
+
+    [Fact]
+    public void ACatapultAimsAtItsOperatorsTargetAgainAfterAPlayersShot()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        Catapult catapult = Object.Instantiate(CatapultPrefab());
+        Unit red = Spawn(Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f)), new Vector3(0, 0, 35));
+        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        GameObject blue = Character<Ancient_AI>("BlueOperator", Unit.UnitType.Blue, h => Mace(h, 10f));
+        blue.GetComponent<AI>().attackDistance = 40f;
+        blue.GetComponent<AI>().followDistance = 100f;
+        blue.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        Unit operatorUnit = Spawn(blue, new Vector3(-5, 0, 0));
+        manager.StartWork();
+        Rigidbody Stone() { return catapult.projectileSpawnPoint.GetComponentInChildren<Rigidbody>(); }
+        RunUntil(() => catapult.timer <= 0f, 1f);
+
+        // The player's shot at the marker, as CharacterMovementController fires it.
+        catapult.playerTargetPos = new Vector3(20, 0, 20);
+        catapult.Invoke("OnAttackPossible", 0f);
+        catapult._ipC = true;
+        Engine.RunFrame();
+        Rigidbody first = Stone();
+        catapult.mechanics.GetComponent<CatapultMechanics>().AnimEvent();
+        Assert.True(first.velocity.x > 1f);
+
+        // The operator takes over once the catapult is loaded again.
+        RunUntil(() => Stone() != null && catapult.timer <= 0f, 5f);
+        catapult.SetControlUnit(operatorUnit);
+        Assert.True(RunUntil(() => catapult.timer > 0f, 2f));
+        Rigidbody second = Stone();
+        catapult.mechanics.GetComponent<CatapultMechanics>().AnimEvent();
+        Assert.True(Mathf.Abs(second.velocity.x) < 0.2f * second.velocity.z);
+    }
+
+    [Fact]
+    public void AZombieWalksUpAndBitesUntilItsVictimIsDead()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        Unit zombie = Spawn(Zombie(15f), new Vector3(0, 0, 15));
+        GameObject blue = Character<Ancient_AI>("BlueSoldier", Unit.UnitType.Blue, h => Mace(h, 10f));
+        blue.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        blue.GetComponent<AI>().followDistance = 1f;
+        Unit victim = Spawn(blue, Vector3.zero);
+        manager.StartWork();
+
+        int bites = 0;
+        bool dead = RunUntil(() => victim == null, 30f, physics: () =>
+        {
+            foreach (ZombieBiteWeapon bite in Object.FindObjectsOfType<ZombieBiteWeapon>())
+                if (!bite.deactivated && victim != null && Vector3.Distance(bite.transform.position, victim.transform.position) < 2.5f)
+                {
+                    Send(bite, "OnTriggerEnter", BodyCollider(victim.gameObject));
+                    bites++;
+                }
+        });
+
+        Assert.True(dead);
+        Assert.True(bites >= 7);
+        Assert.True(zombie.transform.position.z < 3f);
+    }
+
+    [Fact]
+    public void ADroppedMedikitHealsWhoStandsInItUntilItsHealthIsUsedUp()
+    {
+        Fresh();
+        Manager();
+        HealthComponent hurt = Spawn(Character<Ancient_AI>("BlueSoldier", Unit.UnitType.Blue, h => Mace(h, 10f)), Vector3.zero).GetComponent<HealthComponent>();
+        Medikit kit = Object.Instantiate(Asset(() =>
+        {
+            var go = new GameObject("Medikit");
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<BoxCollider>();
+            Medikit m = go.AddComponent<Medikit>();
+            m.healthToHeal = 50f;
+            return m;
+        }));
+        hurt.AddDamage(80f);
+        kit.Drop();
+        Collider trigger = kit.GetComponentsInChildren<SphereCollider>().Single(c => c.isTrigger);
+        Assert.Equal(5f, ((SphereCollider)trigger).radius);
+
+        RunUntil(() => kit == null, 5f, physics: () => { if (kit != null) Send(kit, "OnTriggerStay", hurt.GetComponent<Collider>()); });
+
+        Assert.True(kit == null);
+        Assert.Equal(70f, hurt.Health, 0);
+    }
+
+    [Fact]
+    public void ADroppedAmmokitRefillsTheCaliberOfTheCarriedGunOneTickAtATime()
+    {
+        Fresh();
+        Manager();
+        Hud();
+        Unit soldier = Spawn(Character<Modern_AI>("BlueRifleman", Unit.UnitType.Blue, h => Rifle(h, Bullet(), 30, 10f)), Vector3.zero);
+        Ammokit kit = Object.Instantiate(Asset(() =>
+        {
+            var go = new GameObject("Ammokit");
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<BoxCollider>();
+            Ammokit a = go.AddComponent<Ammokit>();
+            a.getBulletsSounds = new AudioClip[1];
+            a.content = new[]
+            {
+                new Ammokit.Item { caliber = ModernWeapon.Caliber._762mm, amount = 50 },
+                new Ammokit.Item { caliber = ModernWeapon.Caliber._556mm, amount = 25 }
+            };
+            return a;
+        }));
+        Engine.RunFrame();
+        CharacterWeaponTracker tracker = soldier.GetComponent<CharacterWeaponTracker>();
+        int Rounds(ModernWeapon.Caliber c) { return tracker.ammunition.bullets.Single(t => t.item1 == c).item2; }
+        Assert.Equal(90, Rounds(ModernWeapon.Caliber._556mm));
+
+        kit.Drop();
+        RunUntil(() => false, 5f, physics: () => Send(kit, "OnTriggerStay", soldier.GetComponent<Collider>()));
+
+        Assert.Equal(115, Rounds(ModernWeapon.Caliber._556mm));
+        Assert.Equal(90, Rounds(ModernWeapon.Caliber._762mm));
+        Assert.Equal(0, kit.content[1].amount);
+        Assert.Equal(50, kit.content[0].amount);
+    }
+
+    [Fact]
+    public void AnAirStrikeGrenadeSmokesTheTargetAndCallsInAJetWhoseBombsHitAroundIt()
+    {
+        Fresh();
+        Random.InitState(1);
+        Manager();
+        GameObject bomb = GrenadePrefab(200f, 8f);
+        Resources.Add("Prefabs/Jet", Asset(() =>
+        {
+            var go = new GameObject("Jet");
+            Jet jet = go.AddComponent<Jet>();
+            jet.bombPrefab = bomb;
+            jet.bombAmountRange = new Vector2(10, 11);
+            jet.speed = 90f;
+            jet.bombSpawnPoint = new GameObject("Bay").transform;
+            jet.bombSpawnPoint.SetParent(go.transform);
+            return go;
+        }));
+        GameObject smoke = Asset(() => new GameObject("Smoke").AddComponent<ParticleSystem>().gameObject);
+        GameObject marker = Asset(() =>
+        {
+            GameObject g = GrenadePrefab(0f, 0f);
+            Grenade grenade = g.GetComponent<Grenade>();
+            grenade.createShockwave = false;
+            grenade.particleSystemPrefabs = new[] { new Grenade.ParticleSystemPrefab(smoke, false, Vector3.zero, Vector3.zero, 0f, 5f) };
+            g.AddComponent<SmokeGrenade>();
+            g.AddComponent<AirStrikeGrenade>();
+            return g;
+        });
+        HealthComponent target = Spawn(Character<Ancient_AI>("RedSoldier", Unit.UnitType.Red, h => Mace(h, 10f), 1000f), Vector3.zero).GetComponent<HealthComponent>();
+        HealthComponent far = Spawn(Character<Ancient_AI>("BlueSoldier", Unit.UnitType.Blue, h => Mace(h, 10f)), new Vector3(0, 0, 80)).GetComponent<HealthComponent>();
+        GameObject ground = new GameObject("Ground");
+        ground.AddComponent<BoxCollider>().size = new Vector3(1000, 0.1f, 1000);
+
+        Grenade thrown = Object.Instantiate(marker).GetComponent<Grenade>();
+        thrown.deactivated = false;
+        thrown.OnCollisionEnter(new Collision(thrown.GetComponent<Collider>(), ground.GetComponent<Collider>()));
+        Engine.RunFrame();
+        Assert.True(thrown == null);
+        Assert.Equal(1000f, target.Health);
+        Assert.Single(Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "Smoke(Clone)");
+
+        var landed = new System.Collections.Generic.HashSet<Grenade>();
+        RunUntil(() => false, 12f, 1f / 60f, () =>
+        {
+            foreach (Grenade g in Object.FindObjectsOfType<Grenade>().Where(g => !g.deactivated && landed.Add(g)))
+            {
+                Vector3 p = g.transform.position;
+                g.transform.position = new Vector3(p.x, 0f, p.z);
+                g.OnCollisionEnter(new Collision(g.GetComponent<Collider>(), ground.GetComponent<Collider>()));
+            }
+        });
+
+        Assert.Equal(10, landed.Count);
+        Assert.True(target.Health < 1000f);
+        Assert.Equal(100f, far.Health);
+    }
+
+    [Fact]
+    public void AUnitWalkingIntoTrapsIsSpearedThenCaughtByTheSnapTrap()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        Unit walker = Spawn(Character<Ancient_AI>("BlueSoldier", Unit.UnitType.Blue, h => Mace(h, 10f)), Vector3.zero);
+        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f));
+        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        red.GetComponent<AI>().followDistance = 1f;
+        Spawn(red, new Vector3(0, 0, 30));
+        GameObject spear = new GameObject("SpearTrap");
+        spear.transform.position = new Vector3(0, 0, 5);
+        spear.AddComponent<BoxCollider>().isTrigger = true;
+        spear.AddComponent<SpearTrap>().damage = 30f;
+        GameObject snap = new GameObject("SnapTrap");
+        snap.transform.position = new Vector3(0, 0, 10);
+        snap.AddComponent<SkinnedMeshRenderer>();
+        snap.AddComponent<BoxCollider>().isTrigger = true;
+        snap.AddComponent<SnapTrap>();
+        HealthComponent health = walker.GetComponent<HealthComponent>();
+        manager.StartWork();
+
+        var entered = new System.Collections.Generic.HashSet<GameObject>();
+        RunUntil(() => walker == null, 20f, physics: () =>
+        {
+            foreach (GameObject trap in new[] { spear, snap })
+                if (trap != null && walker != null && Vector3.Distance(trap.transform.position, walker.transform.position) < 1f && entered.Add(trap))
+                    Send(trap.GetComponent<MonoBehaviour>(), "OnTriggerEnter", walker.GetComponent<Collider>());
+        });
+
+        Assert.True(walker == null);
+        Assert.Equal(70f, health.Health);
+        Assert.False(health.GetComponent<Animator>().enabled);
+        RunUntil(() => false, 1f);
+        Assert.True(snap.GetComponent<SkinnedMeshRenderer>().GetBlendShapeWeight(0) >= 99f);
+        Assert.NotNull(snap.GetComponent<MeshCollider>());
+    }
+
+    [Fact]
+    public void ARiderChargesOnHisHorseAndStrikesFromTheSaddle()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        Horse horse = Object.Instantiate(Mount<Horse>("Horse"));
+        Unit rider = Spawn(Character<Ancient_AI>("BlueKnight", Unit.UnitType.Blue, h => Mace(h, 25f)), Vector3.zero);
+        horse.SetRider(rider);
+        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f), 50f);
+        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        red.GetComponent<AI>().followDistance = 1f;
+        Unit enemy = Spawn(red, new Vector3(0, 0, 20));
+        manager.StartWork();
+
+        var physics = new MeleePhysics();
+        Assert.True(RunUntil(() => enemy == null, 40f, physics: physics.Step));
+
+        Assert.Null(rider.GetComponent<NavMeshAgent>());
+        Assert.True(rider.GetComponent<Animator>().GetBool("IsRiding"));
+        Assert.True(Vector3.Distance(horse.riderPos.position, rider.transform.position) < 0.5f);
+        Assert.True(physics.hits >= 2);
+    }
+
+    [Fact]
+    public void AVehicleSeatsItsGunnerWhoShootsFromItAndDiesWithIt()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        GameObject bullet = Bullet();
+        GameObject gunner = Character<Modern_AI>("BlueGunner", Unit.UnitType.Blue, h => Rifle(h, bullet, 30, 10f));
+        gunner.GetComponent<AI>().attackDistance = 20f;
+        gunner.GetComponent<AI>().followDistance = 20f;
+        Unit jeep = Spawn(Jeep(gunner, 10f).gameObject, Vector3.zero);
+        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f), 1000f);
+        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        red.GetComponent<AI>().followDistance = 1f;
+        HealthComponent enemy = Spawn(red, new Vector3(0, 0, 40)).GetComponent<HealthComponent>();
+        manager.StartWork();
+
+        var physics = new RangedPhysics { bone = "Middle" };
+        Assert.True(RunUntil(() => physics.hits >= 3, 20f, physics: physics.Step));
+
+        Vehicle vehicle = jeep.GetComponent<Vehicle>();
+        Unit seated = vehicle.places[0].currentUnit;
+        Assert.Equal(30f, vehicle.places[0].currentAI.attackDistance);
+        Assert.Equal(vehicle.places[0].unitSpawnPos.position, seated.transform.position);
+        Assert.True(enemy.Health <= 970f);
+        Assert.True(jeep.transform.position.z > 10f);
+
+        jeep.GetComponent<HealthComponent>().AddDamage(1000f);
+        Engine.RunFrame();
+        Assert.True(seated == null);
+        Assert.True(jeep == null);
+        Assert.False(vehicle.GetComponent<NavMeshAgent>().enabled);
+    }
+
+    [Fact]
+    public void ARiflemanOnATowerShootsFartherWithoutLeavingItAndFallsWhenItIsDestroyed()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        GameObject towerObject = new GameObject("Tower");
+        SetField(towerObject.AddComponent<HealthComponent>(), "health", 300f);
+        Tower tower = towerObject.AddComponent<Tower>();
+        GameObject wall = new GameObject("Wall");
+        wall.transform.SetParent(towerObject.transform);
+        wall.AddComponent<BoxCollider>().size = new Vector3(4, 5, 4);
+        GameObject platform = new GameObject("Platform");
+        platform.transform.SetParent(towerObject.transform);
+        platform.transform.localPosition = new Vector3(0, 5, 0);
+        tower.parts = new[] { wall };
+        tower.placementColliders = new Collider[] { platform.AddComponent<BoxCollider>() };
+        ((BoxCollider)tower.placementColliders[0]).size = new Vector3(4, 1, 4);
+        tower.placementCollidersHeight = new[] { 5f };
+        GameObject blue = Character<Modern_AI>("BlueRifleman", Unit.UnitType.Blue, h => Rifle(h, Bullet(), 30, 10f));
+        blue.GetComponent<AI>().attackDistance = 20f;
+        blue.GetComponent<AI>().followDistance = 30f;
+        Unit rifleman = Spawn(blue, new Vector3(0, 5.5f, 0));
+        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f), 1000f);
+        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        red.GetComponent<AI>().followDistance = 1f;
+        Spawn(red, new Vector3(0, 0, 24));
+        Engine.RunFrame();
+        tower.PrepareUnitsOnTop();
+        manager.StartWork();
+
+        var physics = new RangedPhysics { bone = "Middle" };
+        Assert.True(RunUntil(() => physics.hits >= 2, 10f, physics: physics.Step));
+        Assert.Equal(26f, rifleman.GetComponent<AI>().attackDistance);
+        Assert.Equal(new Vector3(0, 5.5f, 0), rifleman.transform.position);
+
+        towerObject.GetComponent<HealthComponent>().AddDamage(300f);
+        Engine.RunFrame();
+        Assert.True(rifleman == null);
+        Assert.False(wall.GetComponent<Rigidbody>().isKinematic);
+        Assert.True(platform.GetComponent<BoxCollider>() == null);
+    }
+
+    [Fact]
+    public void AMortarCrewShellsTheTargetFromBetweenItsMinimumAndMaximumRange()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        GameObject shell = GrenadePrefab(200f, 6f);
+        Mortar mortar = Object.Instantiate(Siege<Mortar>("Mortar", (m, go) =>
+        {
+            m.canMove = false;
+            m.timerRange = new Vector2(2f, 2f);
+            m.projectilePrefab = shell;
+            m.projectileSpawnPoint = m.unitSpawnPos;
+        }));
+        GameObject blue = Character<Ancient_AI>("BlueCrew", Unit.UnitType.Blue, h => Mace(h, 10f));
+        blue.GetComponent<AI>().attackDistance = 60f;
+        blue.GetComponent<AI>().minAttackDistance = 10f;
+        blue.GetComponent<AI>().followDistance = 60f;
+        mortar.SetControlUnit(Spawn(blue, new Vector3(0, 0, -2)));
+        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f), 1000f);
+        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        red.GetComponent<AI>().followDistance = 1f;
+        HealthComponent target = Spawn(red, new Vector3(0, 0, 40)).GetComponent<HealthComponent>();
+        GameObject ground = new GameObject("Ground");
+        ground.AddComponent<BoxCollider>().size = new Vector3(200, 0.1f, 200);
+        manager.StartWork();
+
+        var fired = new System.Collections.Generic.List<Grenade>();
+        Assert.True(RunUntil(() => fired.Count == 2, 10f, physics: () => fired.AddRange(Object.FindObjectsOfType<Grenade>().Where(g => !g.deactivated && !fired.Contains(g)))));
+        Grenade first = fired[0];
+        Vector3 v = first.GetComponent<Rigidbody>().velocity;
+        Assert.True(v.z > 0 && v.y > 0);
+        // It lands where the arc ends, within the scatter of the target.
+        first.transform.position = new Vector3(0, 0, 40);
+        first.OnCollisionEnter(new Collision(first.GetComponent<Collider>(), ground.GetComponent<Collider>()));
+        Assert.Equal(800f, target.Health, 0);
+    }
+
+    [Fact]
+    public void ThePlayerWalksSprintsFiresReloadsSwitchesModeAndDropsHisRifleWithTheKeysOfControls()
+    {
+        Fresh();
+        Manager();
+        Hud();
+        GameObject ground = new GameObject("Ground");
+        ground.transform.position = new Vector3(0, -0.05f, 0);
+        ground.AddComponent<BoxCollider>().size = new Vector3(200, 0.1f, 200);
+        GameObject player = Object.Instantiate(Player(Unit.UnitType.Blue, h => Rifle(h, Bullet(), 3, 10f)));
+        Engine.RunFrame();
+        ModernWeapon rifle = player.GetComponent<CharacterHelpComponent>().currentModernWeapon;
+        int Reserve() { return player.GetComponent<CharacterWeaponTracker>().ammunition.bullets.Single(t => t.item1 == ModernWeapon.Caliber._556mm).item2; }
+        void Press(KeyCode key) { Input.SetKey(key, true); Engine.RunFrame(); Input.SetKey(key, false); }
+
+        Input.SetAxis("Vertical", 1f);
+        RunUntil(() => false, 1f);
+        float walked = player.transform.position.z;
+        Input.SetKey(Controls.sprintKey, true);
+        RunUntil(() => false, 1f);
+        Input.SetKey(Controls.sprintKey, false);
+        Input.SetAxis("Vertical", 0f);
+        Assert.Equal(4f, walked, 0);
+        Assert.Equal(8f, player.transform.position.z - walked, 0);
+        Assert.Equal(0f, player.transform.position.y, 1);
+
+        // Auto fire empties the magazine while the key is held; the reload takes from the reserve.
+        Input.SetKey(Controls.attackKey, true);
+        RunUntil(() => false, 0.5f);
+        Input.SetKey(Controls.attackKey, false);
+        Assert.Equal(0, rifle.MagazineContent);
+        Assert.Equal(3, Object.FindObjectsOfType<Projectile>().Length);
+        Press(Controls.reloadKey);
+        RunUntil(() => false, 1.5f);
+        Assert.Equal(3, rifle.MagazineContent);
+        Assert.Equal(9 - 3, Reserve());
+
+        Press(Controls.fireModeKey);
+        Assert.Equal(ModernWeapon.Firemode.Semi, rifle.currentFireMode);
+        Press(Controls.dropKey);
+        Assert.Null(rifle.transform.parent);
+        Assert.Null(player.GetComponent<CharacterHelpComponent>().currentModernWeapon);
+    }
+
+    [Fact]
+    public void ThePlayersCameraFollowsBehindAndTheViewKeyPutsItInTheHead()
+    {
+        Fresh();
+        Manager();
+        Hud();
+        GameObject cameraObject = new GameObject("Main Camera");
+        cameraObject.tag = "MainCamera";
+        Camera camera = cameraObject.AddComponent<Camera>();
+        GameObject player = Object.Instantiate(Player(Unit.UnitType.Blue, h => Mace(h, 20f)), new Vector3(10, 0, 10), Quaternion.identity);
+        player.AddComponent<CameraTarget>();
+        RunUntil(() => false, 3f);
+
+        Vector3 offset = camera.transform.position - player.transform.position;
+        Assert.True(offset.z < -1f && offset.y > 1f);
+        Vector3 look = (player.transform.position + Vector3.up * 2 - camera.transform.position).normalized;
+        Assert.True(Vector3.Dot(camera.transform.forward, look) > 0.99f);
+
+        Input.SetKey(Controls.changeViewKey, true);
+        Engine.RunFrame();
+        Input.SetKey(Controls.changeViewKey, false);
+        Assert.Same(player.transform.Find("Middle/Head_end"), camera.transform.parent);
+    }
+
+    [Fact]
+    public void TheFlyCameraMovesWithTheKeysAndTheOrbitCameraCirclesItsTarget()
+    {
+        Fresh();
+        new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        SmoothFlyCamera fly = new GameObject("FlyCamera").AddComponent<SmoothFlyCamera>();
+        GameObject target = new GameObject("Target");
+        target.transform.position = new Vector3(5, 0, 5);
+        OrbitCamera orbit = new GameObject("OrbitCamera").AddComponent<OrbitCamera>();
+        orbit.target = target.transform;
+
+        Input.SetAxis("Vertical", 1f);
+        Input.SetKey(KeyCode.LeftShift, true);
+        Input.SetKey(KeyCode.Y, true);
+        RunUntil(() => false, 1f);
+        Input.SetKey(KeyCode.LeftShift, false);
+        Input.SetKey(KeyCode.Y, false);
+
+        // Forward at 9 * 4 * 7 and up at 9 * 4 units per second; the orbit's pitch stops at 75.
+        Assert.Equal(252f, fly.transform.position.z, 0);
+        Assert.Equal(36f, fly.transform.position.y, 0);
+        Vector3 center = target.transform.position + Vector3.up * 1.5f;
+        Assert.Equal(8f, Vector3.Distance(orbit.transform.position, center), 1);
+        Assert.Equal(75f, orbit.transform.rotation.eulerAngles.x, 1);
+        Assert.True(Vector3.Dot(orbit.transform.forward, (center - orbit.transform.position).normalized) > 0.999f);
+    }
+
+    [Fact]
+    public void ThePlayerOpensAnAirdropCrateAndItsGearLiesReadyBesideIt()
+    {
+        Fresh();
+        Manager();
+        Hud();
+        Random.InitState(3);
+        GameObject bullet = Bullet();
+        GameManager.equipmentDatabase.objects = new[]
+        {
+            new EquipmentDatabase.ED_Object { id = 1, type = EquipmentDatabase.EquipmentType.PrimaryWeapon, prefab = Asset(() => Rifle(new GameObject("Rack").transform, bullet, 30, 10f).gameObject) },
+            new EquipmentDatabase.ED_Object { id = 2, type = EquipmentDatabase.EquipmentType.Support, prefab = Asset(() =>
+            {
+                var kit = new GameObject("Medikit");
+                kit.AddComponent<Rigidbody>();
+                kit.AddComponent<Medikit>();
+                return kit;
+            }) },
+            new EquipmentDatabase.ED_Object { id = 3, type = EquipmentDatabase.EquipmentType.Shield, prefab = Asset(() =>
+            {
+                var shield = new GameObject("Shield");
+                shield.AddComponent<Rigidbody>();
+                shield.AddComponent<Shield>();
+                return shield;
+            }) }
+        };
+        AirdropPackage crate = Object.Instantiate(Asset(() =>
+        {
+            var go = new GameObject("AirdropPackage");
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<BoxCollider>().isTrigger = true;
+            new GameObject("Parachute").transform.SetParent(go.transform);
+            new GameObject("Smoke").AddComponent<ParticleSystem>().transform.SetParent(go.transform);
+            AirdropPackage package = go.AddComponent<AirdropPackage>();
+            package.parachute = go.transform.GetChild(0).gameObject;
+            return package;
+        }), new Vector3(0, 0, 1), Quaternion.identity);
+        GameObject player = Object.Instantiate(Player(Unit.UnitType.Blue, h => Mace(h, 20f)));
+        player.tag = "ControlledPlayer";
+        Engine.RunFrame();
+
+        Input.SetKey(Controls.interactKey, true);
+        Engine.RunFrame();
+        Send(crate, "OnTriggerStay", player.GetComponent<Collider>());
+        Input.SetKey(Controls.interactKey, false);
+        Engine.RunFrame();
+
+        Assert.True(crate == null);
+        ModernWeapon rifle = Object.FindObjectsOfType<ModernWeapon>().Single();
+        Assert.Null(rifle.transform.parent);
+        Assert.False(rifle.GetComponent<Rigidbody>().isKinematic);
+        Assert.Equal(30, rifle.MagazineContent);
+        Assert.Equal(new Vector3(0, 2, 1), rifle.transform.position);
+    }
+
+    [Theory]
+    [InlineData(true, 0)]
+    [InlineData(false, 1)]
+    public void APatrolGoesRoundItsWaypointsAndAfterTheLastRepeatsOrTurnsBack(bool repeat, int afterLast)
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        GameObject blue = Character<Ancient_AI>("BluePatrol", Unit.UnitType.Blue, h => Mace(h, 10f));
+        AI patrol = blue.GetComponent<AI>();
+        patrol.behaviour = AI.UnitBehaviour.Patrol;
+        patrol.repeat = repeat;
+        patrol.waypoints = new[] { new Vector3(0, 0, 0), new Vector3(8, 0, 0), new Vector3(8, 0, 8) };
+        Unit unit = Spawn(blue, Vector3.zero);
+        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f));
+        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        red.GetComponent<AI>().followDistance = 1f;
+        Spawn(red, new Vector3(100, 0, 100));
+        manager.StartWork();
+
+        AI ai = unit.GetComponent<AI>();
+        var visited = new System.Collections.Generic.List<int>();
+        RunUntil(() => visited.Count == 4, 30f, physics: () =>
+        {
+            // A waypoint counts as reached within 2 units.
+            int index = System.Array.FindIndex(ai.waypoints, w => Vector3.Distance(w, unit.transform.position) < 2.2f);
+            if (index != -1 && (visited.Count == 0 || visited[visited.Count - 1] != index)) visited.Add(index);
+        });
+
+        Assert.Equal(new[] { 0, 1, 2, afterLast }, visited);
+    }
+
+    [Fact]
+    public void ABallistaCrewShootsItsBoltThroughTheTargetAndLoadsTheNext()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        GameObject bolt = Arrow();
+        Ballista ballista = Object.Instantiate(Siege<Ballista>("Ballista", (b, go) =>
+        {
+            b.canMove = false;
+            b.timerRange = new Vector2(1f, 1f);
+            b.projectilePrefab = bolt;
+            b.horizontalMechanic = go.transform;
+            b.verticalMechanic = go.transform;
+            b.projectileSpawnPoint = b.unitSpawnPos.parent.Find("UnitSpawnPos");
+        }));
+        GameObject blue = Character<Ancient_AI>("BlueCrew", Unit.UnitType.Blue, h => Mace(h, 10f));
+        blue.GetComponent<AI>().attackDistance = blue.GetComponent<AI>().followDistance = 50f;
+        blue.GetComponent<AI>().minAttackDistance = 5f;
+        ballista.SetControlUnit(Spawn(blue, new Vector3(0, 0, -2)));
+        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f), 250f);
+        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        red.GetComponent<AI>().followDistance = 1f;
+        Unit enemy = Spawn(red, new Vector3(0, 0, 40));
+        manager.StartWork();
+
+        var physics = new RangedPhysics { bone = "Middle" };
+        Assert.True(RunUntil(() => enemy == null, 5f, physics: physics.Step));
+        Assert.Equal(1, physics.hits);
+        Assert.True(RunUntil(() => ballista.projectileSpawnPoint.GetComponentInChildren<Projectile>() != null, 3.5f));
+        Assert.True(ballista.projectileSpawnPoint.GetComponentInChildren<Projectile>().deactivated);
+    }
+
+    [Fact]
+    public void ABallSiegeWeaponIsPushedUpToTheEnemyAndItsBallCrushesHim()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        GameObject ball = Asset(() =>
+        {
+            var go = new GameObject("Ball");
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<SphereCollider>().isTrigger = true;
+            go.AddComponent<BallSiegeWeapon_Ball>();
+            return go;
+        });
+        BallSiegeWeapon weapon = Object.Instantiate(Siege<BallSiegeWeapon>("BallSiegeWeapon", (b, go) =>
+        {
+            b.speed = 3f;
+            b.timerRange = new Vector2(2f, 2f);
+            b.projectilePrefab = ball;
+            b.projectileSpawnPoint = b.unitSpawnPos.parent.Find("UnitSpawnPos");
+        }));
+        GameObject blue = Character<Ancient_AI>("BluePusher", Unit.UnitType.Blue, h => Mace(h, 10f));
+        blue.GetComponent<AI>().attackDistance = 3f;
+        Unit pusher = Spawn(blue, new Vector3(0, 0, -2));
+        weapon.SetControlUnit(pusher);
+        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f));
+        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        red.GetComponent<AI>().followDistance = 1f;
+        Unit enemy = Spawn(red, new Vector3(0, 0, 15));
+        manager.StartWork();
+
+        BallSiegeWeapon_Ball dropped = null;
+        Assert.True(RunUntil(() => (dropped = Object.FindObjectOfType<BallSiegeWeapon_Ball>()) != null, 10f));
+        Assert.InRange(Vector3.Distance(weapon.transform.position, enemy.transform.position), 2f, 3f);
+        Assert.True(Vector3.Distance(weapon.unitSpawnPos.position, pusher.transform.position) < 0.2f);
+        Send(dropped, "OnTriggerEnter", BodyCollider(enemy.gameObject));
+        Engine.RunFrame();
+        Assert.True(enemy == null);
+    }
+
+    [Fact]
+    public void ThePlayerRidesAHorseLeavesItSwingsDefendsThenMansABallistaAndFiresIt()
+    {
+        Fresh();
+        Manager();
+        HUD hud = Hud();
+        GameObject ground = new GameObject("Ground");
+        ground.transform.position = new Vector3(0, -0.05f, 0);
+        ground.AddComponent<BoxCollider>().size = new Vector3(200, 0.1f, 200);
+        GameObject player = Object.Instantiate(Player(Unit.UnitType.Blue, h => Mace(h, 20f)));
+        CharacterMovementController cmc = player.GetComponent<CharacterMovementController>();
+        Horse horse = Object.Instantiate(Mount<Horse>("Horse"), new Vector3(0, 0, 2), Quaternion.identity);
+        Ballista ballista = Object.Instantiate(Siege<Ballista>("Ballista", (b, go) =>
+        {
+            b.canMove = false;
+            b.timerRange = new Vector2(1f, 1f);
+            b.projectilePrefab = Arrow();
+            b.horizontalMechanic = b.verticalMechanic = go.transform;
+            b.projectileSpawnPoint = go.transform;
+        }), new Vector3(30, 0, 0), Quaternion.identity);
+        void Press(KeyCode key) { Input.SetKey(key, true); Engine.RunFrame(); Input.SetKey(key, false); Engine.RunFrame(); }
+        RunUntil(() => false, 0.5f);
+
+        Press(Controls.interactKey);
+        Assert.Same(horse, cmc.CurrentAnimal);
+        Assert.True(player.GetComponent<Animator>().GetBool("IsRiding"));
+        Input.SetAxis("Vertical", 1f);
+        RunUntil(() => false, 1f);
+        Input.SetAxis("Vertical", 0f);
+        Assert.Equal(7f, horse.transform.position.z, 0);
+        Assert.True(Vector3.Distance(horse.riderPos.position, player.transform.position) < 0.01f);
+        Press(Controls.interactKey);
+        Assert.Null(horse.rider);
+        Assert.False(player.GetComponent<Animator>().GetBool("IsRiding"));
+
+        Press(Controls.attackKey);
+        Assert.True(player.GetComponent<CharacterHelpComponent>().currentAncientWeapon.allowDamage);
+        Input.SetKey(Controls.defendKey, true);
+        Engine.RunFrame();
+        Input.SetKey(Controls.defendKey, false);
+        Assert.Equal(1, player.GetComponent<Animator>().GetInteger("IsDefending"));
+
+        player.transform.position = ballista.unitSpawnPos.position;
+        RunUntil(() => false, 0.5f);
+        Press(Controls.interactKey);
+        Assert.Same(ballista, cmc.currentSiegeWeapon);
+        Projectile bolt = ballista.projectileSpawnPoint.GetComponentInChildren<Projectile>();
+        Press(Controls.attackKey);
+        Assert.False(bolt.deactivated);
+        Assert.True(bolt.GetComponent<Rigidbody>().velocity.z > 0f);
+        Assert.True(hud.siegeReloadBackground.activeSelf);
+    }
+}
