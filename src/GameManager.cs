@@ -134,6 +134,14 @@ public class GameManager : MonoBehaviour
         AC_ALLOW_ACTIVATION = true;
     }
 
+    /// <summary>
+    /// A new scene starts without the simulated editor: the scenes that want it ask again in Start.
+    /// </summary>
+    void OnLevelWasLoaded()
+    {
+        simulateEditor = false;
+    }
+
     public void OnUnitWasKilled(Unit.UnitType type)
     {
         if (onUnitKilled != null) onUnitKilled(type);

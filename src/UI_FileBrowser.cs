@@ -255,6 +255,7 @@ public class UI_FileBrowser : MonoBehaviour
             currentEntries.Add(entries[i]);
 
             GameObject item = Instantiate(itemTemplate);
+            item.SetActive(true);
 
             switch (entries[i].type)
             {
@@ -297,8 +298,6 @@ public class UI_FileBrowser : MonoBehaviour
 
             item.AddComponent<UI_FileBrowserItem>().path = entries[i].path;
             item.GetComponent<UI_FileBrowserItem>().isFile = (entries[i].type == FileSystemEntry.FileSystemType.File);
-
-            item.SetActive(true);
         }
 
         scrollRect.content.sizeDelta = new Vector2(scrollRect.content.sizeDelta.x, totalHeightSum);

@@ -355,6 +355,24 @@ public class EditorTests
         Assert.True(File.Exists(file));
     }
 
+    // The browser lists the last folder each time it opens, also after its Start hid the row template.
+    [Fact]
+    public void FileBrowserListsTheFolderEachTimeItOpens()
+    {
+        EditorScene s = EditorScene.Open();
+        string folder = Path.Combine(s.dataPath, "battles");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "old.xml"), "");
+        PlayerPrefs.SetString("lastSavePath", folder);
+
+        for (int open = 0; open < 2; open++)
+        {
+            s.Click(s.editor.loadButton);
+            EditorScene.Run();
+            Assert.Contains(s.fileBrowser.GetComponentsInChildren<UI_FileBrowserItem>(), i => i.path.EndsWith("old.xml"));
+        }
+    }
+
     // Job 5: the checks of each game mode, then the runtime scene with the battle data.
     [Fact]
     public void PlayChecksTheModeThenStartsTheBattle()

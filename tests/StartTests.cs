@@ -101,4 +101,17 @@ public class StartTests
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Assert.True(manager != null);
     }
+
+    [Fact]
+    public void SimulatedEditorLastsUntilTheNextScene()
+    {
+        SceneManager.Open("LoadingScene");
+        GameManager.SimulateCustomBattleEditor();
+        Assert.True(GameManager.IsCustomBattleEditor);
+
+        SceneManager.Open("MainMenu");
+
+        Assert.False(GameManager.IsCustomBattleEditor);
+        Assert.True(GameManager.IsMainMenu);
+    }
 }
