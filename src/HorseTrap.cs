@@ -14,11 +14,12 @@ public class HorseTrap : MonoBehaviour
 
 		hc = col.transform.root.GetComponent<HealthComponent>();
 		if (hc != null) {
-			// Damage is deferred 0.2 seconds; because hc is a single field, a second horse
-			// entering within that time replaces the first one's reference.
+			// Damage is deferred 0.2 seconds; each entry keeps its own horse, so a second horse
+			// entering within that time does not take the first one's place.
+			HealthComponent horse = hc;
 			this.SuperInvoke(() => {
-				if (hc != null) {
-					hc.AddDamage(10000f);
+				if (horse != null) {
+					horse.AddDamage(10000f);
 				}
 				Vector3 direction = col.transform.root.transform.forward;
 				float force = 100f;

@@ -445,6 +445,70 @@ public class CombatTests : System.IDisposable
     }
 
     [Fact]
+    public void AGasGrenadeHurtsWhoStandsInItsCloudEverySecondOnceItHasGoneOff()
+    {
+        Fresh();
+        Manager();
+        GameObject red = Character<Ancient_AI>("RedSoldier", Unit.UnitType.Red, h => Mace(h, 10f));
+        HealthComponent inside = Spawn(red, new Vector3(0, 0, 2)).GetComponent<HealthComponent>();
+        HealthComponent outside = Spawn(red, new Vector3(0, 0, 8)).GetComponent<HealthComponent>();
+        GameObject ground = new GameObject("Ground");
+        ground.AddComponent<BoxCollider>().size = new Vector3(100, 0.1f, 100);
+        Grenade gas = Object.Instantiate(Asset(() =>
+        {
+            GameObject g = GrenadePrefab(0f, 0f);
+            g.GetComponent<Grenade>().createShockwave = g.GetComponent<Grenade>().destroyGameObject = false;
+            DamageSphere cloud = g.AddComponent<DamageSphere>();
+            cloud.range = 4f;
+            cloud.damagePerSecond = 10f;
+            return g;
+        })).GetComponent<Grenade>();
+        RunUntil(() => false, 1f);
+        Assert.Equal(100f, inside.Health);
+
+        gas.deactivated = false;
+        gas.OnCollisionEnter(new Collision(gas.GetComponent<Collider>(), ground.GetComponent<Collider>()));
+        RunUntil(() => false, 2f);
+
+        Assert.Equal(80f, inside.Health, 0);
+        Assert.Equal(100f, outside.Health);
+    }
+
+    [Fact]
+    public void TwoHorsesChargingIntoAHorseTrapTogetherBothFallAndThrowTheirRiders()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        GameObject knight = Character<Ancient_AI>("BlueKnight", Unit.UnitType.Blue, h => Mace(h, 25f));
+        Unit[] riders = { Spawn(knight, new Vector3(-1, 0, 0)), Spawn(knight, new Vector3(1, 0, 0)) };
+        Horse[] horses = riders.Select(r => Object.Instantiate(Mount<Horse>("Horse"), r.transform.position, Quaternion.identity)).ToArray();
+        horses[0].SetRider(riders[0]);
+        horses[1].SetRider(riders[1]);
+        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f));
+        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        red.GetComponent<AI>().followDistance = 1f;
+        Spawn(red, new Vector3(0, 0, 25));
+        GameObject trap = new GameObject("HorseTrap");
+        trap.transform.position = new Vector3(0, 0, 10);
+        trap.AddComponent<BoxCollider>().isTrigger = true;
+        trap.AddComponent<HorseTrap>();
+        manager.StartWork();
+
+        // Side by side, both enter within the 0.2 s the trap waits before it strikes.
+        var entered = new System.Collections.Generic.HashSet<Horse>();
+        RunUntil(() => riders.All(r => r == null), 10f, physics: () =>
+        {
+            foreach (Horse horse in horses)
+                if (horse != null && horse.transform.position.z > 9f && entered.Add(horse))
+                    Send(trap.GetComponent<HorseTrap>(), "OnTriggerEnter", horse.GetComponent<Collider>());
+        });
+
+        Assert.Equal(2, entered.Count);
+        Assert.All(horses, h => Assert.True(h.GetComponent<HealthComponent>().Health <= 0f));
+        Assert.All(riders, r => Assert.True(r == null));
+    }
+
+    [Fact]
     public void ARiderChargesOnHisHorseAndStrikesFromTheSaddle()
     {
         Fresh();
@@ -465,6 +529,89 @@ public class CombatTests : System.IDisposable
         Assert.True(rider.GetComponent<Animator>().GetBool("IsRiding"));
         Assert.True(Vector3.Distance(horse.riderPos.position, rider.transform.position) < 0.5f);
         Assert.True(physics.hits >= 2);
+    }
+
+    [Fact]
+    public void ARiderOnAnElephantTramplesWhomItsLegHitsOnlyWhileItWalks()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        Elephant prefab = Mount<Elephant>("Elephant");
+        Asset(() =>
+        {
+            var leg = new GameObject("Leg");
+            leg.transform.SetParent(prefab.transform);
+            leg.AddComponent<BoxCollider>();
+            return leg.AddComponent<ElephantBodyPart>().elephant = prefab;
+        });
+        Elephant elephant = Object.Instantiate(prefab);
+        Unit rider = Spawn(Character<Ancient_AI>("BlueMahout", Unit.UnitType.Blue, h => Mace(h, 25f)), Vector3.zero);
+        elephant.SetRider(rider);
+        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f), 66f);
+        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        red.GetComponent<AI>().followDistance = 1f;
+        Unit enemy = Spawn(red, new Vector3(0, 0, 15));
+        HealthComponent health = enemy.GetComponent<HealthComponent>();
+        ElephantBodyPart leg = elephant.GetComponentInChildren<ElephantBodyPart>();
+        void Trample() { Send(leg, "OnCollisionEnter", new Collision(leg.GetComponent<Collider>(), BodyCollider(enemy.gameObject))); }
+        // Not yet set off: the leg hurts nobody.
+        Trample();
+        Assert.Equal(66f, health.Health);
+
+        manager.StartWork();
+        int hits = 0;
+        Assert.True(RunUntil(() => enemy == null, 10f, physics: () =>
+        {
+            if (enemy != null && Vector3.Distance(elephant.transform.position, enemy.transform.position) < 3f) { Trample(); hits++; }
+        }));
+
+        Assert.Equal(2, hits);
+        Assert.True(rider.GetComponent<Animator>().GetBool("IsRidingElephant"));
+        Assert.True(Vector3.Distance(elephant.riderPos.position, rider.transform.position) < 0.5f);
+    }
+
+    [Fact]
+    public void AShieldBearerPushesHisSiegeShieldUpToTheEnemyAndItFallsApartWhenDestroyed()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        Mesh plank = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right } };
+        Material wood = new Material((Shader)null);
+        SiegeShield shield = Object.Instantiate(Siege<SiegeShield>("SiegeShield", (s, go) =>
+        {
+            SetField(go.AddComponent<HealthComponent>(), "health", 200f);
+            s.speed = 3f;
+            s.parts = Enumerable.Range(0, 3).Select(i =>
+            {
+                var part = new GameObject("Plank" + i);
+                part.transform.SetParent(go.transform);
+                part.AddComponent<MeshFilter>().sharedMesh = plank;
+                part.AddComponent<MeshRenderer>().sharedMaterial = wood;
+                part.AddComponent<BoxCollider>();
+                part.AddComponent<Rigidbody>().isKinematic = true;
+                return part;
+            }).ToArray();
+        }));
+        GameObject blue = Character<Ancient_AI>("BlueShieldBearer", Unit.UnitType.Blue, h => Mace(h, 10f));
+        blue.GetComponent<AI>().attackDistance = 5f;
+        Unit bearer = Spawn(blue, new Vector3(0, 0, -2));
+        shield.SetControlUnit(bearer);
+        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f));
+        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        red.GetComponent<AI>().followDistance = 1f;
+        Unit enemy = Spawn(red, new Vector3(0, 0, 15));
+        manager.StartWork();
+
+        float Gap() { return Vector3.Distance(shield.transform.position, enemy.transform.position); }
+        Assert.True(RunUntil(() => Gap() <= 5f, 10f));
+        RunUntil(() => false, 1f);
+        Assert.InRange(Gap(), 4.8f, 5f);
+        Assert.True(Vector3.Distance(shield.unitSpawnPos.position, bearer.transform.position) < 0.01f);
+        Assert.All(shield.parts, p => Assert.False(p.GetComponent<Renderer>().enabled));
+
+        shield.GetComponent<HealthComponent>().AddDamage(200f);
+        Assert.All(shield.parts, p => Assert.True(p.GetComponent<Renderer>().enabled));
+        Assert.All(shield.parts, p => Assert.False(p.GetComponent<Rigidbody>().isKinematic));
     }
 
     [Fact]
@@ -580,7 +727,7 @@ public class CombatTests : System.IDisposable
     }
 
     [Fact]
-    public void ThePlayerWalksSprintsFiresReloadsSwitchesModeAndDropsHisRifleWithTheKeysOfControls()
+    public void ThePlayerWalksSprintsJumpsFiresReloadsFiresABurstDropsAndPicksUpHisRifleWithTheKeysOfControls()
     {
         Fresh();
         Manager();
@@ -591,6 +738,7 @@ public class CombatTests : System.IDisposable
         GameObject player = Object.Instantiate(Player(Unit.UnitType.Blue, h => Rifle(h, Bullet(), 3, 10f)));
         Engine.RunFrame();
         ModernWeapon rifle = player.GetComponent<CharacterHelpComponent>().currentModernWeapon;
+        rifle.supportedFireModes = new[] { ModernWeapon.Firemode.Auto, ModernWeapon.Firemode.Burst_x3 };
         int Reserve() { return player.GetComponent<CharacterWeaponTracker>().ammunition.bullets.Single(t => t.item1 == ModernWeapon.Caliber._556mm).item2; }
         void Press(KeyCode key) { Input.SetKey(key, true); Engine.RunFrame(); Input.SetKey(key, false); }
 
@@ -605,6 +753,13 @@ public class CombatTests : System.IDisposable
         Assert.Equal(8f, player.transform.position.z - walked, 0);
         Assert.Equal(0f, player.transform.position.y, 1);
 
+        // The jump lifts him off the ground and he lands again.
+        Press(Controls.jumpKey);
+        float top = 0f;
+        RunUntil(() => false, 1.5f, physics: () => top = System.Math.Max(top, player.transform.position.y));
+        Assert.InRange(top, 2f, 3f);
+        Assert.Equal(0f, player.transform.position.y, 1);
+
         // Auto fire empties the magazine while the key is held; the reload takes from the reserve.
         Input.SetKey(Controls.attackKey, true);
         RunUntil(() => false, 0.5f);
@@ -616,11 +771,63 @@ public class CombatTests : System.IDisposable
         Assert.Equal(3, rifle.MagazineContent);
         Assert.Equal(9 - 3, Reserve());
 
+        // A burst of three for one press of the key, one shot at a time.
         Press(Controls.fireModeKey);
-        Assert.Equal(ModernWeapon.Firemode.Semi, rifle.currentFireMode);
+        Assert.Equal(ModernWeapon.Firemode.Burst_x3, rifle.currentFireMode);
+        Press(Controls.attackKey);
+        Assert.Equal(2, rifle.MagazineContent);
+        RunUntil(() => false, 0.5f);
+        Assert.Equal(0, rifle.MagazineContent);
+
         Press(Controls.dropKey);
         Assert.Null(rifle.transform.parent);
         Assert.Null(player.GetComponent<CharacterHelpComponent>().currentModernWeapon);
+        RunUntil(() => false, 0.2f);
+        Press(Controls.pickupWeaponKey);
+        Assert.Same(rifle, player.GetComponent<CharacterHelpComponent>().currentModernWeapon);
+        Assert.Same(player.transform.Find("Middle/RightHand_end"), rifle.transform.parent);
+    }
+
+    [Fact]
+    public void ThePlayerClimbsALadderThrowsHisGrenadeAndPicksUpAShieldWithTheKeysOfControls()
+    {
+        Fresh();
+        Manager();
+        Hud();
+        GameObject ground = new GameObject("Ground");
+        ground.transform.position = new Vector3(0, -0.05f, 0);
+        ground.AddComponent<BoxCollider>().size = new Vector3(200, 0.1f, 200);
+        GameObject player = Object.Instantiate(Player(Unit.UnitType.Blue, h => Mace(h, 20f)));
+        player.tag = "ControlledPlayer";
+        player.GetComponent<CharacterHelpComponent>().currentAncientWeapon.allowShield = true;
+        player.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { states = { new AnimatorControllerState { name = "Grenade", tag = "Grenade" } } };
+        player.GetComponent<CharacterAnimationHelper>().PickupSupport(Object.Instantiate(GrenadePrefab(100f, 5f)).GetComponent<SupportEquipment>());
+        GameObject ladder = new GameObject("Ladder");
+        ladder.AddComponent<BoxCollider>().isTrigger = true;
+        ladder.AddComponent<Ladder>();
+        Shield shield = Object.Instantiate(Asset(() =>
+        {
+            var go = new GameObject("Shield");
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<BoxCollider>();
+            return go.AddComponent<Shield>();
+        }), new Vector3(1.5f, 0.5f, 0), Quaternion.identity);
+        void Press(KeyCode key) { Input.SetKey(key, true); Engine.RunFrame(); Input.SetKey(key, false); }
+        Engine.RunFrame();
+
+        // Up the ladder while W is held inside it, down again once it is let go.
+        Input.SetKey(KeyCode.W, true);
+        RunUntil(() => false, 1f, physics: () => Send(ladder.GetComponent<Ladder>(), "OnTriggerStay", player.GetComponent<Collider>()));
+        Input.SetKey(KeyCode.W, false);
+        Assert.Equal(1.81f, player.transform.position.y, 1);
+        RunUntil(() => false, 0.5f);
+        Assert.Equal(0f, player.transform.position.y, 1);
+
+        Press(Controls.equipmentKey);
+        Assert.True(player.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsTag("Grenade"));
+        Press(Controls.pickupShieldKey);
+        Assert.Same(shield.gameObject, player.GetComponent<CharacterHelpComponent>().leftHandItem);
+        Assert.Same(player.transform.Find("Middle/LeftHand_end"), shield.transform.parent);
     }
 
     [Fact]
