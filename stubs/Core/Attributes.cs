@@ -67,10 +67,5 @@ namespace UnityEngine
     public class ExecuteInEditMode : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public class CreateAssetMenuAttribute : Attribute
-    {
-        public string fileName { get; set; }
-        public string menuName { get; set; }
-        public int order { get; set; }
-    }
+    public class CreateAssetMenuAttribute : Attribute { }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         public Vector3 origin { get => o; set => o = value; }
         public Vector3 direction { get => d; set => d = value.normalized; }
 
-        public Vector3 GetPoint(float distance) => o + d * distance;
 
         public override string ToString() => "Origin: " + o + ", Dir: " + d;
     }

@@ -12,13 +12,11 @@ namespace UnityEngine.AI
 
         public float speed { get; set; } = 3.5f;
         public float angularSpeed { get; set; } = 120f;
-        public float acceleration { get; set; } = 8f;
         public float stoppingDistance { get; set; }
         public float baseOffset { get; set; }
         public bool isStopped { get; set; }
         public bool updateRotation { get; set; } = true;
         public Vector3 velocity { get; set; }
-        public bool hasPath { get { return pathSet; } }
         public bool isOnNavMesh { get { return isActiveAndEnabled; } }
         public float remainingDistance { get { return pathSet ? Vector3.Distance(SurfacePosition, target) : 0f; } }
 
@@ -47,13 +45,6 @@ namespace UnityEngine.AI
         {
             pathSet = false;
             velocity = Vector3.zero;
-        }
-
-        public bool Warp(Vector3 newPosition)
-        {
-            transform.position = newPosition + Vector3.up * baseOffset;
-            ResetPath();
-            return true;
         }
 
         // Called by the engine each frame while enabled: a straight step toward the destination.

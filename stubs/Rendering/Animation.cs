@@ -84,11 +84,6 @@ namespace UnityEngine
 
         // The base layer always weighs 1; other layers start at 0.
         public void SetLayerWeight(int layerIndex, float weight) { LayerWeights[layerIndex] = weight; }
-        public float GetLayerWeight(int layerIndex)
-        {
-            if (layerIndex == 0) return 1f;
-            return LayerWeights.TryGetValue(layerIndex, out float w) ? w : 0f;
-        }
 
         // A layer of -1 means the first layer that has a state of that name.
         public void Play(string stateName, int layer)

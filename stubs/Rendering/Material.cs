@@ -32,12 +32,8 @@ namespace UnityEngine
         public Shader shader { get; set; }
 
         public void SetFloat(string name, float value) { floats[name] = value; }
-        public float GetFloat(string name) { return floats.TryGetValue(name, out float v) ? v : 0f; }
         public void SetColor(string name, Color value) { colors[name] = value; }
-        public Color GetColor(string name) { return colors.TryGetValue(name, out Color v) ? v : default(Color); }
         public void SetTexture(string name, Texture value) { textures[name] = value; }
-        public Texture GetTexture(string name) { return textures.TryGetValue(name, out Texture v) ? v : null; }
         public void SetMatrix(string name, Matrix4x4 value) { matrices[name] = value; }
-        public Matrix4x4 GetMatrix(string name) { return matrices.TryGetValue(name, out Matrix4x4 v) ? v : Matrix4x4.identity; }
     }
 }

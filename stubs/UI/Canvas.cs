@@ -44,7 +44,6 @@ namespace UnityEngine
         float alpha = 1;
 
         public void SetAlpha(float alpha) { this.alpha = alpha; }
-        public float GetAlpha() { return alpha; }
     }
 
     public class Font : Object
