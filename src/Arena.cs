@@ -152,6 +152,10 @@ public class Arena : MonoBehaviour
 
         UnitManager.Instance.AddUnit(player.GetComponent<Unit>(), false);
         UnitManager.Instance.gameType = UnitManager.GameType.Default;
+        // The first enemy is there for the unit manager's first count: a count of the player
+        // alone is a side left alone, and the end panel (mode 0) would end the fight at once.
+        spawnTimer = currentSpawnRate;
+        Spawn();
         UnitManager.Instance.StartWork();
 
         // Every death on the non-player side counts as a kill, whoever caused it.

@@ -478,8 +478,9 @@ public class UnitManager : MonoBehaviour
         unitData.pts = unit.GetComponent<PositionThreadSync>();
         unitData.type = unit.unitType;
         // Pass true when calling from outside the worker pass so the unit is queued instead of
-        // added to a list being iterated.
-        if (addEndOfFrame)
+        // added to a list being iterated. Before StartWork nothing iterates it: the unit is added
+        // at once, so that the first pass counts it.
+        if (addEndOfFrame && worker != null)
             unitsToAdd.Enqueue(unitData);
         else
         {

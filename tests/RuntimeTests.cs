@@ -144,12 +144,21 @@ public class RuntimeTests : System.IDisposable
         return army;
     }
 
-    // Job 2, mode 2: each placement costs a ticket, flags drain the enemy's tickets, the dead
-    // player respawns at an owned flag, the side without tickets loses.
+    // The army of these tests stands guard at its spawn points: only the units put at a flag
+    // take it.
+    static void ArmyHolds()
+    {
+        GameManager.unitDatabase.GetPrefab(Soldier, Blue).GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+    }
+
+    // Job 2, mode 2: each placement costs a ticket, the player takes a flag by standing at it,
+    // flags drain the enemy's tickets, the dead player respawns at an owned flag, the side
+    // without tickets loses.
     [Fact]
     public void ConquestSpendsTicketsUntilOneSideHasNone()
     {
         Fresh();
+        ArmyHolds();
         var flags = Enumerable.Range(0, 5).Select(i => Placed(-2, None, new Vector3(50 + i * 50, 0, 150), isObject: true)).ToArray();
         RuntimeScene s = Play(Battle(2, flags, Army(2, 2, true), tickets: 30));
         ConquestModule m = s.manager.ConquestModule;
@@ -158,7 +167,13 @@ public class RuntimeTests : System.IDisposable
         Assert.Equal(2, Units(Red).Length);
 
         Flag held = Object.FindObjectsOfType<Flag>().OrderBy(f => f.position.x).First();
-        held.owner = Blue;                                  // captured
+        Units(Blue).Single(n => n.isPlayer).transform.position = held.position + Vector3.right;   // he walks up to it
+        Run(6, 1f);                                         // the HUDs show the frame before
+        Assert.True(s.hud.capturePanel.activeSelf);
+        Assert.Equal(0.5f, s.hud.captureProgress.fillAmount, 3);
+        Assert.Equal(0.5f, s.hud.conquestHUD.flagIcons[0].fillAmount, 3);
+        Run(4, 1f);
+        Assert.Equal(Blue, held.owner);
         Run(3, 1f);
         Assert.Equal(25, m.RedTickets);
         Assert.Equal("25", s.hud.conquestHUD.redText.text);
@@ -176,21 +191,57 @@ public class RuntimeTests : System.IDisposable
         Assert.Equal("Blue Victory!", s.end.backgroundText.text);
     }
 
-    // Job 2, mode 3: the holder's clock runs down; the side whose clock is out wins.
+    // Job 2, mode 3: a red soldier on the hill takes it, the holder's clock runs down; the side
+    // whose clock is out wins.
     [Fact]
     public void KingOfTheHillEndsWhenTheHoldersClockIsOut()
     {
         Fresh();
-        RuntimeScene s = Play(Battle(3, new[] { Placed(-2, None, new Vector3(150, 0, 150), isObject: true) }, Army(1, 1, true), tickets: 30));
+        ArmyHolds();
+        var guard = new Behaviour { behaviourType = Behaviour.BehaviourType.Guard };
+        RuntimeScene s = Play(Battle(3, new[] { Placed(-2, None, new Vector3(150, 0, 150), isObject: true), Placed(Soldier, Red, new Vector3(152, 0, 150), guard) }, Army(1, 1, true), tickets: 30));
         KingOfTheHillModule m = s.manager.KingOfTheHillModule;
-        Assert.Single(Units(Red));
+        Assert.Equal(2, Units(Red).Length);
 
-        Object.FindObjectOfType<Flag>().owner = Red;
+        Run(10, 1f);
+        Assert.Equal(Red, Object.FindObjectOfType<Flag>().owner);
         Run(10, 1f);
         Assert.Equal(30f, m.BlueTimeLeft);
         Assert.Equal("20s", s.hud.kingOfTheHillHUD.redText.text);
         Run(21, 1f);
         Assert.Equal("Red Victory!", s.end.backgroundText.text);
+    }
+
+    // The capture rules: equal numbers hold the flag, more units push it to their side (a tenth
+    // per second), the side owns it once fully captured and loses it when the other side pushes
+    // it back past 0.
+    [Fact]
+    public void AFlagGoesToTheSideWithMoreUnitsAtIt()
+    {
+        Fresh();
+        Flag flag = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Flag")).GetComponent<Flag>();
+        System.Func<Unit.UnitType, Unit> at = side => Object.Instantiate(GameManager.unitDatabase.GetPrefab(Soldier, side), new Vector3(2, 0, 0), Quaternion.identity).GetComponent<Unit>();
+        Unit first = at(Blue);
+        at(Red);
+        Run(5, 1f);
+        Assert.Equal(0f, flag.captureState);
+        Assert.False(flag.isChanging);
+
+        Unit second = at(Blue);
+        Run(5, 1f);
+        Assert.Equal(0.5f, flag.captureState, 3);
+        Assert.True(flag.isChanging);
+        Assert.Equal(None, flag.owner);
+        Run(5, 1f);
+        Assert.Equal(Blue, flag.owner);
+
+        first.transform.position = second.transform.position = new Vector3(50, 0, 0);
+        Run(5, 1f);
+        Assert.Equal(0.5f, flag.captureState, 3);
+        Assert.Equal(Blue, flag.owner);
+        Run(6, 1f);
+        Assert.Equal(-0.1f, flag.captureState, 3);
+        Assert.Equal(None, flag.owner);
     }
 
     // The fault: GetTargetPoint indexed a flag's spawn points with the unit manager's unit index,
@@ -319,7 +370,9 @@ public class RuntimeTests : System.IDisposable
     }
 
     // Job 3: the gladiator arena: the fans combined per material, the player, waves of the other
-    // side at the gates, kills counted, healing, the end panel's buttons.
+    // side at the gates, kills counted, healing, the end when the player falls, the end panel's
+    // buttons. The fault: the unit manager's first count held the player alone (the enemies
+    // came later, queued), and the arena ended at once with "Blue Victory!".
     [Fact]
     public void TheGladiatorArenaSendsWavesUntilThePlayerFalls()
     {
@@ -332,6 +385,10 @@ public class RuntimeTests : System.IDisposable
 
         Unit first = Units(Red).Single();
         Assert.Contains(s.arena.spawnPoints, g => Vector3.Distance(g.transform.position, first.transform.position) < 1f);
+        // The first count already holds the first enemy: the fight goes on.
+        Assert.True(RunUntil(() => s.manager.NoneAmount == 0));
+        Run(1);
+        Assert.False(s.end.Ended);
         Run(7, 1f);
         Assert.True(Units(Red).Length >= 2);
         Kill(first);
@@ -342,6 +399,9 @@ public class RuntimeTests : System.IDisposable
         Run(10, 1f);
         Assert.Equal(85f, health.Health, 3);
 
+        Kill(player);
+        Assert.True(RunUntil(() => s.end.Ended));
+        Assert.Equal("Red Victory!", s.end.backgroundText.text);
         Assert.Equal(new[] { "Retry", "Main Menu" }, s.end.endMenuButtons.Take(2).Select(b => b.GetComponentInChildren<Text>().text));
         s.end.endMenuButtons[0].onClick.Invoke();
         Run(1);
