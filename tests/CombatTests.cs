@@ -412,9 +412,7 @@ public class CombatTests : System.IDisposable
         Fresh();
         UnitManager manager = Manager();
         Unit walker = Spawn(Character<Ancient_AI>("BlueSoldier", Unit.UnitType.Blue, h => Mace(h, 10f)), Vector3.zero);
-        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f));
-        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
-        red.GetComponent<AI>().followDistance = 1f;
+        GameObject red = RedGuard();
         Spawn(red, new Vector3(0, 0, 30));
         GameObject spear = new GameObject("SpearTrap");
         spear.transform.position = new Vector3(0, 0, 5);
@@ -484,9 +482,7 @@ public class CombatTests : System.IDisposable
         Horse[] horses = riders.Select(r => Object.Instantiate(Mount<Horse>("Horse"), r.transform.position, Quaternion.identity)).ToArray();
         horses[0].SetRider(riders[0]);
         horses[1].SetRider(riders[1]);
-        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f));
-        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
-        red.GetComponent<AI>().followDistance = 1f;
+        GameObject red = RedGuard();
         Spawn(red, new Vector3(0, 0, 25));
         GameObject trap = new GameObject("HorseTrap");
         trap.transform.position = new Vector3(0, 0, 10);
@@ -516,9 +512,7 @@ public class CombatTests : System.IDisposable
         Horse horse = Object.Instantiate(Mount<Horse>("Horse"));
         Unit rider = Spawn(Character<Ancient_AI>("BlueKnight", Unit.UnitType.Blue, h => Mace(h, 25f)), Vector3.zero);
         horse.SetRider(rider);
-        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f), 50f);
-        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
-        red.GetComponent<AI>().followDistance = 1f;
+        GameObject red = RedGuard(50f);
         Unit enemy = Spawn(red, new Vector3(0, 0, 20));
         manager.StartWork();
 
@@ -547,9 +541,7 @@ public class CombatTests : System.IDisposable
         Elephant elephant = Object.Instantiate(prefab);
         Unit rider = Spawn(Character<Ancient_AI>("BlueMahout", Unit.UnitType.Blue, h => Mace(h, 25f)), Vector3.zero);
         elephant.SetRider(rider);
-        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f), 66f);
-        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
-        red.GetComponent<AI>().followDistance = 1f;
+        GameObject red = RedGuard(66f);
         Unit enemy = Spawn(red, new Vector3(0, 0, 15));
         HealthComponent health = enemy.GetComponent<HealthComponent>();
         ElephantBodyPart leg = elephant.GetComponentInChildren<ElephantBodyPart>();
@@ -596,9 +588,7 @@ public class CombatTests : System.IDisposable
         blue.GetComponent<AI>().attackDistance = 5f;
         Unit bearer = Spawn(blue, new Vector3(0, 0, -2));
         shield.SetControlUnit(bearer);
-        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f));
-        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
-        red.GetComponent<AI>().followDistance = 1f;
+        GameObject red = RedGuard();
         Unit enemy = Spawn(red, new Vector3(0, 0, 15));
         manager.StartWork();
 
@@ -624,9 +614,7 @@ public class CombatTests : System.IDisposable
         gunner.GetComponent<AI>().attackDistance = 20f;
         gunner.GetComponent<AI>().followDistance = 20f;
         Unit jeep = Spawn(Jeep(gunner, 10f).gameObject, Vector3.zero);
-        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f), 1000f);
-        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
-        red.GetComponent<AI>().followDistance = 1f;
+        GameObject red = RedGuard(1000f);
         HealthComponent enemy = Spawn(red, new Vector3(0, 0, 40)).GetComponent<HealthComponent>();
         manager.StartWork();
 
@@ -669,9 +657,7 @@ public class CombatTests : System.IDisposable
         blue.GetComponent<AI>().attackDistance = 20f;
         blue.GetComponent<AI>().followDistance = 30f;
         Unit rifleman = Spawn(blue, new Vector3(0, 5.5f, 0));
-        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f), 1000f);
-        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
-        red.GetComponent<AI>().followDistance = 1f;
+        GameObject red = RedGuard(1000f);
         Spawn(red, new Vector3(0, 0, 24));
         Engine.RunFrame();
         tower.PrepareUnitsOnTop();
@@ -707,9 +693,7 @@ public class CombatTests : System.IDisposable
         blue.GetComponent<AI>().minAttackDistance = 10f;
         blue.GetComponent<AI>().followDistance = 60f;
         mortar.SetControlUnit(Spawn(blue, new Vector3(0, 0, -2)));
-        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f), 1000f);
-        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
-        red.GetComponent<AI>().followDistance = 1f;
+        GameObject red = RedGuard(1000f);
         HealthComponent target = Spawn(red, new Vector3(0, 0, 40)).GetComponent<HealthComponent>();
         GameObject ground = new GameObject("Ground");
         ground.AddComponent<BoxCollider>().size = new Vector3(200, 0.1f, 200);
@@ -949,9 +933,7 @@ public class CombatTests : System.IDisposable
         patrol.repeat = repeat;
         patrol.waypoints = new[] { new Vector3(0, 0, 0), new Vector3(8, 0, 0), new Vector3(8, 0, 8) };
         Unit unit = Spawn(blue, Vector3.zero);
-        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f));
-        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
-        red.GetComponent<AI>().followDistance = 1f;
+        GameObject red = RedGuard();
         Spawn(red, new Vector3(100, 0, 100));
         manager.StartWork();
 
@@ -986,9 +968,7 @@ public class CombatTests : System.IDisposable
         blue.GetComponent<AI>().attackDistance = blue.GetComponent<AI>().followDistance = 50f;
         blue.GetComponent<AI>().minAttackDistance = 5f;
         ballista.SetControlUnit(Spawn(blue, new Vector3(0, 0, -2)));
-        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f), 250f);
-        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
-        red.GetComponent<AI>().followDistance = 1f;
+        GameObject red = RedGuard(250f);
         Unit enemy = Spawn(red, new Vector3(0, 0, 40));
         manager.StartWork();
 
@@ -1023,9 +1003,7 @@ public class CombatTests : System.IDisposable
         blue.GetComponent<AI>().attackDistance = 3f;
         Unit pusher = Spawn(blue, new Vector3(0, 0, -2));
         weapon.SetControlUnit(pusher);
-        GameObject red = Character<Ancient_AI>("RedGuard", Unit.UnitType.Red, h => Mace(h, 10f));
-        red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
-        red.GetComponent<AI>().followDistance = 1f;
+        GameObject red = RedGuard();
         Unit enemy = Spawn(red, new Vector3(0, 0, 15));
         manager.StartWork();
 
