@@ -26,6 +26,8 @@ public class CustomBattleStartCanvas : MonoBehaviour
     [Header("Game Modes")]
     public float respawnTime = 10f;
 
+    private PauseMenu.StateChanged onPauseChanged = delegate (bool isOn) { SetCursorLock(!isOn); };
+
     private void Awake()
     {
         SetCursorLock(false);
@@ -150,6 +152,8 @@ public class CustomBattleStartCanvas : MonoBehaviour
             new Tuple<string, Action, bool>("Editor", EndGamePanel.Instance.LoadCustomBattleEditor, !data.fromMainMenu),
         });
 
+        foreach (Tower tower in FindObjectsOfType<Tower>())
+            tower.PrepareUnitsOnTop();
         UnitManager.Instance.StartWork();
 
         startButton.onClick.AddListener(delegate ()
@@ -158,7 +162,13 @@ public class CustomBattleStartCanvas : MonoBehaviour
             SetCursorLock(true);
         });
         if (PauseMenu.Instance != null)
-            PauseMenu.Instance.onChanged += delegate (bool isOn) { SetCursorLock(!isOn); };
+            PauseMenu.Instance.onChanged += onPauseChanged;
+    }
+
+    private void OnDestroy()
+    {
+        if (PauseMenu.Instance != null)
+            PauseMenu.Instance.onChanged -= onPauseChanged;
     }
 
     private void Update()

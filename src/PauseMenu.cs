@@ -36,9 +36,9 @@ public class PauseMenu : MonoBehaviour
         if (background.activeInHierarchy)
         {
             background.SetActive(false);
-            // Listeners hear the change before the time scale is set.
-            if (onChanged != null) onChanged(false);
+            // Listeners hear the change after the time scale is set, so they may set their own.
             TimeController.Instance.SetTimeScale(1f);
+            if (onChanged != null) onChanged(false);
 
         }
         else

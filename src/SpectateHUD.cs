@@ -27,9 +27,7 @@ public class SpectateHUD : MonoBehaviour
     void Start()
     {
         // Keeps the button icon in step with the pause menu.
-        PauseMenu.Instance.onChanged += (isOn) => {
-            SetPauseButton(isOn);
-        };
+        PauseMenu.Instance.onChanged += SetPauseButton;
 
         timeSlider.onValueChanged.AddListener((a) => {
             // Speed and pause input are ignored while the pause menu is open.
@@ -57,6 +55,11 @@ public class SpectateHUD : MonoBehaviour
             // Passes this HUD so the screenshot can leave it out.
             ScreenshotController.Instance.CaptureScreenshot(false, new GameObject[1] { gameObject });
         });
+    }
+
+    void OnDestroy()
+    {
+        PauseMenu.Instance.onChanged -= SetPauseButton;
     }
 
     void Update()

@@ -343,6 +343,43 @@ public class RuntimeTests : System.IDisposable
         }
     }
 
+    // The fault: nothing prepared the placed towers: a rifleman placed on one kept his range and
+    // walked off it.
+    [Fact]
+    public void ARiflemanPlacedOnATowerShootsFartherAndStaysOnIt()
+    {
+        Fresh();
+        Play(Battle(0, new[] { Placed(WatchTower, None, new Vector3(150, 0, 150), isObject: true), Placed(Rifleman, Blue, new Vector3(150, 6, 150)) }));
+        AI ai = Units(Blue).Single().GetComponent<AI>();
+        Assert.Equal(27f, ai.attackDistance);
+        Assert.True(ai.isOnTower);
+    }
+
+    // The faults: closing the pause menu set the speed to 1 after the spectate HUD had resumed at
+    // its slider's; the HUD and the starter left their listeners on the pause menu, which lives
+    // on: after the battle Escape threw on the gone HUD before pausing, and closing locked the
+    // cursor.
+    [Fact]
+    public void ThePauseMenuKeepsTheSpectateSpeedAndWorksAfterTheBattle()
+    {
+        Fresh();
+        RuntimeScene s = TwoSoldiers();
+        Object.FindObjectOfType<SpectateHUD>().timeSlider.value = 3f;
+        Press(KeyCode.Escape);
+        Press(KeyCode.Escape);
+        Assert.Equal(3f, Time.timeScale);
+
+        Assert.True(RunUntil(() => s.manager.RedAmount == 1));
+        Kill(Units(Red)[0]);
+        Assert.True(RunUntil(() => s.end.Ended));
+        s.end.endMenuButtons[1].onClick.Invoke();
+        Run(1);
+        Press(KeyCode.Escape);
+        Assert.Equal(0f, Time.timeScale);
+        Press(KeyCode.Escape);
+        Assert.Equal(CursorLockMode.None, Cursor.lockState);
+    }
+
     // Job 4: the end panel's buttons retry the battle, go to the main menu or back to the editor,
     // which then loads the battle.
     [Theory]
