@@ -538,7 +538,7 @@ public class CustomBattleEditor : MonoBehaviour
                 CustomBattleEditorUnit data = selectedUnits[i].GetComponent<CustomBattleEditorUnit>();
                 if (data != null)
                 {
-                    if (data.isObject == false)
+                    if (data.isObject == false && data.id != -1)
                     {
                         // Ids of 10000 and up are custom units. Their CustomUnit data is needed to
                         // rebuild the same unit for the other side.
@@ -841,6 +841,18 @@ public class CustomBattleEditor : MonoBehaviour
             DestroyCurrentFlags();
         });
 
+        deletePlayerButton.onClick.AddListener(() =>
+        {
+            DestroyCurrentPreview();
+            Destroy(currentPlayer);
+        });
+
+        deleteTargetButton.onClick.AddListener(() =>
+        {
+            DestroyCurrentPreview();
+            Destroy(currentTarget);
+        });
+
         unitSettingsPanel.gameObject.SetActive(false);
         unitSettingsButton.onClick.AddListener(() =>
         {
@@ -1092,7 +1104,7 @@ public class CustomBattleEditor : MonoBehaviour
                                     // Shift or Ctrl adds the clicked unit to the current selection
                                     // instead of replacing it.
                                     selectedUnits.Add(hit.transform.root.gameObject);
-                                    SelectUnits(selectedUnits.ToArray());
+                                    SelectUnits(selectedUnits.Distinct().ToArray());
                                 }
                                 else
                                 {
@@ -1381,6 +1393,9 @@ public class CustomBattleEditor : MonoBehaviour
             }
 
             currentPlayer = Armorizer.CreatePlayer(playerTypeSwitch.SelectedIndex == 0 ? Unit.UnitType.Blue : Unit.UnitType.Red, equipmentPanel.CurrentData);
+            playerHasHorse = currentPlayer.GetComponentInFirstChildRow<Horse>() != null;
+            playerHasElephant = currentPlayer.GetComponentInFirstChildRow<Elephant>() != null;
+            lastDifference = playerHasHorse || playerHasElephant ? currentPlayer.GetComponentInFirstChildRow<Animal>().GetHeightDifference() : 0f;
             currentPreview = new GameObject[] { currentPlayer };
             PrepareUnit(currentPlayer);
         }
@@ -1725,7 +1740,7 @@ public class CustomBattleEditor : MonoBehaviour
         Animal isUnitAnimal = null;
         CustomUnit isCustomUnit = null;
         Vector3 pos = Vector3.zero;
-        foreach (CustomBattleEditorUnit cbe in FindObjectsOfType<CustomBattleEditorUnit>())
+        foreach (CustomBattleEditorUnit cbe in FindObjectsOfType<CustomBattleEditorUnit>().Where(u => currentPreview == null || !currentPreview.Contains(u.gameObject)))
         {
             pos = cbe.transform.position;
             isUnitAnimal = cbe.GetComponentInFirstChildRow<Animal>();
@@ -1824,6 +1839,7 @@ public class CustomBattleEditor : MonoBehaviour
             Destroy(billies[i].gameObject);
         }
 
+        currentPlayer = null;
         currentFlags.Clear();
 
         AsyncOperationPanel.Instance.Show("Loading...");

@@ -103,11 +103,10 @@ public sealed class DynamicMeshCombiner
                         tempInt = 0;
                         splittedMeshFilters.Add(tempList.ToArray());
 
-                        // Each split duplicates this material at index i, so the material list
-                        // stays one entry per batch in the same order. This shifts later materials
-                        // right, and the outer loop then meets the same group again at the next
-                        // index, so i over groups and i over materials do not stay in step.
-                        materials.Insert(i, materials[i]);
+                        // Each split duplicates this group's material at the index of the batch
+                        // just closed, so the material list stays one entry per batch in the same
+                        // order.
+                        materials.Insert(splittedMeshFilters.Count - 1, materials[splittedMeshFilters.Count - 1]);
 
                         tempList = new List<MeshFilter>();
                     }

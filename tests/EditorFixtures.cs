@@ -97,6 +97,17 @@ public class EditorScene
         var bones = player.AddComponent<CharacterArmorBones>();
         bones.head_end = new GameObject("Head_end").transform;
         bones.head_end.SetParent(player.transform);
+        // The mount of "Prefabs/Horse": its saddle 1.2 above its origin.
+        var horse = new GameObject("Horse");
+        horse.AddComponent<HealthComponent>();
+        var horseBody = horse.AddComponent<CharacterBodyParts>();
+        horseBody.bodyParts = new BodyPart[0];
+        horseBody.singlePartRenderer = new SkinnedMeshRenderer[0];
+        var mount = horse.AddComponent<Horse>();
+        mount.riderPos = new GameObject("Saddle").transform;
+        mount.riderPos.SetParent(horse.transform);
+        mount.riderPos.localPosition = new Vector3(0, 1.2f, 0);
+        mount.factionRenderer = new Renderer[0];
         Engine.CreatingAssets = false;
 
         Resources.Add("CustomAssets/UnitDatabase", units);
@@ -105,6 +116,7 @@ public class EditorScene
         Resources.Add("Prefabs/Flag", flag);
         Resources.Add("Prefabs/TargetMarker", Asset(() => Prop("TargetMarker")));
         Resources.Add("Character/Character", player);
+        Resources.Add("Prefabs/Horse", horse);
     }
 
     static GameObject Asset(Func<GameObject> make)
@@ -570,6 +582,45 @@ public class EditorScene
         Input.SetMouseButton(0, false);
         Click(editTerrainPanel.applyButton);
         Run(30);
+    }
+
+    /// <summary>
+    /// Opens the equipment panel and picks the helmet for the player.
+    /// </summary>
+    public void ChooseHelmet()
+    {
+        Click(editor.equipmentPanelButton);
+        Run();
+        Click(equipmentPanel.categorySwitch.buttons[4]);
+        UI_ListView helmets = equipmentPanel.helmetScrollView;
+        helmets.ItemClicked(helmets.data.FindIndex(d => ((EquipmentPanel.EquipmentPanelItemData)d).item.id == Helmet));
+        Run();
+    }
+
+    /// <summary>
+    /// Save As through the file browser: types the folder and the name, saves; returns the file.
+    /// </summary>
+    public string SaveAs(string folder, string name)
+    {
+        Click(editor.saveAsButton);
+        Run();
+        Click(fileBrowser.pathInputField);
+        fileBrowser.pathInputField.text = folder;
+        Click(fileBrowser.createFileNameInputField);   // ends the path edit: the browser shows the folder
+        fileBrowser.createFileNameInputField.text = name;
+        Click(fileBrowser.saveButton);
+        return Path.Combine(folder, name + ".xml");
+    }
+
+    /// <summary>
+    /// Load through the file browser: clicks the file's row and runs the frames of the load.
+    /// </summary>
+    public void Load(string file)
+    {
+        Click(editor.loadButton);
+        Run();
+        Click(fileBrowser.GetComponentsInChildren<UI_FileBrowserItem>().Single(i => i.path.EndsWith(Path.GetFileName(file))));
+        Run(10);
     }
 
     public void Escape()

@@ -248,6 +248,102 @@ public class EditorTests
         Assert.False(swapped.isObject);
     }
 
+    // Fault: Delete player and Delete target had no listener.
+    [Fact]
+    public void DeleteButtonsRemoveThePlayerAndTheTarget()
+    {
+        EditorScene s = EditorScene.Open();
+        CustomBattleEditor e = s.editor;
+        e.gameModeDropdown.value = (int)CustomBattleEditor.GAMEMODE.ReachPoint;
+        s.Click(e.placePlayerButton);
+        s.ClickAt(C);
+        s.Click(e.placeTargetButton);
+        s.ClickAt(B);
+
+        s.Click(e.deletePlayerButton);
+        s.Click(e.deleteTargetButton);
+        EditorScene.Run();
+
+        Assert.Empty(s.Placed());
+    }
+
+    // Faults: a Shift-click on a selected unit selected it twice (swap made two units), and swap
+    // threw on the selected player.
+    [Fact]
+    public void ShiftClickSelectsAUnitOnceAndSwapLeavesThePlayer()
+    {
+        EditorScene s = EditorScene.Open();
+        CustomBattleEditorUnit a = s.Place(EditorScene.Knight, Unit.UnitType.Blue, A);
+        s.Click(s.editor.placePlayerButton);
+        s.ClickAt(C);
+        EditorScene.Run(20);
+
+        s.ClickAt(a.transform.position);
+        Input.SetKey(KeyCode.LeftShift, true);
+        s.ClickAt(a.transform.position);
+        s.ClickAt(C);
+        Input.SetKey(KeyCode.LeftShift, false);
+        s.Click(s.editor.swapFactionButton);
+        EditorScene.Run();
+
+        Assert.Equal(new[] { "-1/Blue", "1/Red" }, s.Placed().Select(u => u.id + "/" + u.unitType).OrderBy(t => t).ToArray());
+    }
+
+    // Faults: Save wrote the unit following the mouse; a load with a player placed (then switched
+    // to red) left an extra player.
+    [Fact]
+    public void SaveWritesOnlyPlacedObjectsAndLoadHoldsExactlyThem()
+    {
+        EditorScene s = EditorScene.Open();
+        s.Place(EditorScene.Knight, Unit.UnitType.Blue, A);
+        s.Click(s.editor.placePlayerButton);
+        s.ClickAt(C);
+        s.ChoosePlacement(EditorScene.Knight, Unit.UnitType.Blue);
+        s.MouseTo(B);
+        string file = s.SaveAs(s.dataPath, "battle");
+        s.Escape();
+        s.Click(s.editor.playerTypeSwitch.buttons[1]);
+
+        s.Load(file);
+
+        Assert.Equal(new[] { -1, 1 }, s.Placed().Select(u => u.id).OrderBy(i => i).ToArray());
+    }
+
+    // Fault: placing a mounted player left the mount flags unset; a helmet change raised him again.
+    [Fact]
+    public void PlayerPlacedOnAHorseKeepsHisHeightWhenTheHelmetChanges()
+    {
+        EditorScene s = EditorScene.Open();
+        s.equipmentPanel.useHorseToggle.isOn = true;
+        s.Click(s.editor.placePlayerButton);
+        s.ClickAt(C);
+
+        s.ChooseHelmet();
+
+        Assert.Equal(EditorScene.Ground(C).y + 1.2f, s.Placed().Single().transform.position.y, 2);
+    }
+
+    // Fault: after one material group split at the vertex limit, a later split took another
+    // group's material.
+    [Fact]
+    public void SplitBatchesKeepTheirGroupsMaterial()
+    {
+        EditorScene.Open();
+        var mesh = new Mesh { vertices = new Vector3[40000] };
+        Material a = new Material(Shader.Find("Standard")), b = new Material(Shader.Find("Standard"));
+        GameObject[] parts = new[] { a, a, b, b }.Select(m =>
+        {
+            var go = new GameObject("Part");
+            go.AddComponent<MeshFilter>().sharedMesh = mesh;
+            go.AddComponent<MeshRenderer>().sharedMaterial = m;
+            return go;
+        }).ToArray();
+
+        GameObject[] combined = DynamicMeshCombiner.CombineObjects(parts, new GameObject("Parent"), false);
+
+        Assert.Equal(new[] { a, a, b, b }, combined.Select(c => c.GetComponent<MeshRenderer>().sharedMaterial).ToArray());
+    }
+
     // Job 3: the unit settings panel (army), the equipment panel (player loadout) and the edit
     // terrain panel.
     [Fact]
@@ -266,12 +362,7 @@ public class EditorTests
 
         s.Click(e.placePlayerButton);
         s.ClickAt(C);
-        s.Click(e.equipmentPanelButton);
-        EditorScene.Run();
-        s.Click(s.equipmentPanel.categorySwitch.buttons[4]);
-        UI_ListView helmets = s.equipmentPanel.helmetScrollView;
-        helmets.ItemClicked(helmets.data.FindIndex(d => ((EquipmentPanel.EquipmentPanelItemData)d).item.id == EditorScene.Helmet));
-        EditorScene.Run();
+        s.ChooseHelmet();
         Assert.Equal(EditorScene.Helmet, s.equipmentPanel.CurrentData.helmetId);
         GameObject player = s.Placed().Single(u => u.id == -1).gameObject;
         Assert.Equal(C.x, player.transform.position.x, 1);
@@ -304,22 +395,11 @@ public class EditorTests
         EditorScene.Run(20);
         s.ClickAt(knight.transform.position);
         s.Click(s.unitBehaviourPanel.behaviourSwitch.buttons[1]);
-        s.Click(e.equipmentPanelButton);
-        EditorScene.Run();
-        s.Click(s.equipmentPanel.categorySwitch.buttons[4]);
-        UI_ListView helmets = s.equipmentPanel.helmetScrollView;
-        helmets.ItemClicked(helmets.data.FindIndex(d => ((EquipmentPanel.EquipmentPanelItemData)d).item.id == EditorScene.Helmet));
+        s.ChooseHelmet();
         var army = e.unitSettingsPanel.SelectedUnits.Select(t => t.item1 + "/" + t.item2 + "/" + t.item3).ToArray();
         Vector3 knightAt = knight.transform.position;
 
-        s.Click(e.saveAsButton);
-        EditorScene.Run();
-        s.Click(s.fileBrowser.pathInputField);
-        s.fileBrowser.pathInputField.text = folder;
-        s.Click(s.fileBrowser.createFileNameInputField);   // ends the path edit: the browser shows the folder
-        s.fileBrowser.createFileNameInputField.text = "battle";
-        s.Click(s.fileBrowser.saveButton);
-        string file = Path.Combine(folder, "battle.xml");
+        string file = s.SaveAs(folder, "battle");
         Assert.True(File.Exists(file));
         Assert.False(s.fileBrowser.gameObject.activeSelf);
 
@@ -330,11 +410,7 @@ public class EditorTests
         Assert.Empty(s.Placed());
         Assert.Equal((int)CustomBattleEditor.GAMEMODE.Deathmatch, e.gameModeDropdown.value);
 
-        s.Click(e.loadButton);
-        EditorScene.Run();
-        UI_FileBrowserItem entry = s.fileBrowser.GetComponentsInChildren<UI_FileBrowserItem>().Single(i => i.path.EndsWith("battle.xml"));
-        s.Click(entry);
-        EditorScene.Run(10);
+        s.Load(file);
 
         Assert.Equal((int)CustomBattleEditor.GAMEMODE.KingOfTheHill, e.gameModeDropdown.value);
         Assert.Equal("777", e.seedInputField.text);
