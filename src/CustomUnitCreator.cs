@@ -338,8 +338,10 @@ public class CustomUnitCreator : MonoBehaviour {
         nameInputField.text = customUnits[index].name;
         descriptionInputField.text = customUnits[index].description;
         healthInputField.text = customUnits[index].additionalData.health.ToString();
+        // The weapon is picked as a click would, so the weapon-kind handler sets the attack maximum
+        // and the kind for later picks; a saved id no longer in the database picks "None" (0).
+        listViews[0].ItemClicked(Math.Max(0, listViews[0].data.FindIndex(n => ((EquipmentPanel.EquipmentPanelItemData)n).item.id == customUnits[index].data.weaponId)));
         // If a saved id is no longer in the database, FirstOrDefault passes null to SelectItem.
-        listViews[0].SelectItem(listViews[0].data.FirstOrDefault(n => ((EquipmentPanel.EquipmentPanelItemData)n).item.id == customUnits[index].data.weaponId));
         listViews[1].SelectItem(listViews[1].data.FirstOrDefault(n => ((EquipmentPanel.EquipmentPanelItemData)n).item.id == customUnits[index].data.shieldId));
         listViews[2].SelectItem(listViews[2].data.FirstOrDefault(n => ((EquipmentPanel.EquipmentPanelItemData)n).item.id == customUnits[index].data.helmetId));
         listViews[3].SelectItem(listViews[3].data.FirstOrDefault(n => ((EquipmentPanel.EquipmentPanelItemData)n).item.id == customUnits[index].data.chestPlateId));
@@ -348,8 +350,8 @@ public class CustomUnitCreator : MonoBehaviour {
         // saved attack distance.
         followDistanceSlider.value = customUnits[index].additionalData.followDistance;
         attackDistanceSlider.value = customUnits[index].additionalData.attackDistance;
-        // Applies the loaded equipment directly as well, in case the selection handlers did not
-        // run.
+        // Applies the whole loaded equipment, as the weapon's handler ran before the other lists
+        // were set.
         UpdateCurrentUnit();
     }
 

@@ -70,6 +70,27 @@ public class MenuTests : IDisposable
         Assert.Equal(3, c.currentUnit.GetComponent<UnitEquipment>().data.shieldId);
     }
 
+    // Loading a rifle unit (saved outside the demo, which locks the rifle) with the sword picked.
+    [Fact]
+    public void UnitCreator_ALoadedUnitKeepsItsDistancesAndLaterPicksFollowItsWeapon()
+    {
+        Fresh();
+        Directory.CreateDirectory(GameManager.CustomUnitSavePath);
+        using (var w = new StreamWriter(GameManager.CustomUnitSavePath + "0.xml"))
+            new System.Xml.Serialization.XmlSerializer(typeof(CustomUnitCreator.CustomUnitData)).Serialize(w, new CustomUnitCreator.CustomUnitData
+            {
+                name = "Gunner",
+                data = new UnitEquipment.UnitEquipmentData(2, -1, -1, -1, -1),
+                additionalData = new CustomUnitCreator.CustomUnitData.AdditionalData(40, 40, 100),
+            });
+        CustomUnitCreator c = OpenUnitCreator().creator;
+        ClickRow(c.listViews[0], "Sword");
+        Rows<CustomUnitItem>(c.customUnitsListView).Single().loadButton.onClick.Invoke();
+        Assert.Equal(new[] { 40f, 40f }, new[] { c.attackDistanceSlider.value, c.followDistanceSlider.value });
+        ClickRow(c.listViews[0], "Sword");
+        Assert.Equal(new[] { 2f, 20f }, new[] { c.attackDistanceSlider.value, c.followDistanceSlider.value });
+    }
+
     [Fact]
     public void UnitCreator_SameNameAsksToOverwriteAndTheListDeletesAfterAsking()
     {
