@@ -72,6 +72,10 @@ public class NewsPanel : MonoBehaviour {
                 currentProgress = e.progressPercentage / 100f;
             };
 
+            // A finished page is removed so the next opening fetches it anew; a part left by a
+            // broken-off download stays and is resumed.
+            fd.DownloadCompleted += delegate { System.IO.File.Delete(Application.persistentDataPath + "/temp.txt"); };
+
             fd.DownloadFile(devblogPath, Application.persistentDataPath + "/temp.txt");
         });
         // A background thread does not keep the process alive when the application quits.

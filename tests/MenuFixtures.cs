@@ -285,21 +285,24 @@ static class MenuFixtures
     }
 }
 
-// A small web server on 127.0.0.1 (a free port) that serves one page and honours byte ranges, or
-// answers every request with an error status; it records the Range header of each request.
+// A small web server on 127.0.0.1 (a free port) that serves one page and honours byte ranges (or,
+// whole, ignores them), or answers every request with an error status; it records the Range header
+// of each request.
 sealed class PageServer : IDisposable
 {
     readonly HttpListener listener = new HttpListener();
     readonly Thread thread;
     public readonly byte[] page;
     public readonly int errorStatus;
+    readonly bool whole;
     public readonly System.Collections.Concurrent.ConcurrentQueue<string> ranges = new System.Collections.Concurrent.ConcurrentQueue<string>();
     public string Url { get; private set; }
 
-    public PageServer(string page, int errorStatus = 0)
+    public PageServer(string page, int errorStatus = 0, bool whole = false)
     {
         this.page = Encoding.UTF8.GetBytes(page);
         this.errorStatus = errorStatus;
+        this.whole = whole;
         for (int attempt = 0; ; attempt++)
         {
             var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
@@ -332,6 +335,7 @@ sealed class PageServer : IDisposable
                 continue;
             }
             int from = 0;
+            if (whole) range = null;
             if (range != null && range.StartsWith("bytes=")) from = int.Parse(range.Substring(6).TrimEnd('-'));
             if (range != null)
             {

@@ -261,31 +261,37 @@ public class MenuTests : IDisposable
         return news;
     }
 
+    // The finished page is not kept, so each opening fetches it whole.
     [Fact]
-    public void News_DownloadsTheDevblogPageFillingTheBar()
+    public void News_EachOpeningDownloadsTheDevblogPageFillingTheBar()
     {
-        string dir = Fresh();
+        string temp = Path.Combine(Fresh(), "temp.txt");
         using (var server = new PageServer("<html><a href=\"post-1\">First post</a></html>"))
         {
             NewsPanel news = NewsScene(server.Url, out _);
             Assert.True(news.progressBarBackground.activeSelf);
             Assert.False(news.errorText.gameObject.activeSelf);
-            Assert.True(RunUntil(() => news.progressBar.fillAmount == 1f));
-            Assert.Equal(server.page, File.ReadAllBytes(Path.Combine(dir, "temp.txt")));
+            Assert.True(RunUntil(() => news.progressBar.fillAmount == 1f && !File.Exists(temp)));
+            news.Show();
+            news.Show();
+            Assert.True(RunUntil(() => server.ranges.Count == 2 && !File.Exists(temp)));
+            Assert.Equal(new[] { "bytes=0-", "bytes=0-" }, server.ranges);
         }
     }
 
-    [Fact]
-    public void News_AnEarlierPartOfThePageIsResumedWithARangeRequest()
+    // A server that ignores the range sends the whole page (200), which replaces the earlier part.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void News_AnEarlierPartOfThePageIsResumedWithARangeRequest(bool whole)
     {
-        string dir = Fresh();
-        using (var server = new PageServer("<html>" + new string('x', 10000) + "</html>"))
+        string temp = Path.Combine(Fresh(), "temp.txt");
+        using (var server = new PageServer("<html>" + new string('x', 10000) + "</html>", whole: whole))
         {
-            File.WriteAllBytes(Path.Combine(dir, "temp.txt"), server.page.Take(4000).ToArray());
+            File.WriteAllBytes(temp, server.page.Take(4000).ToArray());
             NewsPanel news = NewsScene(server.Url, out _);
-            Assert.True(RunUntil(() => news.progressBar.fillAmount == 1f));
+            Assert.True(RunUntil(() => news.progressBar.fillAmount == 1f && !File.Exists(temp)));
             Assert.Equal(new[] { "bytes=4000-" }, server.ranges);
-            Assert.Equal(server.page, File.ReadAllBytes(Path.Combine(dir, "temp.txt")));
         }
     }
 

@@ -71,10 +71,6 @@ namespace FensaRel.Downloader
                 ServicePointManager.ServerCertificateValidationCallback = MonoRemoteCertificateValidationCallback;
                 using (HttpWebResponse response = (HttpWebResponse)req.GetResponse())
                 {
-                    // Total size is the bytes already saved plus the bytes left in this response.
-                    // It is wrong when the server ignores the range and sends the whole file.
-                    long tot = ContentLength + response.ContentLength;
-
                     // Status 206 means the server honoured the range, so the data is appended. Any
                     // other success status sends the whole file, so the saved part is cleared and
                     // writing starts at zero.
@@ -96,6 +92,9 @@ namespace FensaRel.Downloader
                         File.WriteAllText(savePath, string.Empty);
                         ws = new FileStream(savePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                     }
+                    // Total size is the bytes kept (none when the whole file is sent) plus the
+                    // bytes in this response.
+                    long tot = ContentLength + response.ContentLength;
                     using (Stream str = response.GetResponseStream())
                     {
                         byte[] buffer = new byte[4048];
@@ -119,9 +118,6 @@ namespace FensaRel.Downloader
                             // start of the loop. The stopwatch is stopped after the first chunk,
                             // so later readings use a frozen elapsed time.
                             progressEvent.currentSpeed = size / (float)stopWatch.Elapsed.TotalSeconds;         //Download speed in bytes per second
-                            // Percentage and time left are set only for resumed (206) responses
-                            // and stay zero otherwise.
-                            if (resumable)
                             {
                                 progressEvent.progressPercentage = (((float)(rd)) / ((float)tot)) * 100;            //Progress from 0.0f to 100.0f
                                 long remainingBytes = tot - rd;
