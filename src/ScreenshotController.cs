@@ -70,8 +70,7 @@ public class ScreenshotController : MonoBehaviour
         // state.
         yield return new WaitForEndOfFrame();
         string finalPath = "Screenshot_" + fileName;
-        // Saved under fileName; finalPath is built but not passed here.
-        ScreenCapture.CaptureScreenshot(fileName);
+        ScreenCapture.CaptureScreenshot(finalPath);
         if(cursorWasVisible)
         {
             Cursor.visible = true;

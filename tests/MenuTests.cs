@@ -359,7 +359,7 @@ public class MenuTests : IDisposable
             Engine.RunFrame();
             Input.SetKey(KeyCode.F12, false);
             RunUntil(() => Directory.GetFiles(dir, "*.png").Length == 1, 2);
-            string first = Directory.GetFiles(dir, "*.png").Single();
+            string first = Directory.GetFiles(dir, "Screenshot_*.png").Single();
             Assert.True(IsPng(first));
             File.Delete(first);
 
@@ -367,7 +367,7 @@ public class MenuTests : IDisposable
             Assert.False(hidden.activeSelf);
             Assert.Equal(Camera.main.cullingMask, LayerMask.GetMask("Character_ArmatureCollider", "Character_MovementCollider", "Weapon_HelpCollider", "Shield_Layer", "ProjectileCollider", "Armor"));
             Engine.RunFrame();
-            Assert.Single(Directory.GetFiles(dir, "*.png"));
+            Assert.Single(Directory.GetFiles(dir, "Screenshot_*.png"));
             Assert.True(hidden.activeSelf);
             Assert.Equal(-1, Camera.main.cullingMask);
             Assert.True(Cursor.visible);
