@@ -90,6 +90,8 @@ public class AnimationHelper : MonoBehaviour
 		isReloading = true;
 		anim.Play("Reload", layer);
 		float length = helpComponent.GetReloadLength();
+		if (helpComponent.isPlayer)
+			HUD.Instance.ShowReloading(weapon.magazinePrefab != null ? length : length * rounds);
 
 		if (weapon.magazinePrefab != null)
 		{

@@ -60,7 +60,10 @@ public class CatapultProjectile : MonoBehaviour {
 		if(target.GetComponent<HealthComponent>() != null) {
 			target.GetComponent<HealthComponent>().AddDamage(damageToAdd);
 		}
-		if(col.collider.tag == "BodyPart") {
+		if(armorBlockHit) {
+			// The armour's sound stands for the surface's: no second impact sound.
+		}
+		else if(col.collider.tag == "BodyPart") {
 			CustomAudioEffectManager.Play(CustomAudioEffectManager.bullet_BodyImpactSounds.GetRandomClip(), transform.position, CustomAudioEffectManager.bullet_BodyImpactSounds.volume * 0.5f, 17.5f);
 		}
 		else if(col.collider.tag == "Wood") {

@@ -60,7 +60,7 @@ public class Hwacha : SiegeWeapon
 
     public override void Shoot(bool isFromPlayer = false)
     {
-        if (timer > 0.0f)
+        if (timer > 0.0f || isReloading || currentProjectiles[0] == null)
             return;
 
         if (isFromPlayer)
@@ -99,6 +99,7 @@ public class Hwacha : SiegeWeapon
             // Every arrow gets its own random offset on x and z within ±precision. Flight time
             // comes from the distance to the unmodified target.
             currentProjectiles[i].velocity = Math3D.TrajectoryVelocity(currentProjectiles[i].transform.position, tp, projectileFlyTime.Evaluate(Vector3.Distance(currentPos, targetPos)));
+            currentProjectiles[i] = null;
 
             yield return null;
         }

@@ -28,9 +28,9 @@ public class Jet : MonoBehaviour
 
         targetPos.y = 150;
 
-        // The end point is 100 times the offset from the start, so the jet keeps flying well past
+        // The end point is the start plus 100 times the offset, so the jet keeps flying well past
         // the target.
-        this.endPosition = ((targetPos - gameObject.transform.position) * 100);
+        this.endPosition = gameObject.transform.position + ((targetPos - gameObject.transform.position) * 100);
 
         Vector3 dir = (targetPos - gameObject.transform.position).normalized;
 

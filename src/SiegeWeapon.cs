@@ -198,7 +198,7 @@ public abstract class SiegeWeapon : MonoBehaviour
         UpdateControlUnit();
         // In range means farther than minAttackDistance and no farther than attackDistance, e.g. 5
         // to 40; out of range on either side counts as moving.
-        if (doBaseUpdate && controlUnitAI != null)
+        if (doBaseUpdate && controlUnitAI != null && controlUnitAI.Target != null)
         {
             float num = Vector3.Distance(currentTargetPos, currentPos);
             if (num <= controlUnitAI.attackDistance && num > controlUnitAI.minAttackDistance)

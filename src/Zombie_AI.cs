@@ -15,8 +15,7 @@ public class Zombie_AI : Ancient_AI
     }
 
     /// <summary>
-    /// Unlike the base, the timer is not reset here, so the bite can repeat every frame it is
-    /// possible.
+    /// Like the base, a bite sets the one-second timer, so the bite window opens once a second.
     /// </summary>
     protected override void OnAttackPossible()
     {
@@ -27,5 +26,6 @@ public class Zombie_AI : Ancient_AI
 
         biteWeapon.Activate(0.75f);
         animator.Play("ZombieAttack", 1);
+        this.timer = 1.0f;
     }
 }

@@ -20,6 +20,22 @@ public class CombatTests : System.IDisposable
     }
 
     [Fact]
+    public void ACatapultStoneOnMetalArmourPlaysOnlyTheArmoursImpactSound()
+    {
+        Fresh();
+        Manager();
+        GameObject red = RedGuard();
+        Asset(() => AddArmor(red.GetComponentsInChildren<BodyPart>().First(p => p.name == "Head_end").transform, 0f));
+        Unit r = Spawn(red, Vector3.zero);
+        CatapultProjectile stone = Object.Instantiate(CatapultPrefab().projectile, new Vector3(0, 3, 1), Quaternion.identity).GetComponent<CatapultProjectile>();
+
+        Send(stone, "OnCollisionEnter", new Collision(stone.GetComponent<Collider>(), r.GetComponentInChildren<Armor>().GetComponent<Collider>()));
+
+        // A played sound moves one of the pooled sources to where it plays.
+        Assert.Single(Object.FindObjectsOfType<AudioSource>(), s => s.transform.position == stone.transform.position);
+    }
+
+    [Fact]
     public void MeleeSidesCloseInAndFightUntilOneSideIsDeadThenTheBodiesDespawn()
     {
         Fresh();
@@ -220,7 +236,15 @@ public class CombatTests : System.IDisposable
         Projectile[] volley = Loaded();
         Assert.True(RunUntil(() => volley.All(p => !p.deactivated && p.GetComponent<Rigidbody>().velocity.z > 0), 5f));
         Assert.Empty(Loaded());
+        // The volley lands; the cooldown (1 s) ends before the reload (2 s): nothing is fired again.
+        foreach (Projectile p in volley) p.GetComponent<Rigidbody>().velocity = Vector3.zero;
+        RunUntil(() => false, 1.5f);
+        Assert.All(volley, p => Assert.Equal(Vector3.zero, p.GetComponent<Rigidbody>().velocity));
+        // Its target dead, the loaded hwacha holds its arrows.
+        red.GetComponent<HealthComponent>().AddDamage(1000f);
         Assert.True(RunUntil(() => Loaded().Length == 3, 3f));
+        RunUntil(() => false, 2f);
+        Assert.Equal(3, Loaded().Length);
         Assert.All(Loaded(), p => Assert.True(p.deactivated));
     }
 
@@ -272,18 +296,21 @@ public class CombatTests : System.IDisposable
         manager.StartWork();
 
         int bites = 0;
+        float first = 0f;
         bool dead = RunUntil(() => victim == null, 30f, physics: () =>
         {
             foreach (ZombieBiteWeapon bite in Object.FindObjectsOfType<ZombieBiteWeapon>())
                 if (!bite.deactivated && victim != null && Vector3.Distance(bite.transform.position, victim.transform.position) < 2.5f)
                 {
                     Send(bite, "OnTriggerEnter", BodyCollider(victim.gameObject));
-                    bites++;
+                    if (bites++ == 0) first = Time.time;
                 }
         });
 
         Assert.True(dead);
         Assert.True(bites >= 7);
+        // A bite a second: the seven that kill take six seconds.
+        Assert.True(Time.time - first >= 5.9f);
         Assert.True(zombie.transform.position.z < 3f);
     }
 
@@ -377,12 +404,13 @@ public class CombatTests : System.IDisposable
             g.AddComponent<AirStrikeGrenade>();
             return g;
         });
-        HealthComponent target = Spawn(Character<Ancient_AI>("RedSoldier", Unit.UnitType.Red, h => Mace(h, 10f), 1000f), Vector3.zero).GetComponent<HealthComponent>();
-        HealthComponent far = Spawn(Character<Ancient_AI>("BlueSoldier", Unit.UnitType.Blue, h => Mace(h, 10f)), new Vector3(0, 0, 80)).GetComponent<HealthComponent>();
+        // Far from the map's origin, where the jet's flight line must still cross the target.
+        HealthComponent target = Spawn(Character<Ancient_AI>("RedSoldier", Unit.UnitType.Red, h => Mace(h, 10f), 1000f), new Vector3(-300, 0, -300)).GetComponent<HealthComponent>();
+        HealthComponent far = Spawn(Character<Ancient_AI>("BlueSoldier", Unit.UnitType.Blue, h => Mace(h, 10f)), new Vector3(-300, 0, -220)).GetComponent<HealthComponent>();
         GameObject ground = new GameObject("Ground");
         ground.AddComponent<BoxCollider>().size = new Vector3(1000, 0.1f, 1000);
 
-        Grenade thrown = Object.Instantiate(marker).GetComponent<Grenade>();
+        Grenade thrown = Object.Instantiate(marker, target.transform.position, Quaternion.identity).GetComponent<Grenade>();
         thrown.deactivated = false;
         thrown.OnCollisionEnter(new Collision(thrown.GetComponent<Collider>(), ground.GetComponent<Collider>()));
         Engine.RunFrame();
@@ -715,7 +743,7 @@ public class CombatTests : System.IDisposable
     {
         Fresh();
         Manager();
-        Hud();
+        HUD hud = Hud();
         GameObject ground = new GameObject("Ground");
         ground.transform.position = new Vector3(0, -0.05f, 0);
         ground.AddComponent<BoxCollider>().size = new Vector3(200, 0.1f, 200);
@@ -751,7 +779,10 @@ public class CombatTests : System.IDisposable
         Assert.Equal(0, rifle.MagazineContent);
         Assert.Equal(3, Object.FindObjectsOfType<Projectile>().Length);
         Press(Controls.reloadKey);
-        RunUntil(() => false, 1.5f);
+        RunUntil(() => false, 1.1f);
+        Assert.Equal("Reloading...", hud.reloadingText.text);
+        RunUntil(() => false, 0.4f);
+        Assert.Equal("Loaded", hud.reloadingText.text);
         Assert.Equal(3, rifle.MagazineContent);
         Assert.Equal(9 - 3, Reserve());
 
