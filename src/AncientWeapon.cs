@@ -304,10 +304,8 @@ public class AncientWeapon : Weapon
     void PlayCurrentAudioClip()
     {
         source.clip = cad.clip;
-        // Volume is taken from range and maxDistance from volume; changing one field changes the
-        // other effect.
-        source.volume = (cad.range + 0.25f) * Settings.meleeSoundEffectVolume;
-        source.maxDistance = cad.volume;
+        source.volume = (cad.volume + 0.25f) * Settings.meleeSoundEffectVolume;
+        source.maxDistance = cad.range;
         source.Play();
     }
 

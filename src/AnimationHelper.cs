@@ -161,7 +161,8 @@ public class AnimationHelper : MonoBehaviour
 		if (weapon == null)
 			return;
 
-		StopCoroutine(reloadRoutine);
+		if (isReloading)
+			StopCoroutine(reloadRoutine);
 		isReloading = false;
 		if (magazineInHand != null)
 		{

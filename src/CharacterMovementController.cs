@@ -156,9 +156,8 @@ public class CharacterMovementController : MonoBehaviour
 	        }
 
         	if(Input.GetKeyDown(Controls.attackKey)) {
-        		// Without a marker the target is the player's forward direction times 30. This is
-        		// a direction scaled to 30, not a point 30 units ahead of the player.
-        		currentSiegeWeapon.playerTargetPos = currentTargetMarker == null ? gameObject.transform.forward * 30 : currentTargetMarker.transform.position;
+        		// Without a marker the target is the point 30 units ahead of the player.
+        		currentSiegeWeapon.playerTargetPos = currentTargetMarker == null ? gameObject.transform.position + gameObject.transform.forward * 30 : currentTargetMarker.transform.position;
         		if(currentSiegeWeapon.GetComponent<Catapult>() != null) {
         			currentSiegeWeapon.Invoke("OnAttackPossible", 0f);
         			currentSiegeWeapon._ipC = true;

@@ -15,7 +15,7 @@ public class Elephant : Animal
 
     /// <summary>
     /// Moving to a point uses 70% of the unit speed. Chasing a target uses full speed. With no
-    /// target the old destination is kept, but the agent is still started.
+    /// target or position to go to it stands.
     /// </summary>
     public override void NavigationUpdate(bool moveToPos, Vector3 targetPos, Unit target)
     {
@@ -33,7 +33,7 @@ public class Elephant : Animal
             }
         }
 
-        agent.isStopped = false;
-        this.SetIsWalkingBool(true);
+        agent.isStopped = !moveToPos && target == null;
+        this.SetIsWalkingBool(!agent.isStopped);
     }
 }

@@ -111,17 +111,17 @@ public class Grenade : MonoBehaviour
 				if (col.GetComponent<HealthComponent>() != null) {
 					// Linear falloff to zero at the range: with range 5 and distance 2.5, the
 					// factor is 0.5.
-					col.GetComponent<HealthComponent>().AddDamage(impactDamage * ((impactDamageRange - Vector3.Distance(center, col.transform.position)) / impactDamageRange));
+					col.GetComponent<HealthComponent>().AddDamage(impactDamage * Mathf.Max(0f, (impactDamageRange - Vector3.Distance(center, col.transform.position)) / impactDamageRange));
 					
 					foreach (Rigidbody rb in col.GetComponentsInChildren<Rigidbody>()) {
 						rb.AddExplosionForce(500f, center, impactDamageRange, explosionUpForce * 0.5f);
 					}
 				}
 
-				// A collider carrying a HealthComponent on a Tower root is damaged a second time
-				// here, once on itself and once on the root.
-				if (col.transform.root.GetComponent<Tower>() != null && col.transform.root.GetComponent<HealthComponent>() != null) {
-					col.transform.root.GetComponent<HealthComponent>().AddDamage(impactDamage * ((impactDamageRange - Vector3.Distance(center, col.transform.position)) / impactDamageRange));
+				// A collider on a Tower root was damaged above; the tower's other colliders damage
+				// the root here.
+				if (col.transform.root != col.transform && col.transform.root.GetComponent<Tower>() != null && col.transform.root.GetComponent<HealthComponent>() != null) {
+					col.transform.root.GetComponent<HealthComponent>().AddDamage(impactDamage * Mathf.Max(0f, (impactDamageRange - Vector3.Distance(center, col.transform.position)) / impactDamageRange));
 					
 					foreach (Rigidbody rb in col.GetComponentsInChildren<Rigidbody>()) {
 						rb.AddExplosionForce(500f, center, impactDamageRange, explosionUpForce * 0.5f);

@@ -60,7 +60,7 @@ public class Mortar : SiegeWeapon
         Physics.IgnoreCollision(projectile.GetComponent<Collider>(), gameObject.GetComponent<Collider>());
         projectile.transform.position = projectileSpawnPoint.TransformPoint(Vector3.zero);
         // Flight time comes from the true distance, while only the aim point is scattered.
-        projectile.GetComponent<Rigidbody>().velocity = Math3D.TrajectoryVelocity(currentPos, ModifyWithAccuracy(currentTargetPos), projectileFlyTime.Evaluate(Vector3.Distance(currentPos, currentTargetPos)));
+        projectile.GetComponent<Rigidbody>().velocity = Math3D.TrajectoryVelocity(projectile.transform.position, ModifyWithAccuracy(currentTargetPos), projectileFlyTime.Evaluate(Vector3.Distance(currentPos, currentTargetPos)));
         projectile.GetComponent<Grenade>().deactivated = false;
     }
 

@@ -45,7 +45,7 @@ public class PlayEffectsOnChangeSlider : MonoBehaviour {
 
     private void Update() {
         source.transform.position = Camera.main.transform.position + Vector3.forward * 2;
-        // Ancient clips are also scaled by the range of the clip last chosen.
+        // Ancient clips are also scaled by the volume of the clip last chosen.
         source.volume = isAncient ? slider.value * currentAncientVolume : slider.value;
         if(cooldown > 0) {
             cooldown -= Time.deltaTime;
@@ -78,7 +78,7 @@ public class PlayEffectsOnChangeSlider : MonoBehaviour {
                 GameManager.AncientWeaponSoundData wsd = soundAsset.data[UnityEngine.Random.Range(0, soundAsset.data.Length)];
                 AncientWeapon.AudioData ad = wsd.bodyHitData[UnityEngine.Random.Range(0, wsd.bodyHitData.Length)];
                 source.clip = ad.clip;
-                currentAncientVolume = ad.range;
+                currentAncientVolume = ad.volume;
             }
             else {
                 source.clip = modernSounds[UnityEngine.Random.Range(0, modernSounds.Length)];

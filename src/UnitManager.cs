@@ -262,6 +262,7 @@ public class UnitManager : MonoBehaviour
                     units[i].target.moveToPosition = false;
                     continue;
                 }
+                units[i].target.unit = null;
                 // Guards with nothing in range stay where they are.
                 if (units[i].behaviour == AI.UnitBehaviour.Guard)
                     continue;
@@ -362,6 +363,10 @@ public class UnitManager : MonoBehaviour
                         if (!state.item2 || state.item3 != units[i].target.position)
                             units[i].ai.SetTarget(true, units[i].target.position);
                     }
+                    else if (units[i].ai != null)
+                    {
+                        units[i].ai.SetTarget(null);
+                    }
                 }
                 catch
                 {
@@ -373,7 +378,7 @@ public class UnitManager : MonoBehaviour
             {
                 // Units queued from the main thread are merged only here, between passes, so the
                 // list does not change while the loops above run.
-                for (int i = 0; i < unitsToAdd.Count; i++)
+                while (unitsToAdd.Count > 0)
                 {
                     this.units.Add(unitsToAdd.Dequeue());
                 }

@@ -122,6 +122,10 @@ public class CombatTests : System.IDisposable
 
         Assert.Equal(survives, r != null);
         Assert.Equal(100f - 40f * (1f - protection), redHealth.Health, 3);
+        // The hit sound carries as far as its range (50) at its volume (1).
+        AudioSource hitSound = sword.GetComponentInChildren<AudioSource>();
+        Assert.Equal(50f, hitSound.maxDistance);
+        Assert.Equal(1.25f * Settings.meleeSoundEffectVolume, hitSound.volume);
     }
 
     [Fact]
@@ -574,7 +578,8 @@ public class CombatTests : System.IDisposable
         HealthComponent health = enemy.GetComponent<HealthComponent>();
         ElephantBodyPart leg = elephant.GetComponentInChildren<ElephantBodyPart>();
         void Trample() { Send(leg, "OnCollisionEnter", new Collision(leg.GetComponent<Collider>(), BodyCollider(enemy.gameObject))); }
-        // Not yet set off: the leg hurts nobody.
+        // Waiting for a target it stands: the leg hurts nobody.
+        Engine.RunFrame();
         Trample();
         Assert.Equal(66f, health.Health);
 
@@ -1098,5 +1103,86 @@ public class CombatTests : System.IDisposable
         Assert.False(bolt.deactivated);
         Assert.True(bolt.GetComponent<Rigidbody>().velocity.z > 0f);
         Assert.True(hud.siegeReloadBackground.activeSelf);
+    }
+
+    // Queued units join the battle together; guards stop chasing an enemy who left their range.
+    [Fact]
+    public void GuardsAddedDuringABattleAllJoinInOnePassAndLetAnEnemyWhoLeftTheirRangeGo()
+    {
+        Fresh();
+        UnitManager manager = Manager();
+        Unit red = Spawn(RedGuard(), new Vector3(1.5f, 0, 3));
+        GameObject blue = Character<Ancient_AI>("BlueGuard", Unit.UnitType.Blue, h => Mace(h, 10f));
+        blue.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
+        blue.GetComponent<AI>().followDistance = 5f;
+        manager.StartWork();
+        AI[] guards = Enumerable.Range(0, 4).Select(i => Object.Instantiate(blue, new Vector3(i, 0, 0), Quaternion.identity).GetComponent<AI>()).ToArray();
+        foreach (AI guard in guards) manager.AddUnit(guard.GetComponent<Unit>(), true);
+
+        Assert.True(RunUntil(() => guards.Any(g => g.Target != null), 10f));
+        System.Threading.Thread.Sleep(10);
+        Assert.All(guards, g => Assert.Same(red, g.Target));
+        red.transform.position = new Vector3(1.5f, 0, 20);
+        RunUntil(() => false, 3f);
+        Assert.All(guards, g => Assert.True(g.Target == null && g.transform.position.z < 10f));
+    }
+
+    // The player's mortar shot without a marker: the shell flies from its spawn point to the point
+    // 30 ahead of him, and the blast hurts a tower once and a foe beyond its range not at all.
+    [Fact]
+    public void ThePlayersMortarShellLandsThirtyAheadOfHimAndItsBlastHurtsOnlyWithinItsRange()
+    {
+        Fresh();
+        Manager();
+        Hud();
+        GameObject shell = GrenadePrefab(100f, 8f);
+        Mortar mortar = Object.Instantiate(Siege<Mortar>("Mortar", (m, go) =>
+        {
+            m.canMove = false;
+            m.precision = 0f;
+            m.projectilePrefab = shell;
+            m.projectileSpawnPoint = m.unitSpawnPos;
+        }), new Vector3(60, 0, 0), Quaternion.identity);
+        GameObject player = Object.Instantiate(Player(Unit.UnitType.Blue, h => Mace(h, 20f)), new Vector3(60, 0, 0), Quaternion.Euler(0, -90, 0));
+        player.GetComponent<CharacterMovementController>().currentSiegeWeapon = mortar;
+        GameObject tower = new GameObject("Tower");
+        tower.transform.position = new Vector3(30, 0, 4);
+        tower.AddComponent<BoxCollider>();
+        SetField(tower.AddComponent<HealthComponent>(), "health", 300f);
+        tower.AddComponent<Tower>();
+        HealthComponent foe = Spawn(RedGuard(), new Vector3(38.3f, 0, 0)).GetComponent<HealthComponent>();
+        Engine.RunFrame();
+        Input.SetKey(Controls.attackKey, true);
+        Engine.RunFrame();
+        Input.SetKey(Controls.attackKey, false);
+
+        Grenade fired = Object.FindObjectOfType<Grenade>();
+        Vector3 v = fired.GetComponent<Rigidbody>().velocity;
+        // Back at its starting height after 2 v.y / g.
+        fired.transform.position += new Vector3(v.x, 0, v.z) * (2f * v.y / -Physics.gravity.y);
+        Assert.True(Vector3.Distance(new Vector3(30, 0, 0), fired.transform.position) < 0.1f);
+        fired.OnCollisionEnter(new Collision(fired.GetComponent<Collider>(), tower.GetComponent<Collider>()));
+        Assert.Equal(250f, tower.GetComponent<HealthComponent>().Health, 3);
+        Assert.Equal(100f, foe.Health);
+    }
+
+    [Fact]
+    public void TheMeleeVolumeSliderPreviewsAHitAtItsShareOfTheSoundsVolume()
+    {
+        Fresh();
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>().gameObject.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
+        AudioClip hit = AudioClip.Create("Hit", 4410, 1, 44100, false);
+        UnityEngine.UI.Slider slider = new GameObject("MeleeVolume").AddComponent<UnityEngine.UI.Slider>();
+        slider.value = 0.5f;
+        PlayEffectsOnChangeSlider preview = slider.gameObject.AddComponent<PlayEffectsOnChangeSlider>();
+        preview.isAncient = true;
+        preview.soundAsset = ScriptableObject.CreateInstance<AncientWeaponSoundDataAsset>();
+        preview.soundAsset.data = new[] { new GameManager.AncientWeaponSoundData { bodyHitData = new[] { new AncientWeapon.AudioData { clip = hit } } } };
+        Engine.RunFrame();
+
+        preview.OnDrag();
+        Engine.RunFrame();
+        Assert.Equal(0.5f, Object.FindObjectsOfType<AudioSource>().Single(a => a.clip == hit).volume);
     }
 }

@@ -70,7 +70,7 @@ namespace UnityEngine
         }
         public void StopCoroutine(Coroutine routine)
         {
-            if (routine == null) return;
+            if (routine == null) throw new NullReferenceException("routine is null");
             routine.done = true;
             coroutines.Remove(routine);
         }
