@@ -31,7 +31,7 @@ public class Ballista : SiegeWeapon
 		{
 			timer -= Time.deltaTime;
 		}
-		if(controlUnitAI == null)
+		if(controlUnitAI == null || controlUnitAI.Target == null)
 		{
 			return;
 		}

@@ -32,7 +32,7 @@ public class Mortar : SiegeWeapon
             timer -= Time.deltaTime;
         }
 
-        if(controlUnitAI == null)
+        if(controlUnitAI == null || controlUnitAI.Target == null)
         {
             return;
         }

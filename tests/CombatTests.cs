@@ -741,6 +741,10 @@ public class CombatTests : System.IDisposable
         first.transform.position = new Vector3(0, 0, 40);
         first.OnCollisionEnter(new Collision(first.GetComponent<Collider>(), ground.GetComponent<Collider>()));
         Assert.Equal(800f, target.Health, 0);
+        // Its target dead, the crew fires no more.
+        target.AddDamage(1000f);
+        RunUntil(() => false, 5f, physics: () => fired.AddRange(Object.FindObjectsOfType<Grenade>().Where(g => !g.deactivated && !fired.Contains(g))));
+        Assert.Equal(2, fired.Count);
     }
 
     [Fact]
@@ -1012,6 +1016,9 @@ public class CombatTests : System.IDisposable
         Assert.True(RunUntil(() => enemy == null, 5f, physics: physics.Step));
         Assert.Equal(1, physics.hits);
         Assert.True(RunUntil(() => ballista.projectileSpawnPoint.GetComponentInChildren<Projectile>() != null, 3.5f));
+        Assert.True(ballista.projectileSpawnPoint.GetComponentInChildren<Projectile>().deactivated);
+        // Its target dead, the loaded ballista holds its bolt.
+        RunUntil(() => false, 2f);
         Assert.True(ballista.projectileSpawnPoint.GetComponentInChildren<Projectile>().deactivated);
     }
 
