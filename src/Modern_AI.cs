@@ -57,7 +57,7 @@ public sealed class Modern_AI : AI
 				
 				// Shooting waits until facing is within 0.5 degrees, so a shot is never fired
 				// mid-turn.
-				if (Mathp.Abs(to-from) > 0.5f)
+				if (Mathp.Abs(Mathf.DeltaAngle(from, to)) > 0.5f)
                 {
 					thisTransform.rotation = Quaternion.Euler(0.0f, rotation, 0.0f);
 					rotationAllowShoot = false;

@@ -61,8 +61,11 @@ public class CombatTests : System.IDisposable
         Assert.All(dead, g => Assert.True(g == null));
     }
 
-    [Fact]
-    public void RiflemenShootWithSpreadFromThePoolsReloadAndTheirBulletsHurtWhatTheyHit()
+    // Facing 90 or 270, he turns to the bearing 0 of his target from above or below 360.
+    [Theory]
+    [InlineData(90f)]
+    [InlineData(270f)]
+    public void RiflemenShootWithSpreadFromThePoolsReloadAndTheirBulletsHurtWhatTheyHit(float yaw)
     {
         Fresh();
         UnitManager manager = Manager();
@@ -73,7 +76,7 @@ public class CombatTests : System.IDisposable
         blue.GetComponent<AI>().followDistance = 40f;
         red.GetComponent<AI>().behaviour = AI.UnitBehaviour.Guard;
         red.GetComponent<AI>().followDistance = 5f;
-        Unit b = Spawn(blue, new Vector3(0, 0, 0), 90);
+        Unit b = Spawn(blue, new Vector3(0, 0, 0), yaw);
         Unit r = Spawn(red, new Vector3(0, 0, 25), 90);
         HealthComponent redHealth = r.GetComponent<HealthComponent>();
         ModernWeapon rifle = b.GetComponent<CharacterHelpComponent>().currentModernWeapon;

@@ -42,6 +42,13 @@ namespace UnityEngine
             return a + delta * Clamp01(t);
         }
 
+        // The shorter signed difference from current to target in degrees, within -180..180.
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = Repeat(target - current, 360f);
+            return delta > 180f ? delta - 360f : delta;
+        }
+
         // Where value lies between a and b, clamped to 0..1; 0 when a equals b.
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
 
