@@ -1,8 +1,11 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 public class BallSiegeWeapon_Ball : MonoBehaviour 
 {
 	HealthComponent hc;
+	// Each unit the ball overlaps is crushed once, however many of its body parts it touches.
+	HashSet<HealthComponent> crushed = new HashSet<HealthComponent>();
 	public float damage = 120;
 	void OnTriggerEnter(Collider col)
 	{
@@ -11,13 +14,12 @@ public class BallSiegeWeapon_Ball : MonoBehaviour
 			return;
 		}
 		hc = col.transform.root.GetComponent<HealthComponent>();
-		if(hc != null)
+		if(hc != null && crushed.Add(hc))
 		{
 			hc.AddDamage(damage);
 			hc = null;
-			// This removes the component, not the ball, after 2 s. Until then another body part
-			// can trigger more damage.
-			Destroy(this, 2);
+			// The ball is removed 2 s after its first hit.
+			Destroy(gameObject, 2);
 		}
 	}
 }

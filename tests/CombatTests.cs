@@ -1049,7 +1049,7 @@ public class CombatTests : System.IDisposable
         blue.GetComponent<AI>().attackDistance = 3f;
         Unit pusher = Spawn(blue, new Vector3(0, 0, -2));
         weapon.SetControlUnit(pusher);
-        GameObject red = RedGuard();
+        GameObject red = RedGuard(150f);
         Unit enemy = Spawn(red, new Vector3(0, 0, 15));
         manager.StartWork();
 
@@ -1057,6 +1057,13 @@ public class CombatTests : System.IDisposable
         Assert.True(RunUntil(() => (dropped = Object.FindObjectOfType<BallSiegeWeapon_Ball>()) != null, 10f));
         Assert.InRange(Vector3.Distance(weapon.transform.position, enemy.transform.position), 2f, 3f);
         Assert.True(Vector3.Distance(weapon.unitSpawnPos.position, pusher.transform.position) < 0.2f);
+        // Rolling over two of his body parts, the ball crushes him once; 2 s later it is gone.
+        GameObject first = dropped.gameObject;
+        Send(dropped, "OnTriggerEnter", BodyCollider(enemy.gameObject));
+        Send(dropped, "OnTriggerEnter", BodyCollider(enemy.gameObject, "Head_end"));
+        Assert.Equal(30f, enemy.GetComponent<HealthComponent>().Health);
+        Assert.True(RunUntil(() => first == null, 2.1f));
+        Assert.True(RunUntil(() => (dropped = Object.FindObjectOfType<BallSiegeWeapon_Ball>()) != null, 3f));
         Send(dropped, "OnTriggerEnter", BodyCollider(enemy.gameObject));
         Engine.RunFrame();
         Assert.True(enemy == null);
