@@ -43,7 +43,7 @@ public class Tower : MonoBehaviour {
             if (placementColliders[i].GetType() == typeof(BoxCollider)) {
                 // The box test is lifted 0.1 up so units resting on the top surface are caught;
                 // only the Character_MovementCollider layer is checked.
-                Collider[] cols = Physics.OverlapBox(placementColliders[i].transform.TransformPoint(Vector3.zero) + ((BoxCollider)placementColliders[i]).center + Vector3.up * 0.1f, ((BoxCollider)placementColliders[i]).size * 0.5f, placementColliders[i].transform.rotation, LayerMask.GetMask("Character_MovementCollider"));
+                Collider[] cols = Physics.OverlapBox(placementColliders[i].transform.TransformPoint(((BoxCollider)placementColliders[i]).center) + Vector3.up * 0.1f, Vector3.Scale(((BoxCollider)placementColliders[i]).size, placementColliders[i].transform.lossyScale) * 0.5f, placementColliders[i].transform.rotation, LayerMask.GetMask("Character_MovementCollider"));
                 for (int j = 0; j < cols.Length; j++) {
                     unitAI = cols[j].GetComponent<Modern_AI>();
                     if(unitAI != null) {
@@ -100,7 +100,7 @@ public class Tower : MonoBehaviour {
         CharacterBodyParts characterBodyParts = null;
         for (int i = 0; i < placementColliders.Length; i++) {
             if (placementColliders[i].GetType() == typeof(BoxCollider)) {
-                Collider[] cols = Physics.OverlapBox(placementColliders[i].transform.TransformPoint(Vector3.zero) + ((BoxCollider)placementColliders[i]).center + Vector3.up * 0.1f, ((BoxCollider)placementColliders[i]).size * 0.5f, placementColliders[i].transform.rotation, LayerMask.GetMask("Character_MovementCollider"));
+                Collider[] cols = Physics.OverlapBox(placementColliders[i].transform.TransformPoint(((BoxCollider)placementColliders[i]).center) + Vector3.up * 0.1f, Vector3.Scale(((BoxCollider)placementColliders[i]).size, placementColliders[i].transform.lossyScale) * 0.5f, placementColliders[i].transform.rotation, LayerMask.GetMask("Character_MovementCollider"));
                 for (int j = 0; j < cols.Length; j++) {
                     if(cols[j] != null) {
                         characterBodyParts = cols[j].GetComponent<CharacterBodyParts>();

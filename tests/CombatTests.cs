@@ -685,16 +685,20 @@ public class CombatTests : System.IDisposable
         GameObject platform = new GameObject("Platform");
         platform.transform.SetParent(towerObject.transform);
         platform.transform.localPosition = new Vector3(0, 5, 0);
+        // Turned and doubled, its box of 2 by 2 off its centre stands over (0, 5, -3).
+        platform.transform.localRotation = Quaternion.Euler(0, 90, 0);
+        platform.transform.localScale = new Vector3(2, 1, 2);
         tower.parts = new[] { wall };
         tower.placementColliders = new Collider[] { platform.AddComponent<BoxCollider>() };
-        ((BoxCollider)tower.placementColliders[0]).size = new Vector3(4, 1, 4);
+        ((BoxCollider)tower.placementColliders[0]).size = new Vector3(1, 1, 1);
+        ((BoxCollider)tower.placementColliders[0]).center = new Vector3(1.5f, 0, 0);
         tower.placementCollidersHeight = new[] { 5f };
         GameObject blue = Character<Modern_AI>("BlueRifleman", Unit.UnitType.Blue, h => Rifle(h, Bullet(), 30, 10f));
         blue.GetComponent<AI>().attackDistance = 20f;
         blue.GetComponent<AI>().followDistance = 30f;
-        Unit rifleman = Spawn(blue, new Vector3(0, 5.5f, 0));
+        Unit rifleman = Spawn(blue, new Vector3(0, 5.5f, -3));
         GameObject red = RedGuard(1000f);
-        Spawn(red, new Vector3(0, 0, 24));
+        Spawn(red, new Vector3(0, 0, 21));
         Engine.RunFrame();
         tower.PrepareUnitsOnTop();
         manager.StartWork();
@@ -702,7 +706,7 @@ public class CombatTests : System.IDisposable
         var physics = new RangedPhysics { bone = "Middle" };
         Assert.True(RunUntil(() => physics.hits >= 2, 10f, physics: physics.Step));
         Assert.Equal(26f, rifleman.GetComponent<AI>().attackDistance);
-        Assert.Equal(new Vector3(0, 5.5f, 0), rifleman.transform.position);
+        Assert.Equal(new Vector3(0, 5.5f, -3), rifleman.transform.position);
 
         towerObject.GetComponent<HealthComponent>().AddDamage(300f);
         Engine.RunFrame();
