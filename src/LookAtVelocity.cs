@@ -17,7 +17,10 @@ public class LookAtVelocity : MonoBehaviour
 
     void Update()
     {
-        // A zero velocity gives LookRotation a zero vector, which leaves the rotation as identity.
-        gameObject.transform.rotation = Quaternion.LookRotation(rb.velocity);
+        // At rest there is no direction to face, so the last facing is kept.
+        if (rb.velocity != Vector3.zero)
+        {
+            gameObject.transform.rotation = Quaternion.LookRotation(rb.velocity);
+        }
     }
 }

@@ -244,9 +244,12 @@ public class CombatTests : System.IDisposable
         Assert.True(RunUntil(() => volley.All(p => !p.deactivated && p.GetComponent<Rigidbody>().velocity.z > 0), 5f));
         Assert.Empty(Loaded());
         // The volley lands; the cooldown (1 s) ends before the reload (2 s): nothing is fired again.
+        Quaternion[] facing = volley.Select(p => p.transform.rotation).ToArray();
         foreach (Projectile p in volley) p.GetComponent<Rigidbody>().velocity = Vector3.zero;
         RunUntil(() => false, 1.5f);
         Assert.All(volley, p => Assert.Equal(Vector3.zero, p.GetComponent<Rigidbody>().velocity));
+        // At rest, the arrows keep the facing of their flight.
+        Assert.Equal(facing, volley.Select(p => p.transform.rotation));
         // Its target dead, the loaded hwacha holds its arrows.
         red.GetComponent<HealthComponent>().AddDamage(1000f);
         Assert.True(RunUntil(() => Loaded().Length == 3, 3f));
