@@ -15,6 +15,9 @@ public class SnapTrap : MonoBehaviour
 
     private int[] allowedLayers;
 
+    // Baked when the trap closes; released with the trap.
+    private Mesh mesh;
+
     private void Awake()
     {
         // Layer numbers are looked up once, not on every trigger.
@@ -62,11 +65,16 @@ public class SnapTrap : MonoBehaviour
             skinnedMeshRenderer.SetBlendShapeWeight(0, Mathf.Lerp(skinnedMeshRenderer.GetBlendShapeWeight(0), 100f, Time.deltaTime * 10f));
             yield return null;
         }
-        var mesh = new Mesh();
+        mesh = new Mesh();
         // The collider shape is baked from the closed mesh once the animation ends.
         skinnedMeshRenderer.BakeMesh(mesh);
         meshCollider.sharedMesh = mesh;
         meshCollider.convex = true;
         yield break;
+    }
+
+    private void OnDestroy()
+    {
+        Destroy(mesh);
     }
 }

@@ -59,6 +59,8 @@ public class ZombieBiteWeapon : MonoBehaviour
     public void Activate(float time = 0.75f)
     {
         deactivated = false;
+        // A pending close from an earlier window must not end this one.
+        CancelInvoke("Deactivate");
         Invoke("Deactivate", time);
     }
 
