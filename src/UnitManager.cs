@@ -374,10 +374,10 @@ public class UnitManager : MonoBehaviour
                 }
             }
 
-            if (unitsToAdd.Count > 0)
+            lock (unitsToAdd)
             {
                 // Units queued from the main thread are merged only here, between passes, so the
-                // list does not change while the loops above run.
+                // list does not change while the loops above run. Both sides lock the queue.
                 while (unitsToAdd.Count > 0)
                 {
                     this.units.Add(unitsToAdd.Dequeue());
@@ -486,7 +486,10 @@ public class UnitManager : MonoBehaviour
         // added to a list being iterated. Before StartWork nothing iterates it: the unit is added
         // at once, so that the first pass counts it.
         if (addEndOfFrame && worker != null)
-            unitsToAdd.Enqueue(unitData);
+        {
+            lock (unitsToAdd)
+                unitsToAdd.Enqueue(unitData);
+        }
         else
         {
             units.Add(unitData);
