@@ -383,7 +383,7 @@ public class CharacterAnimationHelper : MonoBehaviour
 		{
 			// A repeated right-to-left swing is turned into left-to-right so combos alternate
 			// directions.
-			if (type == AttackType.RightToLeft)
+			if (type == AttackType.RightToLeft && lastAttackType == AttackType.RightToLeft)
 			{
 				type = AttackType.LeftToRight;
 			}
@@ -452,7 +452,10 @@ public class CharacterAnimationHelper : MonoBehaviour
 			nextAttackType = AttackType.None;
 		}
 		
-		helpComponent.currentAncientWeapon.AllowDamage(0.77f);
+		// Only a follow-up swing hurts, and only with a weapon still in hand: it may have been
+		// thrown meanwhile.
+		if (type != AttackType.None && helpComponent.currentAncientWeapon != null)
+			helpComponent.currentAncientWeapon.AllowDamage(0.77f);
 		
 		switch (type)
 		{
@@ -467,6 +470,12 @@ public class CharacterAnimationHelper : MonoBehaviour
 				break;
 			case AttackType.TopToBottom:
 				anim.CrossFade("Attack[Top->Bottom]", 0.25f, currentLayer);
+				break;
+			case AttackType.Riding_Right:
+				anim.CrossFade("Attack_Horse[Right]", 0.25f, currentLayer);
+				break;
+			case AttackType.Riding_Left:
+				anim.CrossFade("Attack_Horse[Left]", 0.25f, currentLayer);
 				break;
 			
 			case AttackType.None: break;

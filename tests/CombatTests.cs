@@ -1129,6 +1129,34 @@ public class CombatTests : System.IDisposable
         Assert.True(hud.siegeReloadBackground.activeSelf);
     }
 
+    // A swing of 0.5 s with nothing queued leaves the mace harmless once its 0.77 s are up; a mace
+    // thrown during a swing with a second one queued leaves the hand without the swing's end failing.
+    [Fact]
+    public void ThePlayersSwingEndsHarmlessAndHisMaceThrownMidSwingLeavesHisHand()
+    {
+        Fresh();
+        Hud();
+        GameObject player = Object.Instantiate(Player(Unit.UnitType.Blue, h => Mace(h, 20f)));
+        var controller = new RuntimeAnimatorController { layerCount = 2 };
+        controller.states.Add(new AnimatorControllerState { name = "Attack[Right->Left]", tag = "Attack", layer = 1, length = 0.5f });
+        player.GetComponent<Animator>().runtimeAnimatorController = controller;
+        CharacterHelpComponent help = player.GetComponent<CharacterHelpComponent>();
+        AncientWeapon mace = help.currentAncientWeapon;
+        void Press(KeyCode key) { Input.SetKey(key, true); Engine.RunFrame(); Input.SetKey(key, false); Engine.RunFrame(); }
+        Press(KeyCode.Alpha1);
+
+        Press(Controls.attackKey);
+        Assert.True(mace.allowDamage);
+        RunUntil(() => false, 1f);
+        Assert.False(mace.allowDamage);
+
+        Press(Controls.attackKey);
+        Press(Controls.attackKey);
+        Send(player.GetComponent<CharacterAnimationHelper>(), "Anim_ThrowCurrentWeapon");
+        RunUntil(() => false, 1f);
+        Assert.Null(help.currentAncientWeapon);
+    }
+
     // Queued units join the battle together; guards stop chasing an enemy who left their range.
     [Fact]
     public void GuardsAddedDuringABattleAllJoinInOnePassAndLetAnEnemyWhoLeftTheirRangeGo()
