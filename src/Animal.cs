@@ -67,7 +67,7 @@ public abstract class Animal : MonoBehaviour
         {
             riderAI.isRider = true;
             riderAI.animal = this.gameObject.GetComponent<Unit>();
-            // This handler is added on every SetRider call and is not removed by ResetRider.
+            // This handler is added on every SetRider call and removed by ResetRider.
             riderAI.onUpdateExternalNavigation += this.NavigationUpdate;
 
             if (riderAI.GetComponent<UnityEngine.AI.NavMeshAgent>() != null)
@@ -89,10 +89,12 @@ public abstract class Animal : MonoBehaviour
     }
 
     /// <summary>
-    /// Clears references only; the rider AI keeps isRider and the navigation handler.
+    /// Clears references and unhooks the rider AI's navigation; the rider AI keeps isRider.
     /// </summary>
     public void ResetRider()
     {
+        if (riderAI != null)
+            riderAI.onUpdateExternalNavigation -= this.NavigationUpdate;
         rider = null;
         riderAI = null;
         riderRb = null;

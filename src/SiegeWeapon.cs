@@ -62,13 +62,15 @@ public abstract class SiegeWeapon : MonoBehaviour
     public bool _ipC;
 
     /// <summary>
-    /// Null units are ignored. The unit's AI hands navigation to this weapon, and its own agent is
-    /// removed so the two do not fight over position.
+    /// Null units are ignored. A previous control unit is let go first. The unit's AI hands
+    /// navigation to this weapon, and its own agent is removed so the two do not fight over
+    /// position.
     /// </summary>
     public void SetControlUnit(Unit unit)
     {
         if (!(unit == null))
         {
+            ResetControlUnit();
             controlUnit = unit;
             controlUnitAI = unit.GetComponent<AI>();
             if (controlUnitAI != null)
@@ -82,10 +84,11 @@ public abstract class SiegeWeapon : MonoBehaviour
             }
             if (controlUnit.GetComponent<CharacterBodyParts>() != null)
             {
-                // If the control unit becomes a ragdoll, the weapon stops moving.
+                // If the control unit becomes a ragdoll while still in control, the weapon stops
+                // moving.
                 controlUnit.GetComponent<CharacterBodyParts>().onCreatedCompleteRagdoll += delegate
                 {
-                    if (agent != null)
+                    if (agent != null && controlUnit == unit)
                     {
                         agent.isStopped = true;
                     }
@@ -95,10 +98,12 @@ public abstract class SiegeWeapon : MonoBehaviour
     }
 
     /// <summary>
-    /// Only drops the references; the navigation handler added in SetControlUnit stays subscribed.
+    /// Drops the references and removes the navigation handler added in SetControlUnit.
     /// </summary>
     public void ResetControlUnit()
     {
+        if (controlUnitAI != null)
+            controlUnitAI.onUpdateExternalNavigation -= NavigationUpdate;
         controlUnit = null;
         controlUnitAI = null;
     }

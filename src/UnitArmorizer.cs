@@ -28,6 +28,17 @@ public static class UnitArmorizer
             GameObject.Destroy(s.gameObject);
         foreach (Armor a in unit.GetComponentsInChildren<Armor>())
             GameObject.Destroy(a.gameObject);
+        // A mount or siege engine of an earlier call lets go of the unit and goes too.
+        foreach (Animal a in unit.GetComponentsInChildren<Animal>())
+        {
+            a.ResetRider();
+            GameObject.Destroy(a.gameObject);
+        }
+        foreach (SiegeWeapon s in unit.GetComponentsInChildren<SiegeWeapon>())
+        {
+            s.ResetControlUnit();
+            GameObject.Destroy(s.gameObject);
+        }
 
         EquipmentDatabase.ED_Object weapon = GameManager.equipmentDatabase.GetEquipment(equipment.data.weaponId);
         EquipmentDatabase.ED_Object shield = GameManager.equipmentDatabase.GetEquipment(equipment.data.shieldId);

@@ -563,6 +563,27 @@ public class CombatTests : System.IDisposable
         Assert.True(physics.hits >= 2);
     }
 
+    // A knight and a hwacha's crewman built a second time, as the icon generator rebuilds the units
+    // of a scene, keep one horse and one hwacha, the last ones built.
+    [Fact]
+    public void AUnitRebuiltKeepsOneMountOrSiegeWeaponAndRidesTheNewOne()
+    {
+        Fresh();
+        GameManager.equipmentDatabase.objects = new EquipmentDatabase.ED_Object[0];
+        GameManager.HorsePrefab = Mount<Horse>("Horse").gameObject;
+        Resources.Add("SiegeWeapons/HwachaPrefab", HwachaPrefab().gameObject);
+        GameObject knight = Object.Instantiate(Character<Ancient_AI>("BlueKnight", Unit.UnitType.Blue, h => Mace(h, 25f)));
+        knight.AddComponent<UnitEquipment>().data = new UnitEquipment.UnitEquipmentData(-1, -1, -1, -1, -1) { useHorse = true };
+        GameObject crewman = Object.Instantiate(knight);
+        crewman.GetComponent<UnitEquipment>().data = new UnitEquipment.UnitEquipmentData(-1, -1, -1, -1, -1) { siegeWeaponPrefab = 3 };
+        foreach (GameObject unit in new[] { knight, crewman, knight, crewman }) UnitArmorizer.ArmorizeUnit(unit);
+        Engine.RunFrame();
+
+        Horse horse = knight.GetComponentsInChildren<Horse>().Single();
+        Assert.Same(horse.GetComponent<Unit>(), knight.GetComponent<AI>().animal);
+        Assert.Same(crewman.GetComponent<Unit>(), crewman.GetComponentsInChildren<Hwacha>().Single().controlUnit);
+    }
+
     [Fact]
     public void ARiderOnAnElephantTramplesWhomItsLegHitsOnlyWhileItWalks()
     {
