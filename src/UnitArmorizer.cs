@@ -61,6 +61,7 @@ public static class UnitArmorizer
             if (weaponItem.GetComponent<Weapon>() == null)
             {
                 Debug.Log("Critical Error[UnitArmorizer]->The weapon prefab doesn't have the script \"weapon\" attacked!");
+                GameObject.Destroy(weaponItem);
             }
             else
             {
@@ -148,26 +149,31 @@ public static class UnitArmorizer
             unit.GetComponent<CharacterHelpComponent>().leftHandItem = usedShield.gameObject;
         }
 
-        if (weapon != null && weapon.prefab != null)
+        if (usedWeapon != null)
         {
-            switch (weapon.prefab.GetComponent<Weapon>().type)
+            // Only the melee controllers get a CharacterAnimationHelper, one at most. Ranged types
+            // use the controller alone and drop the one an earlier call added.
+            if (!usedWeapon.isAncientWeapon)
+                GameObject.Destroy(unit.GetComponent<CharacterAnimationHelper>());
+            switch (usedWeapon.type)
             {
-                // Only the melee controllers get CharacterAnimationHelper added. Ranged types use
-                // the controller alone.
                 case Weapon.WeaponAnimationType.OneHandMeleeWeapon:
                     unit.GetComponent<Animator>().runtimeAnimatorController = Resources.Load("Character/Character_OneHandMeleeWeapon_AnimationController") as RuntimeAnimatorController;
                     // also add the attack animation helper
-                    unit.AddComponent<CharacterAnimationHelper>();
+                    if (unit.GetComponent<CharacterAnimationHelper>() == null)
+                        unit.AddComponent<CharacterAnimationHelper>();
                     break;
                 case Weapon.WeaponAnimationType.TwoHandMeleeWeapon:
                     unit.GetComponent<Animator>().runtimeAnimatorController = Resources.Load("Character/Character_TwoHandMeleeWeapon_AnimationController") as RuntimeAnimatorController;
                     // also add the attack animation helper
-                    unit.AddComponent<CharacterAnimationHelper>();
+                    if (unit.GetComponent<CharacterAnimationHelper>() == null)
+                        unit.AddComponent<CharacterAnimationHelper>();
                     break;
                 case Weapon.WeaponAnimationType.SpearMeleeWeapon:
                     unit.GetComponent<Animator>().runtimeAnimatorController = Resources.Load("Character/Character_SpearMeleeWeapon_AnimationController") as RuntimeAnimatorController;
                     // also add the attack animation helper
-                    unit.AddComponent<CharacterAnimationHelper>();
+                    if (unit.GetComponent<CharacterAnimationHelper>() == null)
+                        unit.AddComponent<CharacterAnimationHelper>();
                     break;
                 case Weapon.WeaponAnimationType.Pistol:
                     unit.GetComponent<Animator>().runtimeAnimatorController = Resources.Load("Character/Character_Pistol_AnimationController") as RuntimeAnimatorController;
@@ -199,7 +205,8 @@ public static class UnitArmorizer
         {
             // fallback to onehand attacks
             unit.GetComponent<Animator>().runtimeAnimatorController = Resources.Load("Character/Character_OneHandMeleeWeapon_AnimationController") as RuntimeAnimatorController;
-            unit.AddComponent<CharacterAnimationHelper>();
+            if (unit.GetComponent<CharacterAnimationHelper>() == null)
+                unit.AddComponent<CharacterAnimationHelper>();
         }
 
         // if a animal should be placed ont the unit!
