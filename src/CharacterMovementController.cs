@@ -162,8 +162,8 @@ public class CharacterMovementController : MonoBehaviour
         			currentSiegeWeapon.Invoke("OnAttackPossible", 0f);
         			currentSiegeWeapon._ipC = true;
         			// The reload display is delayed 0.1 s so that it reads the timer after the
-        			// catapult's attack has been triggered.
-        			this.SuperInvoke(() => {HUD.Instance.ReloadSiegeWeapon(currentSiegeWeapon.timer);}, 0.1f, false);
+        			// catapult's attack has been triggered; it is not shown once the player has left.
+        			this.SuperInvoke(() => {if(currentSiegeWeapon != null) HUD.Instance.ReloadSiegeWeapon(currentSiegeWeapon.timer);}, 0.1f, false);
         		} else {
         			currentSiegeWeapon.Shoot(true);
         			HUD.Instance.ReloadSiegeWeapon(currentSiegeWeapon.timer);
