@@ -35,7 +35,7 @@ public class AStar
 			// Matches by grid position, so end only needs the right coordinates.
 			if(currentNode.x == end.x && currentNode.z == end.z)
 			{
-				return RetracePath(start, end);
+				return RetracePath(start, currentNode);
 			}
 			List<Node> neighbours = GetNeighbourNodes(currentNode);
 			for (int i = 0; i < neighbours.Count; i++)

@@ -67,6 +67,17 @@ public class EditorTests
         Assert.NotSame(terrain, e.currentTerrain);
     }
 
+    // The river's path search matches its end by coordinates: an end node that is not the grid's
+    // own still gives the path.
+    [Fact]
+    public void PathSearchEndsAtANodeGivenByItsCoordinates()
+    {
+        var nodes = new AStar.Node[3, 3];
+        for (int i = 0; i < 9; i++) nodes[i / 3, i % 3] = new AStar.Node(i / 3, i % 3, 0);
+
+        Assert.Equal(new[] { new Vector2(1, 1), new Vector2(2, 2) }, new AStar(nodes).GetPath2D(nodes[0, 0], new AStar.Node(2, 2, 0)));
+    }
+
     // Job 2: the placement list by side, era and text; objects; the demo lock stays.
     [Fact]
     public void PlacementListFiltersBySideEraAndText()
