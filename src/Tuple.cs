@@ -17,20 +17,20 @@ public class Tuple<T1, T2, T3, T4, T5, T6> {
     public Tuple() { }
     
     [XmlAttribute("Item1")]
-    public T1 item1 { get; private set;}
+    public T1 item1 { get; set; }
 
     [XmlAttribute("Item2")]
-    public T2 item2 { get; private set; }
+    public T2 item2 { get; set; }
     [XmlAttribute("Item3")]
-    public T3 item3 { get; private set; }
+    public T3 item3 { get; set; }
 
     [XmlAttribute("Item4")]
-    public T4 item4 { get; private set; }
+    public T4 item4 { get; set; }
 
     [XmlAttribute("Item5")]
-    public T5 item5 { get; private set; }
+    public T5 item5 { get; set; }
     [XmlAttribute("Item6")]
-    public T6 item6 { get; private set; }
+    public T6 item6 { get; set; }
 }
 
 /// <summary>
@@ -49,22 +49,22 @@ public class Tuple<T1, T2, T3, T4, T5, T6,T7> {
     public Tuple() { }
 
     [XmlAttribute("Item1")]
-    public T1 item1 { get; private set; }
+    public T1 item1 { get; set; }
 
     [XmlAttribute("Item2")]
-    public T2 item2 { get; private set; }
+    public T2 item2 { get; set; }
     [XmlAttribute("Item3")]
-    public T3 item3 { get; private set; }
+    public T3 item3 { get; set; }
 
     [XmlAttribute("Item4")]
-    public T4 item4 { get; private set; }
+    public T4 item4 { get; set; }
 
     [XmlAttribute("Item5")]
-    public T5 item5 { get; private set; }
+    public T5 item5 { get; set; }
     [XmlAttribute("Item6")]
-    public T6 item6 { get; private set; }
+    public T6 item6 { get; set; }
     [XmlAttribute("Item7")]
-    public T7 item7 { get; private set; }
+    public T7 item7 { get; set; }
 }
 
 /// <summary>
@@ -84,24 +84,24 @@ public class Tuple<T1, T2, T3, T4, T5, T6, T7,T8> {
     public Tuple() { }
 
     [XmlAttribute("Item1")]
-    public T1 item1 { get; private set; }
+    public T1 item1 { get; set; }
 
     [XmlAttribute("Item2")]
-    public T2 item2 { get; private set; }
+    public T2 item2 { get; set; }
     [XmlAttribute("Item3")]
-    public T3 item3 { get; private set; }
+    public T3 item3 { get; set; }
 
     [XmlAttribute("Item4")]
-    public T4 item4 { get; private set; }
+    public T4 item4 { get; set; }
 
     [XmlAttribute("Item5")]
-    public T5 item5 { get; private set; }
+    public T5 item5 { get; set; }
     [XmlAttribute("Item6")]
-    public T6 item6 { get; private set; }
+    public T6 item6 { get; set; }
     [XmlAttribute("Item7")]
-    public T7 item7 { get; private set; }
+    public T7 item7 { get; set; }
     [XmlAttribute("Item8")]
-    public T8 item8 { get; private set; }
+    public T8 item8 { get; set; }
 }
 
 /// <summary>

@@ -442,6 +442,19 @@ public class EditorTests
         Assert.True(File.Exists(file));
     }
 
+    // The longer XML tuples keep their items through the serializer too.
+    [Fact]
+    public void LongTuplesGoThroughTheXmlSerializer()
+    {
+        var xml = new System.Xml.Serialization.XmlSerializer(typeof(Tuple<int, int, int, int, int, int, int, int>));
+        var w = new StringWriter();
+        xml.Serialize(w, new Tuple<int, int, int, int, int, int, int, int>(1, 2, 3, 4, 5, 6, 7, 8));
+
+        var t = (Tuple<int, int, int, int, int, int, int, int>)xml.Deserialize(new StringReader(w.ToString()));
+
+        Assert.Equal(new[] { 1, 2, 8 }, new[] { t.item1, t.item2, t.item8 });
+    }
+
     // The browser lists the last folder each time it opens, also after its Start hid the row template.
     [Fact]
     public void FileBrowserListsTheFolderEachTimeItOpens()
