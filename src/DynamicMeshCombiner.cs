@@ -21,8 +21,8 @@ public sealed class DynamicMeshCombiner
         //Remove gameobjects with multiple materials
         for (int i = sourceObjects.Length - 1; i >= 0; --i)
         {
-            // Null entries are skipped here but stay in the array, so the later passes would throw
-            // on them.
+            // Null entries are skipped here and stay in the array; the grouping passes below skip
+            // them too.
             if (sourceObjects[i] != null)
             {
                 if (sourceObjects[i].GetComponent<MeshRenderer>() != null && sourceObjects[i].GetComponent<MeshRenderer>().sharedMaterials.Length > 1)
@@ -42,7 +42,7 @@ public sealed class DynamicMeshCombiner
         for (int i = 0; i < sourceObjects.Length; ++i)
         {
             // Objects without a MeshRenderer add no material and are never put in a group.
-            if (sourceObjects[i].GetComponent<MeshRenderer>() != null)
+            if (sourceObjects[i] != null && sourceObjects[i].GetComponent<MeshRenderer>() != null)
             {
                 // Materials are compared by reference, so two equal-looking material assets still
                 // form separate groups.
@@ -64,7 +64,7 @@ public sealed class DynamicMeshCombiner
 
             for (int j = 0; j < sourceObjects.Length; ++j)
             {
-                if (sourceObjects[j].GetComponent<MeshRenderer>() != null)
+                if (sourceObjects[j] != null && sourceObjects[j].GetComponent<MeshRenderer>() != null)
                 {
                     if (sourceObjects[j].GetComponent<MeshRenderer>().sharedMaterial == materials[i])
                     {
@@ -98,9 +98,8 @@ public sealed class DynamicMeshCombiner
                     // and the second starts the next.
                     if (tempInt >= 60000)
                     {
-                        // The counter is reset to zero, so the mesh that crossed the limit is not
-                        // counted in the new batch.
-                        tempInt = 0;
+                        // The new batch's count starts with the mesh that crossed the limit.
+                        tempInt = groupedObjects[i][j].GetComponent<MeshFilter>().sharedMesh.vertices.Length;
                         splittedMeshFilters.Add(tempList.ToArray());
 
                         // Each split duplicates this group's material at the index of the batch
@@ -141,10 +140,9 @@ public sealed class DynamicMeshCombiner
 
                 combine[j] = tempCI;
 
-                // Only the first batch is checked, and only the last filter in it counts. Every
-                // other batch keeps false, so addCollider gives a collider to at most the first
-                // combined object.
-                if (i == 0)
+                // A batch gets a collider with addCollider when any of its sources has a
+                // MeshCollider.
+                if (!hasCollider)
                 {
                     hasCollider = splittedMeshFilters[i][j].GetComponent<MeshCollider>();
                 }
@@ -223,16 +221,16 @@ public sealed class DynamicMeshCombiner
 
         for (int i = 0; i < sourceObjects.Length; ++i)
         {
-            if (sourceObjects[i].GetComponent<MeshCollider>() != null)
+            if (sourceObjects[i] != null && sourceObjects[i].GetComponent<MeshCollider>() != null)
             {
                 tempInt += sourceObjects[i].GetComponent<MeshCollider>().sharedMesh.vertices.Length;
 
-                // Same 60000-vertex batching as CombineObjects. The counter restarts at zero, so
-                // the crossing mesh is not counted in the new batch.
+                // Same 60000-vertex batching as CombineObjects. The counter restarts with the
+                // crossing mesh, which starts the new batch.
                 if (tempInt >= 60000)
                 {
                     splittedObjects.Add(tempList.ToArray());
-                    tempInt = 0;
+                    tempInt = sourceObjects[i].GetComponent<MeshCollider>().sharedMesh.vertices.Length;
                     tempList = new List<GameObject>();
                 }
 
@@ -284,7 +282,7 @@ public sealed class DynamicMeshCombiner
 
         for (int i = 0; i < sourceObjects.Length; ++i)
         {
-            if (sourceObjects[i].GetComponent<MeshRenderer>() != null)
+            if (sourceObjects[i] != null && sourceObjects[i].GetComponent<MeshRenderer>() != null)
             {
                 if (sourceObjects[i].GetComponent<MeshRenderer>().sharedMaterials.Length > 1)
                 {
@@ -303,7 +301,7 @@ public sealed class DynamicMeshCombiner
 
     /// <summary>
     /// Makes one child object per submesh, with matching material and local transform, then
-    /// destroys the source. Returns null when there is no MeshFilter.
+    /// destroys the source. Returns no objects when there is no MeshFilter.
     /// </summary>
     private static GameObject[] SplitSubmeshes(GameObject source)
     {
@@ -313,7 +311,7 @@ public sealed class DynamicMeshCombiner
 
             for (int i = 0; i < source.GetComponent<MeshFilter>().sharedMesh.subMeshCount; ++i)
             {
-                Mesh newMesh = new Mesh();
+                Mesh newMesh;
                 Mesh sourceMesh = source.GetComponent<MeshFilter>().sharedMesh;
                 // This assumes the renderer has at least as many materials as the mesh has
                 // submeshes.
@@ -336,7 +334,7 @@ public sealed class DynamicMeshCombiner
         }
         else
         {
-            return null;
+            return new GameObject[0];
         }
     }
 
@@ -386,9 +384,11 @@ public sealed class DynamicMeshCombiner
                         colors.Add(source.colors[oldVertex]);
                     }
                 }
-                // Normals are copied with no length check, so the source mesh must have one normal
-                // per vertex.
-                normals.Add(source.normals[oldVertex]);
+                // Normals are copied only when the source has them.
+                if (source.normals.Length > oldVertex)
+                {
+                    normals.Add(source.normals[oldVertex]);
+                }
                 if (source.uv != null)
                 {
                     if (source.uv.Length > oldVertex)

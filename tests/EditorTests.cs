@@ -334,25 +334,30 @@ public class EditorTests
         Assert.Equal(EditorScene.Ground(C).y + 1.2f, s.Placed().Single().transform.position.y, 2);
     }
 
-    // Fault: after one material group split at the vertex limit, a later split took another
-    // group's material.
+    // Faults: after one material group split at the vertex limit, a later split took another
+    // group's material; the mesh crossing the limit was not counted in its new batch; only the
+    // first batch got a collider.
     [Fact]
     public void SplitBatchesKeepTheirGroupsMaterial()
     {
         EditorScene.Open();
         var mesh = new Mesh { vertices = new Vector3[40000] };
         Material a = new Material(Shader.Find("Standard")), b = new Material(Shader.Find("Standard"));
-        GameObject[] parts = new[] { a, a, b, b }.Select(m =>
+        GameObject[] parts = new[] { a, a, a, b, b }.Select(m =>
         {
             var go = new GameObject("Part");
             go.AddComponent<MeshFilter>().sharedMesh = mesh;
             go.AddComponent<MeshRenderer>().sharedMaterial = m;
+            go.AddComponent<MeshCollider>();
             return go;
         }).ToArray();
 
-        GameObject[] combined = DynamicMeshCombiner.CombineObjects(parts, new GameObject("Parent"), false);
+        GameObject[] combined = DynamicMeshCombiner.CombineObjects(parts, new GameObject("Parent"), false, addCollider: true);
 
-        Assert.Equal(new[] { a, a, b, b }, combined.Select(c => c.GetComponent<MeshRenderer>().sharedMaterial).ToArray());
+        Assert.Equal(new[] { a, a, a, b, b }, combined.Select(c => c.GetComponent<MeshRenderer>().sharedMaterial).ToArray());
+        Assert.All(combined, c => Assert.Equal(40000, c.GetComponent<MeshCollider>().sharedMesh.vertices.Length));
+        // The collider-only merge batches the same way.
+        Assert.All(DynamicMeshCombiner.CombineMeshCollidersComplex(parts, new GameObject("Parent")), c => Assert.Equal(40000, c.GetComponent<MeshCollider>().sharedMesh.vertices.Length));
     }
 
     // Job 3: the unit settings panel (army), the equipment panel (player loadout) and the edit
