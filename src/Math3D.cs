@@ -41,10 +41,9 @@ public static Vector3[] SmoothCurve(Vector3[] source, float smoothness)
     List<Vector3> smoothArray;
 
     int sourceCount = source.Length;
-    // Smoothness is rounded to a whole number, so values below 0.5 give zero points:
-    // totalIterations becomes -1 and the list capacity is negative, which throws. A value of 1
-    // gives one point per source point.
-    int totalIterations = sourceCount * (Mathf.RoundToInt(smoothness)) - 1;
+    // Smoothness is rounded to a whole number, at least 1, so any value from 0 to 1 gives one
+    // point per source point.
+    int totalIterations = sourceCount * Mathf.Max(1, Mathf.RoundToInt(smoothness)) - 1;
     List<Vector3> resultingPath = new List<Vector3>(totalIterations);
 
     float iteratorStep = 0;

@@ -1097,6 +1097,27 @@ public class CombatTests : System.IDisposable
         Assert.True(enemy == null);
     }
 
+    // A smoothness below one half, which the summary accepts, still gives one point per source point.
+    [Fact]
+    public void ASmoothCurveWithLowSmoothnessKeepsItsEnds()
+    {
+        Vector3[] curve = Math3D.SmoothCurve(new[] { Vector3.zero, Vector3.one, new Vector3(2, 0, 2) }, 0.3f);
+
+        Assert.Equal(new[] { Vector3.zero, new Vector3(1, 0.5f, 1), new Vector3(2, 0, 2) }, curve);
+    }
+
+    // The colour helpers change the caller's colour.
+    [Fact]
+    public void ColourMultiplyAddAndSubstractChangeTheColour()
+    {
+        Color c = new Color(0.5f, 0.5f, 0.5f, 1);
+        c.Multiply(new Color(0.5f, 1, 1, 1));
+        c.Add(new Color(0.25f, 0, 0, 0));
+        c.Substract(new Color(0, 0.25f, 0, 0));
+
+        Assert.Equal(new Color(0.5f, 0.25f, 0.5f, 1), c);
+    }
+
     [Fact]
     public void ThePlayerRidesAHorseLeavesItSwingsDefendsThenMansABallistaAndFiresIt()
     {

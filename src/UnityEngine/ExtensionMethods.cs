@@ -8,10 +8,9 @@ namespace UnityEngine
     public static class ColorExtensionMethods
     {
         /// <summary>
-        /// Color is a struct passed by value, so these changes touch only the copy and the caller's
-        /// color stays the same.
+        /// Color is a struct, so it is passed by reference and the caller's color is changed.
         /// </summary>
-        public static void Multiply(this Color color, Color other)
+        public static void Multiply(this ref Color color, Color other)
         {
             color.r *= other.r;
             color.g *= other.g;
@@ -19,7 +18,7 @@ namespace UnityEngine
             color.a *= other.a;
         }
 
-        public static void Add(this Color color, Color other)
+        public static void Add(this ref Color color, Color other)
         {
             color.r += other.r;
             color.g += other.g;
@@ -27,7 +26,7 @@ namespace UnityEngine
             color.a += other.a;
         }
 
-        public static void Substract(this Color color, Color other)
+        public static void Substract(this ref Color color, Color other)
         {
             color.r -= other.r;
             color.g -= other.g;
