@@ -43,9 +43,11 @@ public class DynamicMeshBuilder
         {
             for (int i = 0; i < mesh.subMeshCount; i++)
             {
-                Mesh splitMesh = new Mesh();
+                Mesh splitMesh;
                 splitMesh = ExtractMesh(mesh, mesh.GetTriangles(i), i);
                 AddMesh(position, splitMesh, new Material[] { materials[i] }, scale, rotation);
+                // The chunk holds copies of its data, so the extracted mesh is no longer needed.
+                Object.Destroy(splitMesh);
             }
 
             return;
@@ -75,7 +77,8 @@ public class DynamicMeshBuilder
             data.vertices = verts.ToList();
             data.triangles = tris.ToList();
             data.normals = mesh.normals.ToList();
-            data.uv = mesh.uv.ToList();
+            // A mesh without UVs gets zero UVs, so the chunk's UVs stay one per vertex.
+            data.uv = (mesh.uv.Length > 0 ? mesh.uv : new Vector2[verts.Length]).ToList();
 
             chunks.Add(new MeshChunk(data, materials[0]));
         }
@@ -92,7 +95,7 @@ public class DynamicMeshBuilder
             chunks[index].data.vertices.AddRange(verts);
             chunks[index].data.triangles.AddRange(tris);
             chunks[index].data.normals.AddRange(mesh.normals);
-            chunks[index].data.uv.AddRange(mesh.uv);
+            chunks[index].data.uv.AddRange(mesh.uv.Length > 0 ? mesh.uv : new Vector2[verts.Length]);
         }
     }
 
@@ -143,13 +146,16 @@ public class DynamicMeshBuilder
                 index = newIndex;
                 indices.Add(vertexIndex);
                 tnewVerticles.Add(source.vertices[vertexIndex]);
-                // Colors and UVs are copied only when the source has them; if only some vertices
-                // had them the lists would end up shorter than the vertex list.
+                // Colors, normals and UVs are copied only when the source has them; if only some
+                // vertices had them the lists would end up shorter than the vertex list.
                 if (source.colors != null && source.colors.Length > vertexIndex)
                 {
                     tnewColor.Add(source.colors[vertexIndex]);
                 }
-                tnewNormals.Add(source.normals[vertexIndex]);
+                if (source.normals.Length > vertexIndex)
+                {
+                    tnewNormals.Add(source.normals[vertexIndex]);
+                }
                 if (source.uv != null && source.uv.Length > vertexIndex)
                 {
                     tnewUv.Add(source.uv[vertexIndex]);

@@ -33,6 +33,12 @@ public class ScreenSpaceSnow : MonoBehaviour
 		ValueChanged();
 	}
 
+	private void OnDisable()
+	{
+		// The material made in OnEnable is released here; the next enable makes a new one.
+		DestroyImmediate(material);
+	}
+
 	public void ValueChanged()
 	{
 		material.SetTexture("_SnowTexture", snowTexture);
