@@ -274,11 +274,13 @@ public class CustomUnitCreator : MonoBehaviour {
                 }
             }
         }
+        // The unit is read before the file is opened, so a health that cannot be parsed leaves an
+        // overwritten file as it was; it is read before ResetAll runs, because
+        // GetCurrentCustomUnitData and the icons read the current fields and model.
+        CustomUnitData unitData = GetCurrentCustomUnitData(index);
         using (TextWriter writer = new StreamWriter((GameManager.CustomUnitSavePath + index + ".xml"))) {
             XmlSerializer serializer = new XmlSerializer(typeof(CustomUnitData));
-            // The unit is written before ResetAll runs, because GetCurrentCustomUnitData and the
-            // icons read the current fields and model.
-            serializer.Serialize(writer, GetCurrentCustomUnitData(index));
+            serializer.Serialize(writer, unitData);
             CreateCurrentIcon(index, Unit.UnitType.Blue);
             CreateCurrentIcon(index, Unit.UnitType.Red);
             MessageSystem.Instance.ShowMessage("Saved unit \"" + nameInputField.text + "\"", 3f);

@@ -99,6 +99,12 @@ public class MenuTests : IDisposable
         CustomUnitCreator c = s.creator;
         c.nameInputField.text = "Archer";
         c.saveAsNewButton.onClick.Invoke();
+        // A health too big for an int fails before the file is opened: the saved unit stays.
+        c.nameInputField.text = "Archer";
+        c.healthInputField.text = "99999999999";
+        c.saveAsNewButton.onClick.Invoke();
+        Assert.Throws<OverflowException>(() => s.question.button1.onClick.Invoke());
+        Assert.Equal(100f, CustomUnitCreator.LoadAllCustomUnits().Single().additionalData.health);
         c.nameInputField.text = "Archer";
         c.healthInputField.text = "40";
         c.saveAsNewButton.onClick.Invoke();
