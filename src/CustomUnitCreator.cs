@@ -413,7 +413,9 @@ public class CustomUnitCreator : MonoBehaviour {
         texture.ReadPixels(new Rect(0, 0, 512, 512), 0, 0);
         RenderTexture.active = null;
         currentCamera.targetTexture = null;
+        Destroy(currentTexture);
         byte[] bytes = texture.EncodeToPNG();
+        Destroy(texture);
         File.WriteAllBytes(GameManager.CustomUnitSavePath + "CustomUnit_" + index + (type == Unit.UnitType.Blue ? "[Blue]" : "[Red]") + ".png", bytes);
         Destroy(currentCamera.gameObject);
 

@@ -210,6 +210,7 @@ public class IconGenerator : MonoBehaviour
 
         // Encode texture into PNG
         byte[] bytes = tex.EncodeToPNG();
+        Destroy(tex);
 
         if (!Directory.Exists("D://Desktop/Icons"))
             Directory.CreateDirectory("D://Desktop/Icons");

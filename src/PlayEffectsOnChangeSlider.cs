@@ -66,6 +66,7 @@ public class PlayEffectsOnChangeSlider : MonoBehaviour {
             if(Input.GetKeyUp(KeyCode.Mouse0)) {
                 isUsingSlider = false;
                 source.Stop();
+                return;
             }
             OnDrag();
         }
