@@ -27,7 +27,7 @@ public class UI_Flyout : MonoBehaviour {
         if(flyOutButton != null) {
             flyOutButton.onClick.AddListener(flyIn);
         }
-        if (!dontHideFlyInButton) {
+        if (!dontHideFlyInButton && flyInButton != null) {
             flyInButton.gameObject.SetActive(false);
         }
     }
@@ -58,27 +58,28 @@ public class UI_Flyout : MonoBehaviour {
 
     IEnumerator flyInSmooth () {
         // The loop ends within 3 units of the target and then snaps there, because Lerp alone only
-        // approaches the target. x is read from anchoredPosition but y from localPosition.
-        while(Mathf.Abs(gameObject.GetComponent<RectTransform>().anchoredPosition.x - defaultPosition.x) > 3 || Mathf.Abs(gameObject.GetComponent<RectTransform>().localPosition.y - defaultPosition.y) > 3) {
+        // approaches the target.
+        while(Mathf.Abs(gameObject.GetComponent<RectTransform>().anchoredPosition.x - defaultPosition.x) > 3 || Mathf.Abs(gameObject.GetComponent<RectTransform>().anchoredPosition.y - defaultPosition.y) > 3) {
             gameObject.GetComponent<RectTransform>().anchoredPosition = Vector2.Lerp(gameObject.GetComponent<RectTransform>().anchoredPosition, defaultPosition, Time.deltaTime * speed);
             yield return null;
         }
         gameObject.GetComponent<RectTransform>().anchoredPosition = defaultPosition;
-        if (!dontHideFlyOutButton) {
+        if (!dontHideFlyOutButton && flyOutButton != null) {
             flyOutButton.gameObject.SetActive(false);
         }
-        if (!dontHideFlyInButton) {
-            flyInButton.gameObject.SetActive(false);
+        // The fly-in button is shown once the panel is in, so the panel can be closed.
+        if (flyInButton != null) {
+            flyInButton.gameObject.SetActive(true);
         }
     }
 
     IEnumerator flyOutSmooth () {
-        while (Mathf.Abs(gameObject.GetComponent<RectTransform>().anchoredPosition.x - hiddenPosition.x) > 3 || Mathf.Abs(gameObject.GetComponent<RectTransform>().localPosition.y - hiddenPosition.y) > 3) {
+        while (Mathf.Abs(gameObject.GetComponent<RectTransform>().anchoredPosition.x - hiddenPosition.x) > 3 || Mathf.Abs(gameObject.GetComponent<RectTransform>().anchoredPosition.y - hiddenPosition.y) > 3) {
             gameObject.GetComponent<RectTransform>().anchoredPosition = Vector2.Lerp(gameObject.GetComponent<RectTransform>().anchoredPosition, hiddenPosition, Time.deltaTime * speed);
             yield return null;
         }
         gameObject.GetComponent<RectTransform>().anchoredPosition = hiddenPosition;
-        if (!dontHideFlyInButton) {
+        if (!dontHideFlyInButton && flyInButton != null) {
             flyInButton.gameObject.SetActive(false);
         }
         // The flyout button is shown again once the panel is hidden, so the panel can be reopened.

@@ -552,6 +552,9 @@ public class MenuTests : IDisposable
         canvas.SetActive(false);
         UI_Flyout zombies = Flyout("ZombieMode", canvas.transform, new Vector2(-800, 0), false);
         UI_Flyout battles = Flyout("CustomBattles", canvas.transform, new Vector2(800, 0), true);
+        // Anchored at the top, the panel's local y is not its anchored y; the other has no close button.
+        zombies.GetComponent<RectTransform>().anchorMin = zombies.GetComponent<RectTransform>().anchorMax = new Vector2(0.5f, 1);
+        battles.flyInButton = null;
         Button open = Ui<Button>("ZombieModeButton", canvas.transform);
         ZombieModeButton zb = open.gameObject.AddComponent<ZombieModeButton>();
         zb.panel = zombies;
@@ -562,11 +565,12 @@ public class MenuTests : IDisposable
         open.onClick.Invoke();
         Assert.True(RunUntil(() => At(zombies, Vector2.zero) && At(battles, new Vector2(800, 0)), 5));
         Assert.False(zombies.flyOutButton.gameObject.activeSelf);
+        Assert.True(zombies.flyInButton.gameObject.activeSelf);
         Assert.True(battles.flyOutButton.gameObject.activeSelf);
 
-        // A slide started later stops the one under way.
+        // A slide started later stops the one under way; the close button flies the panel out.
         zombies.flyIn();
-        zombies.flyOut();
+        zombies.flyInButton.onClick.Invoke();
         Assert.True(RunUntil(() => At(zombies, new Vector2(-800, 0)), 5));
         RunUntil(() => Time.time > 3f);
         Assert.True(At(zombies, new Vector2(-800, 0)));
