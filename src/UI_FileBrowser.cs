@@ -100,11 +100,11 @@ public class UI_FileBrowser : MonoBehaviour
             saveButton.gameObject.SetActive(true);
         }
 
-        // Drive list first, then the last saved folder if one was stored.
+        // Drive list first, then the last saved folder if one was stored and still exists.
         updateList();
         if(PlayerPrefs.HasKey("lastSavePath")) {
             string path = PlayerPrefs.GetString("lastSavePath");
-            if(path!=null && path!=String.Empty)
+            if(path!=null && path!=String.Empty && Directory.Exists(path))
                 browseDown(path);
         }
     }
@@ -127,6 +127,9 @@ public class UI_FileBrowser : MonoBehaviour
         if(String.IsNullOrEmpty(createFileNameInputField.text)) {
             print("You have to add a file name");
             MessageSystem.Instance.ShowMessage("You have to add a file name", 3f);
+        } else if(lastParentPath == null) {
+            // The drive list is shown: there is no folder to save in.
+            MessageSystem.Instance.ShowMessage("You have to choose a folder", 3f);
         } else
         {
             // The new name is joined to the folder being shown with the fixed extension, so "map"

@@ -476,6 +476,16 @@ public class EditorTests
             EditorScene.Run();
             Assert.Contains(s.fileBrowser.GetComponentsInChildren<UI_FileBrowserItem>(), i => i.path.EndsWith("old.xml"));
         }
+
+        // The last folder is gone: the browser opens on the drives, where saving asks for a folder.
+        Directory.Delete(folder, true);
+        s.Click(s.editor.saveAsButton);
+        EditorScene.Run();
+        Assert.Equal(Directory.GetLogicalDrives().OrderBy(d => d), s.fileBrowser.GetComponentsInChildren<UI_FileBrowserItem>().Select(i => i.path));
+        s.fileBrowser.createFileNameInputField.text = "battle";
+        s.Click(s.fileBrowser.saveButton);
+        Assert.Equal("You have to choose a folder", s.messages.GetComponentInChildren<Text>().text);
+        Assert.Equal(folder, PlayerPrefs.GetString("lastSavePath"));
     }
 
     // Job 5: the checks of each game mode, then the runtime scene with the battle data.
