@@ -71,6 +71,8 @@ public class ScreenshotController : MonoBehaviour
         yield return new WaitForEndOfFrame();
         string finalPath = "Screenshot_" + fileName;
         ScreenCapture.CaptureScreenshot(finalPath);
+        // The shot is taken when the frame is drawn, so everything is restored only after it.
+        yield return new WaitForEndOfFrame();
         if(cursorWasVisible)
         {
             Cursor.visible = true;

@@ -372,9 +372,9 @@ public class MenuTests : IDisposable
             shots.CaptureScreenshot(true, hidden);
             Assert.False(hidden.activeSelf);
             Assert.Equal(Camera.main.cullingMask, LayerMask.GetMask("Character_ArmatureCollider", "Character_MovementCollider", "Weapon_HelpCollider", "Shield_Layer", "ProjectileCollider", "Armor"));
-            Engine.RunFrame();
+            // Nothing is restored before the shot is written.
+            Assert.True(RunUntil(() => hidden.activeSelf, 2));
             Assert.Single(Directory.GetFiles(dir, "Screenshot_*.png"));
-            Assert.True(hidden.activeSelf);
             Assert.Equal(-1, Camera.main.cullingMask);
             Assert.True(Cursor.visible);
         });

@@ -1,6 +1,6 @@
 // Stand-in for the engine's player loop (not an engine API): whoever plays the engine (the host or
 // a test) calls Engine.RunFrame to run one frame: Start, Update, Invoke, coroutines, LateUpdate,
-// end-of-frame coroutines, destruction, then a pending scene load.
+// the screenshots asked for, end-of-frame coroutines, destruction, then a pending scene load.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -146,6 +146,7 @@ namespace UnityEngine
             StepCoroutines(behaviours, false);
             foreach (Behaviour b in all)
                 if (b.started && Alive(b) && b.enabled) Send(b, "LateUpdate");
+            ScreenCapture.TakePending();
             StepCoroutines(behaviours, true);
             foreach (var entry in destroyQueue.Where(e => e.Value <= Time.time).ToArray())
             {
@@ -182,6 +183,7 @@ namespace UnityEngine
             foreach (GameObject go in objects.ToArray()) DestroyNow(go);
             objects.Clear();
             destroyQueue.Clear();
+            ScreenCapture.pending.Clear();
             Time.Reset();
             SceneManager.Reset();
             Resources.Reset();

@@ -1,4 +1,5 @@
 // Stand-in for the engine's Graphics, SystemInfo, ScreenCapture, GUI and GUIStyle (UnityEngine), written for this project: only what src/ calls.
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -19,13 +20,23 @@ namespace UnityEngine
 
     public static class ScreenCapture
     {
+        internal static readonly List<string> pending = new List<string>();
+
+        // As in the engine, the shot is taken once a frame is drawn: asked for at a frame's end, it
+        // is of the next frame.
+        public static void CaptureScreenshot(string filename) { pending.Add(filename); }
+
         // Writes a real PNG of the screen, which is blank (opaque black) since nothing is drawn.
-        public static void CaptureScreenshot(string filename)
+        internal static void TakePending()
         {
-            var shot = new Texture2D(Screen.width, Screen.height);
-            for (int y = 0; y < shot.height; y++)
-                for (int x = 0; x < shot.width; x++) shot.SetPixel(x, y, new Color(0f, 0f, 0f, 1f));
-            File.WriteAllBytes(filename, shot.EncodeToPNG());
+            foreach (string filename in pending)
+            {
+                var shot = new Texture2D(Screen.width, Screen.height);
+                for (int y = 0; y < shot.height; y++)
+                    for (int x = 0; x < shot.width; x++) shot.SetPixel(x, y, new Color(0f, 0f, 0f, 1f));
+                File.WriteAllBytes(filename, shot.EncodeToPNG());
+            }
+            pending.Clear();
         }
     }
 
