@@ -222,23 +222,29 @@ public class CustomBattleEditor : MonoBehaviour
     /// </summary>
     private float deselectTimer = 0f;
 
+    /// <summary>
+    /// The seed last written to the seed field.
+    /// </summary>
+    private int lastSeed;
+
     #endregion
 
     #region _PROPERTIES_
 
     /// <summary>
-    /// int.Parse throws on text that isn't a whole number.
+    /// Text that isn't a whole number (or is too large for an int) gives the last seed set.
     /// </summary>
     private int CurrentSeed
     {
         get
         {
-            return int.Parse(seedInputField.text);
+            return int.TryParse(seedInputField.text, out int seed) ? seed : lastSeed;
         }
         set
         {
             // The seed is kept within -100000..100000.
             value = Mathf.Clamp(value, -100000, 100000);
+            lastSeed = value;
             seedInputField.text = value.ToString();
         }
     }
@@ -648,6 +654,12 @@ public class CustomBattleEditor : MonoBehaviour
                 player.transform.position = currentPlayer.transform.position;
                 player.transform.rotation = currentPlayer.transform.rotation;
 
+                // A player still being placed is the preview, so the new one follows the mouse.
+                if (currentPreview != null && currentPreview.Contains(currentPlayer))
+                {
+                    currentPreview = new GameObject[] { player };
+                    previewMaterialList.Clear();
+                }
                 Destroy(currentPlayer);
                 currentPlayer = player;
 
@@ -716,6 +728,12 @@ public class CustomBattleEditor : MonoBehaviour
                     lastDifference = 0f;
                 }
 
+                // A player still being placed is the preview, so the new one follows the mouse.
+                if (currentPreview != null && currentPreview.Contains(currentPlayer))
+                {
+                    currentPreview = new GameObject[] { player };
+                    previewMaterialList.Clear();
+                }
                 Destroy(currentPlayer);
                 currentPlayer = player;
 
@@ -738,6 +756,11 @@ public class CustomBattleEditor : MonoBehaviour
             DestroyCurrentFlags();
             if (currentTarget != null)
             {
+                // A target still being placed is the preview; its placement ends with it.
+                if (currentPreview != null && currentPreview.Contains(currentTarget))
+                {
+                    DestroyCurrentPreview();
+                }
                 Destroy(currentTarget);
             }
 
@@ -1382,6 +1405,7 @@ public class CustomBattleEditor : MonoBehaviour
                 Destroy(currentPreview[i]);
             }
         }
+        previewMaterialList.Clear();
 
         // Only one player exists at a time, so placing it again replaces the old one. The player
         // object itself acts as the preview.
@@ -1831,8 +1855,10 @@ public class CustomBattleEditor : MonoBehaviour
     {
         editTerrainPanel.gameObject.SetActive(false);
 
-        // Everything in the editor is removed before loading. The destroyed objects vanish at the
-        // end of the frame.
+        // Everything in the editor is removed before loading, the preview and the selection too.
+        // The destroyed objects vanish at the end of the frame.
+        DestroyCurrentPreview();
+        SelectUnits();
         CustomBattleEditorUnit[] billies = FindObjectsOfType<CustomBattleEditorUnit>();
         for (int i = 0; i < billies.Length; i++)
         {

@@ -58,13 +58,11 @@ public class EditorTests
         Assert.Equal(0.75f, s.generator.currentTime);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<CustomTerrain>());
 
-        // A seed that is not a number: the parse error is what the engine would log; the terrain
-        // stays and the next number rebuilds it.
-        Assert.Throws<FormatException>(() => TypeSeed(s, "abc"));
-        EditorScene.Run();
-        Assert.Same(terrain, e.currentTerrain);
-        TypeSeed(s, "124");
-        Assert.NotSame(terrain, e.currentTerrain);
+        // A cleared seed keeps the last seed and its terrain.
+        Vector3[] hills = Heights(terrain);
+        TypeSeed(s, "");
+        Assert.Equal("124", e.seedInputField.text);
+        Assert.Equal(hills, Heights(e.currentTerrain));
     }
 
     // The river's path search matches its end by coordinates: an end node that is not the grid's
@@ -133,9 +131,24 @@ public class EditorTests
         CustomBattleEditorUnit wall = s.Place(EditorScene.Wall, Unit.UnitType.None, A);
         Assert.True(wall.isObject);
 
+        // The player changes side and helmet while he is placed.
         s.Click(e.placePlayerButton);
+        s.MouseTo(A);
+        s.Click(e.playerTypeSwitch.buttons[1]);
+        s.ChooseHelmet();
         s.ClickAt(C);
+        CustomBattleEditorUnit player = s.Placed().Single(u => u.id == -1);
+        Assert.Equal(Unit.UnitType.Red, player.unitType);
+        Assert.Equal(C.z, player.transform.position.z, 1);
+        // A mode change ends the target's placement.
+        e.gameModeDropdown.value = (int)CustomBattleEditor.GAMEMODE.ReachPoint;
+        s.Click(e.placeTargetButton);
+        s.MouseTo(B);
         e.gameModeDropdown.value = (int)CustomBattleEditor.GAMEMODE.KingOfTheHill;
+        s.ClickAt(B);
+        // The flag is placed instead of a wall's preview.
+        s.ChoosePlacement(EditorScene.Wall, Unit.UnitType.None);
+        s.MouseTo(B);
         s.Click(e.placeFlagButton);
         s.ClickAt(A + new Vector3(0, 0, 21));
         Assert.Single(s.Placed(), u => u.id == -2 && u.isObject && u.GetComponent<Flag>() != null);
@@ -301,21 +314,24 @@ public class EditorTests
     }
 
     // Faults: Save wrote the unit following the mouse; a load with a player placed (then switched
-    // to red) left an extra player.
+    // to red) left an extra player; a load kept the destroyed preview and selection.
     [Fact]
     public void SaveWritesOnlyPlacedObjectsAndLoadHoldsExactlyThem()
     {
         EditorScene s = EditorScene.Open();
-        s.Place(EditorScene.Knight, Unit.UnitType.Blue, A);
+        CustomBattleEditorUnit a = s.Place(EditorScene.Knight, Unit.UnitType.Blue, A);
         s.Click(s.editor.placePlayerButton);
         s.ClickAt(C);
+        EditorScene.Run(20);
+        s.ClickAt(a.transform.position);
         s.ChoosePlacement(EditorScene.Knight, Unit.UnitType.Blue);
         s.MouseTo(B);
         string file = s.SaveAs(s.dataPath, "battle");
-        s.Escape();
         s.Click(s.editor.playerTypeSwitch.buttons[1]);
 
         s.Load(file);
+        Assert.Empty(s.editor.SelectedUnits);
+        s.ClickAt(B);
 
         Assert.Equal(new[] { -1, 1 }, s.Placed().Select(u => u.id).OrderBy(i => i).ToArray());
     }

@@ -26,7 +26,11 @@ namespace UnityEngine
         public Material[] sharedMaterials
         {
             get { return (Material[])materials.Clone(); }
-            set { materials = value == null ? new Material[0] : (Material[])value.Clone(); }
+            set
+            {
+                if (destroyed) throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
+                materials = value == null ? new Material[0] : (Material[])value.Clone();
+            }
         }
 
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
