@@ -138,9 +138,11 @@ public class UnitBehaviourPanel : MonoBehaviour
             }
         });
 
+        // While UpdateVisualsFromUnit shows the first unit, the switches write nothing back, so
+        // the other selected units keep their own attack range and movement.
         attackRangeSwitch.onValueChanged += () =>
         {
-            for (int i = 0; i < units.Count; i++)
+            for (int i = 0; !showingUnit && i < units.Count; i++)
             {
                 units[i].behaviour.attackRange = (CustomBattleData.CustomBattleObject.UnitBehaviour.AttackRange)attackRangeSwitch.SelectedIndex;
             }
@@ -148,7 +150,7 @@ public class UnitBehaviourPanel : MonoBehaviour
 
         movementSwitch.onValueChanged += () =>
         {
-            for (int i = 0; i < units.Count; i++)
+            for (int i = 0; !showingUnit && i < units.Count; i++)
             {
                 units[i].behaviour.repeat = movementSwitch.SelectedIndex == 0 ? false : true;
             }
@@ -175,6 +177,11 @@ public class UnitBehaviourPanel : MonoBehaviour
     /// down.
     /// </summary>
     private float dontUpdateSkillSlider = 0f;
+
+    /// <summary>
+    /// True while UpdateVisualsFromUnit sets the attack range and movement switches.
+    /// </summary>
+    private bool showingUnit = false;
 
     private void Update()
     {
@@ -325,11 +332,13 @@ public class UnitBehaviourPanel : MonoBehaviour
         // set before the slider value changes below.
         dontUpdateSkillSlider = 0.1f;
         
-        // Setting SelectedIndex can raise onValueChanged, which writes these same values back to
-        // all units.
+        // Setting SelectedIndex can raise onValueChanged. The behaviour type is the same on all
+        // units here; the attack range and movement are not written back while showingUnit is set.
         behaviourSwitch.SelectedIndex = (int)unit.behaviour.behaviourType; 
+        showingUnit = true;
         attackRangeSwitch.SelectedIndex = (int)unit.behaviour.attackRange;
         movementSwitch.SelectedIndex = !unit.behaviour.repeat ? 0 : 1;
+        showingUnit = false;
         skillSlider.value = unit.behaviour.skill;
 
         DrawWaypointUI(unit);

@@ -541,6 +541,22 @@ public class EditorScene
     }
 
     /// <summary>
+    /// Drags a selection rectangle over the terrain from one world point to another.
+    /// </summary>
+    public void DragSelect(Vector3 from, Vector3 to)
+    {
+        input.PointAt(null);
+        Input.mousePosition = camera.WorldToScreenPoint(from);
+        Run();
+        Input.SetMouseButton(0, true);
+        Run();
+        Input.mousePosition = camera.WorldToScreenPoint(to);
+        Run();
+        Input.SetMouseButton(0, false);
+        Run();
+    }
+
+    /// <summary>
     /// Picks a placement list entry the way the player clicks on its row.
     /// </summary>
     public void ChoosePlacement(int id, Unit.UnitType type)

@@ -177,17 +177,7 @@ public class EditorTests
         Assert.Equal((y + 90) % 360, a.transform.eulerAngles.y, 1);
 
         // A rectangle from the lower left to the upper right of both units.
-        Vector3 lowLeft = s.camera.WorldToScreenPoint(A + new Vector3(-10, 0, -10));
-        Vector3 upRight = s.camera.WorldToScreenPoint(B + new Vector3(10, 0, 10));
-        s.input.PointAt(null);
-        Input.mousePosition = lowLeft;
-        EditorScene.Run();
-        Input.SetMouseButton(0, true);
-        EditorScene.Run();
-        Input.mousePosition = upRight;
-        EditorScene.Run();
-        Input.SetMouseButton(0, false);
-        EditorScene.Run();
+        s.DragSelect(A + new Vector3(-10, 0, -10), B + new Vector3(10, 0, 10));
         Assert.Equal(2, e.SelectedUnits.Count);
 
         s.Click(e.swapFactionButton);
@@ -233,6 +223,16 @@ public class EditorTests
         Assert.Equal(p.blueUIColor, p.wayPointButtons[1].targetGraphic.color);
         s.Click(p.wayPointDeleteButtons[1]);
         Assert.Equal(Vector3.zero, behaviour.wayPoints[1]);
+
+        // A second patrol unit keeps its own range and movement when both are selected.
+        CustomBattleEditorUnit b = s.Place(EditorScene.Knight, Unit.UnitType.Blue, B);
+        EditorScene.Run(20);
+        s.ClickAt(b.transform.position);
+        s.Click(p.behaviourSwitch.buttons[2]);
+        s.DragSelect(A + new Vector3(-10, 0, -10), B + new Vector3(10, 0, 10));
+        Assert.Equal(new[] { a.gameObject, b.gameObject }, s.editor.SelectedUnits);
+        Assert.Equal(CustomBattleData.CustomBattleObject.UnitBehaviour.AttackRange.Default, b.behaviour.attackRange);
+        Assert.False(b.behaviour.repeat);
     }
 
     // Fault: a unit that never patrolled has no waypoints; changing its movement drew them anyway.
