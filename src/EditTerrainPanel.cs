@@ -131,7 +131,9 @@ public class EditTerrainPanel : MonoBehaviour {
         // remaining gap.
         rt.sizeDelta = new Vector2(rt.sizeDelta.x, Mathp.Lerp(rt.sizeDelta.y, reqHeight, Time.deltaTime * 10f));
 
+        // With no terrain, as in OnEnable, there is nothing to brush.
         GameObject terrain = CustomBattleEditor.Instance.currentTerrain;
+        if (terrain == null) return;
         Mesh mesh = terrain.GetComponent<MeshFilter>().sharedMesh;
 
         Vector3 pos = terrain.transform.position;
