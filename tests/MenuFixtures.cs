@@ -295,6 +295,7 @@ sealed class PageServer : IDisposable
     public readonly byte[] page;
     public readonly int errorStatus;
     readonly bool whole;
+    public int pauseMs;     // a pause in the middle of the page's bytes
     public readonly System.Collections.Concurrent.ConcurrentQueue<string> ranges = new System.Collections.Concurrent.ConcurrentQueue<string>();
     public string Url { get; private set; }
 
@@ -343,7 +344,10 @@ sealed class PageServer : IDisposable
                 res.AddHeader("Content-Range", "bytes " + from + "-" + (page.Length - 1) + "/" + page.Length);
             }
             res.ContentLength64 = page.Length - from;
-            res.OutputStream.Write(page, from, page.Length - from);
+            int half = (page.Length - from) / 2;
+            res.OutputStream.Write(page, from, half);
+            Thread.Sleep(pauseMs);
+            res.OutputStream.Write(page, from + half, page.Length - from - half);
             res.Close();
         }
     }

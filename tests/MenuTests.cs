@@ -301,6 +301,31 @@ public class MenuTests : IDisposable
         }
     }
 
+    // Each chunk's speed counts the time that chunk took; once the server is gone, auto-resume
+    // reports the failure once instead of retrying at once without end.
+    [Fact]
+    public void News_DownloadTimesEachChunkAndStopsResumingWhenTheServerIsGone()
+    {
+        string file = Path.Combine(Fresh(), "direct.txt"), url;
+        var download = new FileDownload(true);
+        var seconds = new System.Collections.Generic.List<double>();
+        long received = 4000;
+        int errors = 0;
+        download.DownloadProgressChanged += (o, e) => { seconds.Add((e.bytesReceived - received) / e.currentSpeed); received = e.bytesReceived; };
+        download.DownloadError += (o, e) => { if (++errors > 1) throw new InvalidOperationException("retried at once"); };
+        using (var server = new PageServer(new string('x', 10000)) { pauseMs = 500 })
+        {
+            url = server.Url;
+            File.WriteAllBytes(file, server.page.Take(4000).ToArray());
+            download.DownloadFile(url, file);
+            Assert.Equal(new[] { "bytes=4000-" }, server.ranges);
+        }
+        Assert.Equal(10000, received);
+        Assert.Contains(seconds, s => s >= 0.4);    // the chunk read across the pause
+        download.DownloadFile(url, file);
+        Assert.Equal(1, errors);
+    }
+
     [Fact]
     public void News_AServerErrorIsReportedAndLeavesTheBarEmpty()
     {

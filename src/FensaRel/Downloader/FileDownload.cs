@@ -40,6 +40,9 @@ namespace FensaRel.Downloader
         public void DownloadFile(String url, String savePath)
         {
             stopDownload = false;
+            // Whether this attempt's server honoured the range; a failed connection leaves it
+            // false, so auto-resume does not retry it at once.
+            resumable = false;
             fileLink = url;
             fileSavePath = savePath;
             long ContentLength = 0L;
@@ -59,13 +62,13 @@ namespace FensaRel.Downloader
             {
                 ws = new FileStream(savePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
             }
-            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
-            req.Proxy = null;
-            // Requests only the bytes after those already saved. The cast to int limits resume
-            // offsets to int.MaxValue.
-            req.AddRange((int)ContentLength);
             try
             {
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
+                req.Proxy = null;
+                // Requests only the bytes after those already saved. The cast to int limits resume
+                // offsets to int.MaxValue.
+                req.AddRange((int)ContentLength);
                 // This sets a process-wide callback, so it affects every HTTPS request made after
                 // this point, not just this download.
                 ServicePointManager.ServerCertificateValidationCallback = MonoRemoteCertificateValidationCallback;
@@ -114,9 +117,8 @@ namespace FensaRel.Downloader
                             var progressEvent = new DownloadProgressChangedEventArgs();
                             progressEvent.bytesReceived = rd;                               //Current received bytes and bytes to recevive
                             progressEvent.bytesToReceive = tot;
-                            // Speed is bytes per second for this chunk alone, measured from the
-                            // start of the loop. The stopwatch is stopped after the first chunk,
-                            // so later readings use a frozen elapsed time.
+                            // Speed is bytes per second for this chunk alone, measured since the
+                            // previous chunk was handled: the stopwatch restarts after each chunk.
                             progressEvent.currentSpeed = size / (float)stopWatch.Elapsed.TotalSeconds;         //Download speed in bytes per second
                             {
                                 progressEvent.progressPercentage = (((float)(rd)) / ((float)tot)) * 100;            //Progress from 0.0f to 100.0f
@@ -135,7 +137,7 @@ namespace FensaRel.Downloader
                             {
                                 return;
                             }
-                            stopWatch.Stop();
+                            stopWatch.Restart();
                         }
                     }
                 }
@@ -195,8 +197,8 @@ namespace FensaRel.Downloader
                 handler(this, e);
             }
 
-            // Auto-resume calls DownloadFile again recursively from inside the error handler, so
-            // repeated failures grow the call stack.
+            // Auto-resume calls DownloadFile again from inside the error handler, only when this
+            // attempt's server answered 206, so a server that cannot be reached is not retried.
             if (autoResumeDownload)
             {
                 if (resumable)
