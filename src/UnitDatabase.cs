@@ -47,6 +47,11 @@ public class UnitDatabase : ScriptableObject
         /// The custom unit data, only if isCustomUnit is true!
         /// </summary>
         public CustomUnitCreator.CustomUnitData customUnitData;
+
+        public UD_Unit Copy()
+        {
+            return (UD_Unit)MemberwiseClone();
+        }
     }
     public UD_Unit[] units;
 
@@ -126,6 +131,11 @@ public class UnitDatabase : ScriptableObject
                 unit = units.FirstOrDefault(n => n.id == id);
             else
                 unit = customUnits.FirstOrDefault(n => n.id == id);
+            // An id no unit has (a removed custom unit, say) has no prefab.
+            if (unit == null)
+                return null;
+            // The team's name below goes on a copy, so the shared entry keeps its own name.
+            unit = unit.Copy();
         }
         else
         {

@@ -127,6 +127,8 @@ public class EditorTests
         Assert.Equal(new object[] { EditorScene.Knight, Unit.UnitType.Blue, false }, new object[] { knight.id, knight.unitType, knight.isObject });
         Assert.Null(knight.GetComponent<Unit>());
         Assert.Equal("1", e.blueUnitAmountText.text);
+        e.PlacementItemClicked(10003, Unit.UnitType.Red, false);   // a custom unit since removed
+        Assert.Single(s.Placed());
 
         CustomBattleEditorUnit wall = s.Place(EditorScene.Wall, Unit.UnitType.None, A);
         Assert.True(wall.isObject);
@@ -168,6 +170,7 @@ public class EditorTests
         CustomBattleEditorUnit a = s.Place(EditorScene.Knight, Unit.UnitType.Blue, A);
         CustomBattleEditorUnit b = s.Place(EditorScene.Knight, Unit.UnitType.Red, B);
         EditorScene.Run(20);
+        Assert.Equal("Knight Unit", GameManager.unitDatabase.units[0].name);    // the same for both sides
 
         s.ClickAt(a.transform.position);
         Assert.Equal(new[] { a.gameObject }, e.SelectedUnits);
