@@ -43,6 +43,7 @@ public static class CustomAudioEffectManager //Needed because AudioSource.PlayCl
             sources[i].playOnAwake = false; //Manual playing
             sources[i].loop = false; //Manual playing
             sources[i].rolloffMode = AudioRolloffMode.Linear; //Linear falloff
+            sources[i].spatialBlend = 1f; //3D sound, so position, falloff and range apply
 
             transforms[i].position = restPosition;
 

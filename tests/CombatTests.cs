@@ -31,8 +31,8 @@ public class CombatTests : System.IDisposable
 
         Send(stone, "OnCollisionEnter", new Collision(stone.GetComponent<Collider>(), r.GetComponentInChildren<Armor>().GetComponent<Collider>()));
 
-        // A played sound moves one of the pooled sources to where it plays.
-        Assert.Single(Object.FindObjectsOfType<AudioSource>(), s => s.transform.position == stone.transform.position);
+        // A played sound moves one of the pooled 3D sources to where it plays.
+        Assert.Single(Object.FindObjectsOfType<AudioSource>(), s => s.transform.position == stone.transform.position && s.spatialBlend == 1f);
     }
 
     [Fact]
