@@ -23,6 +23,11 @@ public class NewsPanel : MonoBehaviour {
     /// Written by the download callback and read in Update, always in the range 0 to 1.
     /// </summary>
     private float currentProgress;
+    /// <summary>
+    /// Held by each download thread, so the downloads of quick reopenings run one after another
+    /// instead of writing the same file at once.
+    /// </summary>
+    private readonly object downloading = new object();
 
     public List<NewsEntry> news = new List<NewsEntry>();
 
@@ -76,7 +81,8 @@ public class NewsPanel : MonoBehaviour {
             // broken-off download stays and is resumed.
             fd.DownloadCompleted += delegate { System.IO.File.Delete(Application.persistentDataPath + "/temp.txt"); };
 
-            fd.DownloadFile(devblogPath, Application.persistentDataPath + "/temp.txt");
+            lock (downloading)
+                fd.DownloadFile(devblogPath, Application.persistentDataPath + "/temp.txt");
         });
         // A background thread does not keep the process alive when the application quits.
         t.IsBackground = true;
