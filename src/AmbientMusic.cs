@@ -95,7 +95,7 @@ public class AmbientMusic : MonoBehaviour
         catch
         {
             Debug.LogWarning("Ambient Music Error occured, try again to set clip in 30 seconds");
-            Invoke("nextAudioClip", 30f);
+            timer = 30f;
         }
     }
 

@@ -9,7 +9,7 @@ public class ObjectDatabase : ScriptableObject {
     public GameObject GetPrefab(int id) {
         // With duplicate ids the first entry in the array wins.
         OD_Object od = objects.FirstOrDefault(n => n.id == id);
-        return od.prefab;
+        return od != null ? od.prefab : null;
     }
 
     public OD_Object GetUnit(int id) {
