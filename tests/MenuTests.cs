@@ -308,10 +308,17 @@ public class MenuTests : IDisposable
     {
         string file = Path.Combine(Fresh(), "direct.txt"), url;
         var download = new FileDownload(true);
-        var seconds = new System.Collections.Generic.List<double>();
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        double last = -1, longest = 0, timed = 0;     // the longest wait between chunks and its chunk's time
         long received = 4000;
         int errors = 0;
-        download.DownloadProgressChanged += (o, e) => { seconds.Add((e.bytesReceived - received) / e.currentSpeed); received = e.bytesReceived; };
+        download.DownloadProgressChanged += (o, e) =>
+        {
+            double now = clock.Elapsed.TotalSeconds;
+            if (last >= 0 && now - last > longest) { longest = now - last; timed = (e.bytesReceived - received) / e.currentSpeed; }
+            last = now;
+            received = e.bytesReceived;
+        };
         download.DownloadError += (o, e) => { if (++errors > 1) throw new InvalidOperationException("retried at once"); };
         using (var server = new PageServer(new string('x', 10000)) { pauseMs = 500 })
         {
@@ -321,7 +328,7 @@ public class MenuTests : IDisposable
             Assert.Equal(new[] { "bytes=4000-" }, server.ranges);
         }
         Assert.Equal(10000, received);
-        Assert.Contains(seconds, s => s >= 0.4);    // the chunk read across the pause
+        Assert.True(timed > longest / 2, timed + " s for a chunk that took " + longest + " s");
         download.DownloadFile(url, file);
         Assert.Equal(1, errors);
     }
