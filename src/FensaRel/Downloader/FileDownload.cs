@@ -45,22 +45,21 @@ namespace FensaRel.Downloader
             resumable = false;
             fileLink = url;
             fileSavePath = savePath;
-            long ContentLength = 0L;
+            long savedLength = 0L;
             // A file that already exists and is non-empty is treated as a partial download and
             // appended to. Otherwise the file is created fresh.
-            FileStream ws;
+            FileStream fileStream;
             if (File.Exists(savePath))
             {
-                FileInfo fiTemp = new FileInfo(savePath);
-                ContentLength = fiTemp.Length;
+                savedLength = new FileInfo(savePath).Length;
             }
-            if (ContentLength > 0)
+            if (savedLength > 0)
             {
-                ws = new FileStream(savePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                fileStream = new FileStream(savePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
             }
             else
             {
-                ws = new FileStream(savePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+                fileStream = new FileStream(savePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
             }
             try
             {
@@ -68,7 +67,7 @@ namespace FensaRel.Downloader
                 req.Proxy = null;
                 // Requests only the bytes after those already saved. The cast to int limits resume
                 // offsets to int.MaxValue.
-                req.AddRange((int)ContentLength);
+                req.AddRange((int)savedLength);
                 // This sets a process-wide callback, so it affects every HTTPS request made after
                 // this point, not just this download.
                 ServicePointManager.ServerCertificateValidationCallback = MonoRemoteCertificateValidationCallback;
@@ -77,52 +76,52 @@ namespace FensaRel.Downloader
                     // Status 206 means the server honoured the range, so the data is appended. Any
                     // other success status sends the whole file, so the saved part is cleared and
                     // writing starts at zero.
-                    if ((int)response.StatusCode == 206)
+                    if (response.StatusCode == HttpStatusCode.PartialContent)
                     {
                         resumable = true;
-                        var eventChanged = new DownloadStatusChangedEventArgs();
-                        eventChanged.canResume = resumable;
-                        OnDownloadStatusChanged(eventChanged);
+                        var statusEvent = new DownloadStatusChangedEventArgs();
+                        statusEvent.canResume = resumable;
+                        OnDownloadStatusChanged(statusEvent);
                     }
                     else
                     {
-                        ContentLength = 0L;
+                        savedLength = 0L;
                         resumable = false;
-                        var eventChanged = new DownloadStatusChangedEventArgs();
-                        eventChanged.canResume = false;
-                        OnDownloadStatusChanged(eventChanged);
-                        ws.Dispose();
+                        var statusEvent = new DownloadStatusChangedEventArgs();
+                        statusEvent.canResume = false;
+                        OnDownloadStatusChanged(statusEvent);
+                        fileStream.Dispose();
                         File.WriteAllText(savePath, string.Empty);
-                        ws = new FileStream(savePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                        fileStream = new FileStream(savePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                     }
                     // Total size is the bytes kept (none when the whole file is sent) plus the
                     // bytes in this response.
-                    long tot = ContentLength + response.ContentLength;
-                    using (Stream str = response.GetResponseStream())
+                    long totalBytes = savedLength + response.ContentLength;
+                    using (Stream responseStream = response.GetResponseStream())
                     {
                         byte[] buffer = new byte[4048];
                         int size;
-                        long rd = 0 + ContentLength;
+                        long bytesRead = savedLength;
 
                         Stopwatch stopWatch = new Stopwatch();
                         stopWatch.Start();
          
-                        while ((size = str.Read(buffer, 0, buffer.Length)) > 0)
+                        while ((size = responseStream.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            ws.Write(buffer, 0, size);
-                            rd += size;
+                            fileStream.Write(buffer, 0, size);
+                            bytesRead += size;
 
 
                             
                             var progressEvent = new DownloadProgressChangedEventArgs();
-                            progressEvent.bytesReceived = rd;                               //Current received bytes and bytes to recevive
-                            progressEvent.bytesToReceive = tot;
+                            progressEvent.bytesReceived = bytesRead;                               //Current received bytes and bytes to recevive
+                            progressEvent.bytesToReceive = totalBytes;
                             // Speed is bytes per second for this chunk alone, measured since the
                             // previous chunk was handled: the stopwatch restarts after each chunk.
                             progressEvent.currentSpeed = size / (float)stopWatch.Elapsed.TotalSeconds;         //Download speed in bytes per second
                             {
-                                progressEvent.progressPercentage = (((float)(rd)) / ((float)tot)) * 100;            //Progress from 0.0f to 100.0f
-                                long remainingBytes = tot - rd;
+                                progressEvent.progressPercentage = (((float)(bytesRead)) / ((float)totalBytes)) * 100;            //Progress from 0.0f to 100.0f
+                                long remainingBytes = totalBytes - bytesRead;
                                 // Time left is remaining bytes divided by chunk speed. For
                                 // example, 1,000,000 bytes left at 100,000 B/s gives 10 s.
                                 progressEvent.timeLeft = (long)(remainingBytes / (size / (float)stopWatch.Elapsed.TotalSeconds));         //Estimated time Left in amount of seconds
@@ -141,8 +140,8 @@ namespace FensaRel.Downloader
                         }
                     }
                 }
-                ws.Dispose();
-                ws.Close();
+                fileStream.Dispose();
+                fileStream.Close();
                 OnDownloadComplete(new System.EventArgs());
             }
             catch (WebException ex)
@@ -153,7 +152,7 @@ namespace FensaRel.Downloader
             }
             finally
             {
-                ws.Dispose();
+                fileStream.Dispose();
             }
         }
 
