@@ -69,24 +69,24 @@ public class NewsPanel : MonoBehaviour {
             errorText.gameObject.SetActive(false);
         }
         progressBarBackground.SetActive(true);
-        Thread t = new Thread(delegate () {
-            FileDownload fd = new FileDownload();
+        Thread thread = new Thread(delegate () {
+            FileDownload download = new FileDownload();
 
-            fd.DownloadProgressChanged += delegate (object sender, DownloadProgressChangedEventArgs e) {
+            download.DownloadProgressChanged += delegate (object sender, DownloadProgressChangedEventArgs e) {
                 // progressPercentage runs from 0 to 100; for example 45 becomes a fill of 0.45.
                 currentProgress = e.progressPercentage / 100f;
             };
 
             // A finished page is removed so the next opening fetches it anew; a part left by a
             // broken-off download stays and is resumed.
-            fd.DownloadCompleted += delegate { System.IO.File.Delete(Application.persistentDataPath + "/temp.txt"); };
+            download.DownloadCompleted += delegate { System.IO.File.Delete(Application.persistentDataPath + "/temp.txt"); };
 
             lock (downloading)
-                fd.DownloadFile(devblogPath, Application.persistentDataPath + "/temp.txt");
+                download.DownloadFile(devblogPath, Application.persistentDataPath + "/temp.txt");
         });
         // A background thread does not keep the process alive when the application quits.
-        t.IsBackground = true;
-        t.Start();
+        thread.IsBackground = true;
+        thread.Start();
     }
 
     [Serializable]
@@ -111,8 +111,7 @@ public class NewsPanel : MonoBehaviour {
         // The group runs from the opening quote to the last double quote on that line.
         string regExpression = "a href=\"(?<link>.+)\"";
         Regex regex = new Regex(regExpression, RegexOptions.IgnoreCase);
-        MatchCollection mc = regex.Matches(source);
-        foreach(Match m in mc) {
+        foreach(Match m in regex.Matches(source)) {
             list.Add(m.Groups["link"].ToString());
         }
         return list;
