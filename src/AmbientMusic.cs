@@ -72,15 +72,15 @@ public class AmbientMusic : MonoBehaviour
         {
             // An empty clip array makes this index throw, which the catch turns into a retry in 30
             // seconds.
-            AudioClip nclip = audioClips[new System.Random().Next(0, audioClips.Length)];
+            AudioClip nextClip = audioClips[new System.Random().Next(0, audioClips.Length)];
 
             //check for fixed music, we are in a special scene
             if(fixedSceneMusic.FirstOrDefault(n => n.sceneName == SceneManager.GetActiveScene().name) != null)
             {
-                nclip = fixedSceneMusic.FirstOrDefault(n => n.sceneName == SceneManager.GetActiveScene().name).clip;
+                nextClip = fixedSceneMusic.FirstOrDefault(n => n.sceneName == SceneManager.GetActiveScene().name).clip;
 
                 //no music, make silence!
-                if (nclip == null)
+                if (nextClip == null)
                 {
                     timer = 5f;
                     source.Stop();
@@ -88,8 +88,8 @@ public class AmbientMusic : MonoBehaviour
                 }
             }
 
-            source.clip = nclip;
-            timer = nclip.length;
+            source.clip = nextClip;
+            timer = nextClip.length;
             source.Play();
         }
         catch
