@@ -14,8 +14,7 @@ public class ObjectDatabase : ScriptableObject {
 
     public OD_Object GetUnit(int id) {
         // Returns null when no entry has the id.
-        OD_Object od = objects.FirstOrDefault(n => n.id == id);
-        return od;
+        return objects.FirstOrDefault(n => n.id == id);
     }
 
     /// <summary>

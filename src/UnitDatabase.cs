@@ -214,7 +214,6 @@ public class UnitDatabase : ScriptableObject
     public UD_Unit GetUnit(int id, Unit.UnitType type)
     {
         // Only built-in units are searched, so a custom id returns null.
-        UD_Unit unit = units.FirstOrDefault(n => n.id == id);
-        return unit;
+        return units.FirstOrDefault(n => n.id == id);
     }
 }
