@@ -49,8 +49,8 @@ public class AncientWeapon : Weapon
 
 	private static bool DEBUG_HIT_DATA = false;
 
-	private Transform unwantedHit;
-	private Transform damageHit;
+	private Transform hitPart;
+	private Transform hitRoot;
 	private void OnCollisionEnter(Collision col) {
 		if (deactivated) {
 			return;
@@ -111,16 +111,16 @@ public class AncientWeapon : Weapon
         }
 
         // The struck collider gives armour and body part, and its root gives the health component.
-        unwantedHit = col.contacts[0].otherCollider.transform;
+        hitPart = col.contacts[0].otherCollider.transform;
         
         // got object!
-        damageHit = unwantedHit.root;
+        hitRoot = hitPart.root;
 
-        if (damageHit == null) {
+        if (hitRoot == null) {
             return;
         }
 
-        if (damageHit == this.gameObject.transform.root) {
+        if (hitRoot == this.gameObject.transform.root) {
             return;
         }
 
@@ -128,11 +128,11 @@ public class AncientWeapon : Weapon
         float realDamage = damage;
         
         // check for armor
-		Armor armor = unwantedHit.GetComponent<Armor>();
+		Armor armor = hitPart.GetComponent<Armor>();
 		// maybe a body?
-		BodyPart bodyPart = unwantedHit.GetComponent<BodyPart>();
+		BodyPart bodyPart = hitPart.GetComponent<BodyPart>();
 		// a health component?
-        HealthComponent healthComponent = damageHit.GetComponent<HealthComponent> ();
+        HealthComponent healthComponent = hitRoot.GetComponent<HealthComponent> ();
 		
 		if (armor != null) {
 
@@ -159,7 +159,7 @@ public class AncientWeapon : Weapon
             // Players are never dismembered.
             if (healthComponent == null || !healthComponent.isPlayer)
             {
-                CharacterBodyParts charBodyPart = damageHit.GetComponent<CharacterBodyParts>();
+                CharacterBodyParts charBodyPart = hitRoot.GetComponent<CharacterBodyParts>();
                 if (charBodyPart != null)
                 {
                     bool doDestroy = true;
@@ -212,7 +212,7 @@ public class AncientWeapon : Weapon
 		
         if (DEBUG_HIT_DATA)
         {
-            print((gameObject.transform.root.name + " hit " + damageHit.name + " with " + displayName + " at his " + ((armor != null) ? armor.name : bodyPart.name) + " and caused " + realDamage + " damage!"));
+            print((gameObject.transform.root.name + " hit " + hitRoot.name + " with " + displayName + " at his " + ((armor != null) ? armor.name : bodyPart.name) + " and caused " + realDamage + " damage!"));
         }
     }
     
