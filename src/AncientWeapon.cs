@@ -277,35 +277,35 @@ public class AncientWeapon : Weapon
     public void PlayMetalHitSound()
     {
         // soundType indexes the shared data array, so its order must match the enum order.
-        cad = GameManager.ancientWeaponSoundData[(int)soundType].metalHitData[Random.Range(0, GameManager.ancientWeaponSoundData[(int)soundType].metalHitData.Length)];
+        currentAudioData = GameManager.ancientWeaponSoundData[(int)soundType].metalHitData[Random.Range(0, GameManager.ancientWeaponSoundData[(int)soundType].metalHitData.Length)];
         PlayCurrentAudioClip();
     }
 
     public void PlayBodyHitSound()
     {
-        cad = GameManager.ancientWeaponSoundData[(int)soundType].bodyHitData[Random.Range(0, GameManager.ancientWeaponSoundData[(int)soundType].bodyHitData.Length)];
+        currentAudioData = GameManager.ancientWeaponSoundData[(int)soundType].bodyHitData[Random.Range(0, GameManager.ancientWeaponSoundData[(int)soundType].bodyHitData.Length)];
         PlayCurrentAudioClip();
     }
 
     public void PlaySoftHitSound()
     {
-        cad = GameManager.ancientWeaponSoundData[(int)soundType].softHitData[Random.Range(0, GameManager.ancientWeaponSoundData[(int)soundType].softHitData.Length)];
+        currentAudioData = GameManager.ancientWeaponSoundData[(int)soundType].softHitData[Random.Range(0, GameManager.ancientWeaponSoundData[(int)soundType].softHitData.Length)];
         PlayCurrentAudioClip();
     }
 
     public void PlayLightMetalHitSound()
     {
-        cad = GameManager.ancientWeaponSoundData[(int)soundType].lightMetalHitData[Random.Range(0, GameManager.ancientWeaponSoundData[(int)soundType].lightMetalHitData.Length)];
+        currentAudioData = GameManager.ancientWeaponSoundData[(int)soundType].lightMetalHitData[Random.Range(0, GameManager.ancientWeaponSoundData[(int)soundType].lightMetalHitData.Length)];
         PlayCurrentAudioClip();
     }
 
-    AudioData cad;
+    AudioData currentAudioData;
 
     void PlayCurrentAudioClip()
     {
-        source.clip = cad.clip;
-        source.volume = (cad.volume + 0.25f) * Settings.meleeSoundEffectVolume;
-        source.maxDistance = cad.range;
+        source.clip = currentAudioData.clip;
+        source.volume = (currentAudioData.volume + 0.25f) * Settings.meleeSoundEffectVolume;
+        source.maxDistance = currentAudioData.range;
         source.Play();
     }
 
