@@ -246,8 +246,7 @@ public class ModernWeapon : Weapon
     {
         get
         {
-            bool allow = true;
-            return scopeSize != 0 || allowBarrelCustomization || allowModificationCustomization == allow;
+            return scopeSize != 0 || allowBarrelCustomization || allowModificationCustomization;
         }
     }
 
