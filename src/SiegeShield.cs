@@ -44,7 +44,7 @@ public class SiegeShield : SiegeWeapon
     {
         if (!(controlUnitAI == null))
         {
-            bool flag = false;
+            bool stop = false;
             if (moveToPos)
             {
                 // Ordered moves run at half speed; chasing a target uses full speed.
@@ -58,14 +58,14 @@ public class SiegeShield : SiegeWeapon
             }
             else
             {
-                flag = true;
+                stop = true;
             }
             // isStopped is written only on change, and velocity is zeroed on stopping so the agent
             // does not drift.
-            if (agent.isStopped != flag)
+            if (agent.isStopped != stop)
             {
-                agent.isStopped = flag;
-                if (flag)
+                agent.isStopped = stop;
+                if (stop)
                 {
                     agent.velocity = Mathp.zeroVector;
                 }
