@@ -41,7 +41,7 @@ public abstract class SiegeWeapon : MonoBehaviour
 
     protected NavMeshAgent agent;
 
-    protected Transform t;
+    protected Transform thisTransform;
 
     public Unit controlUnit;
 
@@ -135,7 +135,7 @@ public abstract class SiegeWeapon : MonoBehaviour
         }
         else
         {
-            t.Rotate(angle, space);
+            thisTransform.Rotate(angle, space);
         }
     }
 
@@ -167,7 +167,7 @@ public abstract class SiegeWeapon : MonoBehaviour
     private void Start()
     {
         base.gameObject.tag = "SiegeWeapon";
-        t = gameObject.transform;
+        thisTransform = gameObject.transform;
         if (destroyControlUnitOnDestruction && gameObject.GetComponent<HealthComponent>() != null)
         {
             gameObject.GetComponent<HealthComponent>().onKill += delegate
@@ -194,7 +194,7 @@ public abstract class SiegeWeapon : MonoBehaviour
 
     private void Update()
     {
-        currentPos = t.position;
+        currentPos = thisTransform.position;
         if (controlUnitAI != null && controlUnitAI.Target != null)
         {
             currentTargetPos = controlUnitAI.Target.transform.position;
@@ -205,8 +205,8 @@ public abstract class SiegeWeapon : MonoBehaviour
         // to 40; out of range on either side counts as moving.
         if (doBaseUpdate && controlUnitAI != null && controlUnitAI.Target != null)
         {
-            float num = Vector3.Distance(currentTargetPos, currentPos);
-            if (num <= controlUnitAI.attackDistance && num > controlUnitAI.minAttackDistance)
+            float targetDistance = Vector3.Distance(currentTargetPos, currentPos);
+            if (targetDistance <= controlUnitAI.attackDistance && targetDistance > controlUnitAI.minAttackDistance)
             {
                 isMoving = false;
                 if (canRotate)
