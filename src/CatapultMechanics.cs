@@ -1,16 +1,16 @@
 using UnityEngine;
 
 public class CatapultMechanics : MonoBehaviour {
-	Catapult c;
+	Catapult catapult;
 
 	void Awake () {
-		c = gameObject.GetComponentInParent<Catapult>();
+		catapult = gameObject.GetComponentInParent<Catapult>();
 	}
 
 	/// <summary>
 	/// Called from the throw animation at the release frame.
 	/// </summary>
 	public void AnimEvent () {
-		c.Shoot();
+		catapult.Shoot();
 	}
 }
