@@ -9,7 +9,7 @@ public class DamageSphere : MonoBehaviour {
     [HideInInspector]
     public bool deactivated = true;
 
-    private Collider[] c;
+    private Collider[] collidersInRange;
     private HealthComponent hc;
 
 	// Update is called once per frame
@@ -19,9 +19,9 @@ public class DamageSphere : MonoBehaviour {
         }
         // Damage scales by frame time, so damagePerSecond is applied per second whatever the frame
         // rate; only colliders on the movement layer are hit.
-        c = Physics.OverlapSphere(this.gameObject.transform.position, range, LayerMask.GetMask("Character_MovementCollider"));
-        for (int i = 0; i < c.Length; i++) {
-            hc = c[i].GetComponent<HealthComponent>();
+        collidersInRange = Physics.OverlapSphere(this.gameObject.transform.position, range, LayerMask.GetMask("Character_MovementCollider"));
+        for (int i = 0; i < collidersInRange.Length; i++) {
+            hc = collidersInRange[i].GetComponent<HealthComponent>();
             if(hc != null) {
                 hc.AddDamage(damagePerSecond * Time.deltaTime);
                 hc = null;
