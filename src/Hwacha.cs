@@ -94,11 +94,11 @@ public class Hwacha : SiegeWeapon
             currentProjectiles[i].GetComponent<Projectile>().damage = 34.0f;
             currentProjectiles[i].GetComponent<LookAtVelocity>().enabled = true;
 
-            Vector3 tp = ModifyWithAccuracy(targetPos);
+            Vector3 aimPoint = ModifyWithAccuracy(targetPos);
 
             // Every arrow gets its own random offset on x and z within ±precision. Flight time
             // comes from the distance to the unmodified target.
-            currentProjectiles[i].velocity = Math3D.TrajectoryVelocity(currentProjectiles[i].transform.position, tp, projectileFlyTime.Evaluate(Vector3.Distance(currentPos, targetPos)));
+            currentProjectiles[i].velocity = Math3D.TrajectoryVelocity(currentProjectiles[i].transform.position, aimPoint, projectileFlyTime.Evaluate(Vector3.Distance(currentPos, targetPos)));
             currentProjectiles[i] = null;
 
             yield return null;
@@ -126,13 +126,13 @@ public class Hwacha : SiegeWeapon
 
         for (int i = 0; i < bulletSpawnPoints.Length; i++)
         {
-            GameObject g = Instantiate(projectile);
-            currentProjectiles[i] = g.GetComponent<Rigidbody>();
-            g.transform.SetParent(bulletSpawnPoints[i]);
-            g.transform.localPosition = Mathp.zeroVector;
-            g.transform.localRotation = arrowRot;
-            g.GetComponent<Projectile>().deactivated = true;
-            g.GetComponent<LookAtVelocity>().enabled = false;
+            GameObject arrow = Instantiate(projectile);
+            currentProjectiles[i] = arrow.GetComponent<Rigidbody>();
+            arrow.transform.SetParent(bulletSpawnPoints[i]);
+            arrow.transform.localPosition = Mathp.zeroVector;
+            arrow.transform.localRotation = arrowRot;
+            arrow.GetComponent<Projectile>().deactivated = true;
+            arrow.GetComponent<LookAtVelocity>().enabled = false;
             // The loaded arrows are frozen and disarmed so they ride along with the weapon until
             // they are fired.
             currentProjectiles[i].constraints = RigidbodyConstraints.FreezeAll;
