@@ -82,7 +82,7 @@ public class Projectile : MonoBehaviour {
         }
 
         // Damage and the hit marker are resolved on the root of the hit hierarchy.
-        Transform t = col.transform.root;
+        Transform hitRoot = col.transform.root;
 
 
 
@@ -100,7 +100,7 @@ public class Projectile : MonoBehaviour {
 
         // Damage is multiplied by armor, then body part: damage 40 with armor 0.5 and body part 2
         // gives 40.
-        float dmgMultplier = damage;
+        float damageToAdd = damage;
         Armor armor = col.contacts[0].otherCollider.GetComponent<Armor>();
         BodyPart bodyPart = col.contacts[0].otherCollider.GetComponent<BodyPart>();
 
@@ -110,7 +110,7 @@ public class Projectile : MonoBehaviour {
                 // is not bulletProof, damage stays unchanged.
                 for(int i = 0; i < armor.caliberSettings.Length; i++) {
                     if(armor.caliberSettings[i].caliber == caliber) {
-                        dmgMultplier *= armor.caliberSettings[i].DamageMultiplier;
+                        damageToAdd *= armor.caliberSettings[i].DamageMultiplier;
                         break;
                     }
                 }
@@ -136,11 +136,11 @@ public class Projectile : MonoBehaviour {
         }
 
         if(bodyPart != null) {
-            dmgMultplier *= bodyPart.damageMultiplier;
+            damageToAdd *= bodyPart.damageMultiplier;
         }
 
-        if(t.GetComponent<HealthComponent>() != null) {
-            t.GetComponent<HealthComponent>().AddDamage(dmgMultplier);
+        if(hitRoot.GetComponent<HealthComponent>() != null) {
+            hitRoot.GetComponent<HealthComponent>().AddDamage(damageToAdd);
 
             // Default projectiles are pooled once, by the Invoke below.
             if(!destroyDelayed && !isDefaultProjectile) {
