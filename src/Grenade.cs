@@ -87,7 +87,7 @@ public class Grenade : MonoBehaviour
 	}
 
 	protected void CreateParticleSystem(ParticleSystemPrefab prefabData) {
-		GameObject psObj = (GameObject)Instantiate(prefabData.prefab);
+		GameObject psObj = Instantiate(prefabData.prefab);
 		if (prefabData.localSpace) {
 			psObj.transform.SetParent(gameObject.transform);
 			psObj.transform.localScale = new Vector3(1f, 1f, 1f);
@@ -139,10 +139,10 @@ public class Grenade : MonoBehaviour
 		if (soundClip != null) {
 			// The sound lives on its own object so it keeps playing after this object is
 			// destroyed.
-			GameObject so = new GameObject("AudioSource");
-			so.transform.position = gameObject.transform.position;
+			GameObject soundObject = new GameObject("AudioSource");
+			soundObject.transform.position = gameObject.transform.position;
 
-			AudioSource source = so.AddComponent<AudioSource>();
+			AudioSource source = soundObject.AddComponent<AudioSource>();
 			source.clip = soundClip;
 			source.volume = soundVolume * Settings.soundEffectVolume;
 			source.loop = loopSound;
@@ -152,9 +152,9 @@ public class Grenade : MonoBehaviour
 			source.Play();
 
 			if (loopSound)
-				Destroy(so, soundDuration);
+				Destroy(soundObject, soundDuration);
 			else
-				Destroy(so, soundClip.length * 1.1f);
+				Destroy(soundObject, soundClip.length * 1.1f);
 		}
 
 		if (destroyGameObject)
