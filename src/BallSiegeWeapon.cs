@@ -26,11 +26,11 @@ public class BallSiegeWeapon : SiegeWeapon
 			return;
 		}
 		timer = Random.Range(timerRange.x, timerRange.y);
-		GameObject go = GameObject.Instantiate(projectilePrefab);
-		go.transform.position = projectileSpawnPoint.TransformPoint(Vector3.zero);
+		GameObject ball = GameObject.Instantiate(projectilePrefab);
+		ball.transform.position = projectileSpawnPoint.TransformPoint(Vector3.zero);
 		// Ignores the target position. The ball leaves downward along the weapon's local up axis
 		// with a fixed forward push.
-		go.GetComponent<Rigidbody>().velocity = -gameObject.transform.up * 10 + gameObject.transform.forward * 5;
+		ball.GetComponent<Rigidbody>().velocity = -gameObject.transform.up * 10 + gameObject.transform.forward * 5;
 	}
 	protected override void OnAttackPossible()
 	{
