@@ -63,7 +63,7 @@ public class Catapult : SiegeWeapon {
 	public void Reload () {
 		// Spawned far away so it touches nothing before being parented to the spawn point and
 		// frozen.
-		currentProjectile = (Instantiate(projectile, new Vector3(10000, 10000, 10000), Quaternion.identity) as GameObject).GetComponent<Rigidbody>();
+		currentProjectile = Instantiate(projectile, new Vector3(10000, 10000, 10000), Quaternion.identity).GetComponent<Rigidbody>();
 		CatapultProjectile p = currentProjectile.GetComponent<CatapultProjectile>();
 		// Held stones stay deactivated so bumping into things while loaded deals no damage.
 		p.deactivated = true;

@@ -59,7 +59,7 @@ public class Jet : MonoBehaviour
             {
                 dropPoints[i].item2 = true;
 
-                GameObject bomb = Instantiate(bombPrefab, bombSpawnPoint.TransformPoint(Mathp.zeroVector), Quaternion.Euler(90, 0, 0)) as GameObject;
+                GameObject bomb = Instantiate(bombPrefab, bombSpawnPoint.TransformPoint(Mathp.zeroVector), Quaternion.Euler(90, 0, 0));
                 bomb.GetComponent<Grenade>().deactivated = false;
             }
         }
