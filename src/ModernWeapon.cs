@@ -418,16 +418,16 @@ public class ModernWeapon : Weapon
     {
         if (currentMagazine != null)
         {
-            Rigidbody rb = currentMagazine.GetComponent<Rigidbody>();
-            if (rb == null)
+            Rigidbody magazineRigidbody = currentMagazine.GetComponent<Rigidbody>();
+            if (magazineRigidbody == null)
             {
-                rb = currentMagazine.AddComponent<Rigidbody>();
+                magazineRigidbody = currentMagazine.AddComponent<Rigidbody>();
             }
-            rb.isKinematic = false;
-            rb.GetComponent<Rigidbody>().useGravity = true;
+            magazineRigidbody.isKinematic = false;
+            magazineRigidbody.useGravity = true;
             // Continuous detection keeps a fast-falling magazine from passing through thin
             // colliders.
-            rb.GetComponent<Rigidbody>().collisionDetectionMode = CollisionDetectionMode.ContinuousDynamic;
+            magazineRigidbody.collisionDetectionMode = CollisionDetectionMode.ContinuousDynamic;
             currentMagazine.transform.SetParent(null);
             // The despawn time is random between the DespawnData bounds, so dropped magazines do
             // not all vanish at once.
@@ -494,9 +494,9 @@ public class ModernWeapon : Weapon
                 currentMagazine = null;
                 projectile.transform.SetParent(null);
                 Physics.IgnoreCollision(thisCollider, projectile.GetComponent<Collider>());
-                Rigidbody rb = projectile.GetComponent<Rigidbody>();
-                rb.isKinematic = false;
-                rb.useGravity = true;
+                Rigidbody projectileRigidbody = projectile.GetComponent<Rigidbody>();
+                projectileRigidbody.isKinematic = false;
+                projectileRigidbody.useGravity = true;
                 projectile.AddComponent<Projectile>();
                 Grenade g = projectile.GetComponent<Grenade>();
                 g.deactivated = false;
