@@ -498,13 +498,13 @@ public class ModernWeapon : Weapon
                 projectileRigidbody.isKinematic = false;
                 projectileRigidbody.useGravity = true;
                 projectile.AddComponent<Projectile>();
-                Grenade g = projectile.GetComponent<Grenade>();
-                g.deactivated = false;
-                g.impactDamage = damage;
-                g.soundRange = 250;
-                g.soundDuration = 3;
-                g.soundVolume = 1;
-                g.soundClip = explosionSound;
+                Grenade grenade = projectile.GetComponent<Grenade>();
+                grenade.deactivated = false;
+                grenade.impactDamage = damage;
+                grenade.soundRange = 250;
+                grenade.soundDuration = 3;
+                grenade.soundVolume = 1;
+                grenade.soundClip = explosionSound;
             }
             else
             {
