@@ -51,24 +51,24 @@ public class LoadingScene : MonoBehaviour
             loadCanvas.gameObject.SetActive(true);
             startCanvas.gameObject.SetActive(false);
 
-            AsyncOperation o = SceneManager.LoadSceneAsync("MainMenu");
+            AsyncOperation loadOperation = SceneManager.LoadSceneAsync("MainMenu");
             // Activation is held back so the scene is not switched before GameManager reports that
             // it is ready.
-            o.allowSceneActivation = false;
+            loadOperation.allowSceneActivation = false;
 
-            StartCoroutine(PrepareSceneStart(o));
+            StartCoroutine(PrepareSceneStart(loadOperation));
         }
     }
 
-    System.Collections.IEnumerator PrepareSceneStart(AsyncOperation o)
+    System.Collections.IEnumerator PrepareSceneStart(AsyncOperation loadOperation)
     {
-        while (!o.isDone)
+        while (!loadOperation.isDone)
         {
             // Scene loading fills the first 30% of the bar. The loop is left at 0.85 because
             // progress stalls near 0.9 while activation is held back.
-            loadingProgress.fillAmount = o.progress * 0.3f;
+            loadingProgress.fillAmount = loadOperation.progress * 0.3f;
 
-            if (o.progress >= 0.85f)
+            if (loadOperation.progress >= 0.85f)
                 break;
 
             yield return null;
@@ -78,14 +78,14 @@ public class LoadingScene : MonoBehaviour
         {
             // The remaining 70% follows the GameManager loading result, which is treated as a
             // value between 0 and 1.
-            loadingProgress.fillAmount = 0.3f + ((float)GameManager.Instance.AC_LOADING.result * 0.7f);
+            loadingProgress.fillAmount = 0.3f + (GameManager.Instance.AC_LOADING.result * 0.7f);
 
             yield return null;
         }
 
         print("Finished");
 
-        o.allowSceneActivation = true;
+        loadOperation.allowSceneActivation = true;
         yield return null;
     }
 
