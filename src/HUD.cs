@@ -252,18 +252,18 @@ public class HUD : MonoBehaviour
         {
             // One HUDItem is created per data entry, in array order, and that order is the
             // stacking order used by DrawItems.
-            HUDItem hui = Instantiate(itemPrefab.gameObject).GetComponent<HUDItem>();
+            HUDItem hudItem = Instantiate(itemPrefab.gameObject).GetComponent<HUDItem>();
 
             // Parenting the clone to the prefab's parent keeps it inside the same layout area; the
             // scale is then reset to 1 because reparenting can leave a different local scale.
-            hui.transform.SetParent(itemPrefab.transform.parent);
-            hui.transform.localScale = new Vector3(1, 1, 1);
+            hudItem.transform.SetParent(itemPrefab.transform.parent);
+            hudItem.transform.localScale = new Vector3(1, 1, 1);
 
-            hui.iconImage.sprite = data[i].icon;
+            hudItem.iconImage.sprite = data[i].icon;
 
             // The bool in the tuple is never read in this class; visibility is taken from the
             // item's active state instead.
-            items.Add(new Tuple<HUDItem, bool, HUDItem_Data>(hui, false, data[i]));
+            items.Add(new Tuple<HUDItem, bool, HUDItem_Data>(hudItem, false, data[i]));
         }
 
         DrawItems();
@@ -424,19 +424,19 @@ public class HUD : MonoBehaviour
         // this more than once stacks handlers on the same player.
         this.player = player.GetComponent<HealthComponent>();
 
-        Action<Color> colorizeAmmoUI = delegate (Color obj)
+        Action<Color> colorizeAmmoUI = delegate (Color color)
         {
-            magazineContentText.color = obj;
-            slashText.color = obj;
-            ammoAmountText.color = obj;
-            fireModeText.color = obj;
+            magazineContentText.color = color;
+            slashText.color = color;
+            ammoAmountText.color = color;
+            fireModeText.color = color;
         };
 
-        Action<Color> colorizeGrenadeUI = delegate (Color obj)
+        Action<Color> colorizeGrenadeUI = delegate (Color color)
         {
-            grenadeBorderImage.color = obj;
-            grenadeIconImage.color = obj;
-            grenadeAmountText.color = obj;
+            grenadeBorderImage.color = color;
+            grenadeIconImage.color = color;
+            grenadeAmountText.color = color;
         };
 
         reloadingText.text = "Loaded";
@@ -730,7 +730,7 @@ public class HUD : MonoBehaviour
         siegeReloadBackground.SetActive(true);
         // Only the latest coroutine handle is kept, so HideReloadSiegeWeapon can stop only the
         // most recent one.
-        _c1 = StartCoroutine(AnimateSiegeReloading(time));
+        siegeReloadCoroutine = StartCoroutine(AnimateSiegeReloading(time));
     }
 
     IEnumerator AnimateSiegeReloading(float time)
@@ -750,10 +750,10 @@ public class HUD : MonoBehaviour
         HideReloadSiegeWeapon();
     }
 
-    Coroutine _c1;
+    Coroutine siegeReloadCoroutine;
     public void HideReloadSiegeWeapon()
     {
-        if (_c1 != null) StopCoroutine(_c1);
+        if (siegeReloadCoroutine != null) StopCoroutine(siegeReloadCoroutine);
         siegeReloadBackground.SetActive(false);
     }
 }
