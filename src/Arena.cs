@@ -29,7 +29,7 @@ public class Arena : MonoBehaviour
 
     List<int> allowedIds = new List<int>();
 
-    HealthComponent hc;
+    HealthComponent playerHealth;
     #endregion
 
     void Awake()
@@ -66,15 +66,15 @@ public class Arena : MonoBehaviour
             GameObject fan = Instantiate(characterFanPrefabs[UnityEngine.Random.Range(0, characterFanPrefabs.Length)]);
 
             //chose point
-            int vertexRange = UnityEngine.Random.Range(0, vertices.Count);
+            int vertexIndex = UnityEngine.Random.Range(0, vertices.Count);
             // Seats get a jitter of up to 0.2 in x and z, and a used vertex is removed so two fans
             // never share one.
-            Vector3 fanLocation = vertices[vertexRange];
+            Vector3 fanLocation = vertices[vertexIndex];
             fanLocation.x += UnityEngine.Random.Range(-0.2f, 0.2f);
             fanLocation.z += UnityEngine.Random.Range(-0.2f, 0.2f);
 
             fan.transform.position = fanLocation;
-            vertices.RemoveAt(vertexRange);
+            vertices.RemoveAt(vertexIndex);
 
             //rotate to point towards center
             fan.transform.LookAt(transform.position);
@@ -144,7 +144,7 @@ public class Arena : MonoBehaviour
             new Tuple<string, Action>("Main Menu", delegate () { UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu", UnityEngine.SceneManagement.LoadSceneMode.Single); }),
             });
 
-        hc = player.GetComponent<HealthComponent>();
+        playerHealth = player.GetComponent<HealthComponent>();
 
         EndGamePanel.Instance.Init(player.GetComponent<Unit>(), 0, null, null,
               new Tuple<string, Action, bool>("Retry", delegate () { UnityEngine.SceneManagement.SceneManager.LoadScene("GladiatorArena", UnityEngine.SceneManagement.LoadSceneMode.Single); }, true),
@@ -182,21 +182,21 @@ public class Arena : MonoBehaviour
             // Extra flags beyond the available vertices are skipped.
             if (vertices.Count > 0)
             {
-                int vertexRange = UnityEngine.Random.Range(0, vertices.Count);
+                int vertexIndex = UnityEngine.Random.Range(0, vertices.Count);
 
-                GameObject spin = Instantiate(flagPrefabs[UnityEngine.Random.Range(0, flagPrefabs.Length)], vertices[vertexRange], Quaternion.identity);
-                vertices.RemoveAt(vertexRange);
+                GameObject flag = Instantiate(flagPrefabs[UnityEngine.Random.Range(0, flagPrefabs.Length)], vertices[vertexIndex], Quaternion.identity);
+                vertices.RemoveAt(vertexIndex);
 
-                Vector3 vec = spin.transform.position;
+                Vector3 flagPosition = flag.transform.position;
                 // Flags are lifted 2 units above their vertex and given a random spin around y.
-                vec.y += 2;
-                spin.transform.position = vec;
-                spin.transform.Rotate(0, UnityEngine.Random.value * 360, 0);
+                flagPosition.y += 2;
+                flag.transform.position = flagPosition;
+                flag.transform.Rotate(0, UnityEngine.Random.value * 360, 0);
 
                 // The material goes on the first child, so every flag prefab needs a child with a
                 // Renderer.
-                spin.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial = flagMaterials[UnityEngine.Random.Range(0, flagMaterials.Length)];
-                spin.transform.SetParent(transform);
+                flag.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial = flagMaterials[UnityEngine.Random.Range(0, flagMaterials.Length)];
+                flag.transform.SetParent(transform);
             }
         }
     }
@@ -204,8 +204,8 @@ public class Arena : MonoBehaviour
     void Update()
     {
         // The player regains 3.5 health per second.
-        if (hc != null)
-            hc.Heal(Time.deltaTime * 3.5f);
+        if (playerHealth != null)
+            playerHealth.Heal(Time.deltaTime * 3.5f);
 
         //Unit Spawn
         if (spawnTimer <= 0)
@@ -237,18 +237,18 @@ public class Arena : MonoBehaviour
             spawnID = UnityEngine.Random.Range(0, spawnPoints.Length);
         lastSpawnPoint = spawnID;
 
-        UnitDatabase uDB = GameManager.unitDatabase;
+        UnitDatabase unitDatabase = GameManager.unitDatabase;
         int unitID = allowedIds[UnityEngine.Random.Range(0, allowedIds.Count)];
 
-        int oppositeRandom;
+        int enemyType;
         // The enemy type is the opposite of the player's: a Blue player (cast 1) faces 1, anything
         // else faces 0.
         if (Settings.playerType == Unit.UnitType.Blue)
-            oppositeRandom = 1;
+            enemyType = 1;
         else
-            oppositeRandom = 0;
+            enemyType = 0;
 
-        GameObject unit = Instantiate(uDB.GetPrefab(unitID, (Unit.UnitType)oppositeRandom));
+        GameObject unit = Instantiate(unitDatabase.GetPrefab(unitID, (Unit.UnitType)enemyType));
         unit.transform.position = spawnPoints[spawnID].transform.position;
         UnitArmorizer.ArmorizeUnit(unit);
 
