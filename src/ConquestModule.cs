@@ -60,17 +60,17 @@ public class ConquestModule : GamemodeModule
         {
             // This flag is true when no flag has the player in range. When several are in range,
             // the panel shows the last one.
-            bool isInRange = true;
+            bool noFlagInRange = true;
             for (int i = 0; i < flags.Count; i++)
             {
                 if (flags[i].playerInRange)
                 {
                     HUD.Instance.ShowCapturePanel(flags[i]);
-                    isInRange = false;
+                    noFlagInRange = false;
                 }
             }
 
-            if (isInRange)
+            if (noFlagInRange)
                 HUD.Instance.HideCapturePanel();
         }
 
@@ -98,8 +98,8 @@ public class ConquestModule : GamemodeModule
         }
         if (validFlags.Count > 0)
         {
-            int rnd = validFlags[Random.Range(0, validFlags.Count)];
-            u.transform.position = flags[rnd].spawnPoints[Random.Range(0, flags[rnd].spawnPoints.Length)];
+            int flagIndex = validFlags[Random.Range(0, validFlags.Count)];
+            u.transform.position = flags[flagIndex].spawnPoints[Random.Range(0, flags[flagIndex].spawnPoints.Length)];
         }
         else
             PlaceUnitAtSpawnPoint(u);
