@@ -6,7 +6,7 @@ public class CameraTarget : MonoBehaviour {
 	Camera cam;
 	CharacterArmorBones armorBones;
 	CharacterHelpComponent helpComponent;
-	Animator an;
+	Animator animator;
 	Vector3 lastHeadRotation;
 	Vector3 lastMiddleRotation;
 	float smoothTimer;
@@ -18,7 +18,7 @@ public class CameraTarget : MonoBehaviour {
 		Armor armor = armorBones.head_end.transform.parent.GetComponentInChildren<Armor>();
 		if(armor != null)helmet = armor.gameObject;
 		helpComponent = gameObject.GetComponent<CharacterHelpComponent>();
-		an = gameObject.GetComponent<Animator>();
+		animator = gameObject.GetComponent<Animator>();
 		cam = Camera.main;
 		cam.transform.position = GetThirdPersonTargetPos();
 	}
@@ -81,7 +81,7 @@ public class CameraTarget : MonoBehaviour {
 				cam.transform.localPosition = Vector3.Lerp(cam.transform.localPosition, new Vector3(-0.00184f, -0.00236f, 0), Time.deltaTime * 15f);
 				cam.nearClipPlane = 0.25f;
 				if(cam.fieldOfView != 60)cam.fieldOfView = Mathp.Lerp(cam.fieldOfView, 60f, Time.deltaTime * 15f);
-				an.SetBool("Aim_HoldStill", false);
+				animator.SetBool("Aim_HoldStill", false);
 			}
 
 		}
@@ -121,7 +121,7 @@ public class CameraTarget : MonoBehaviour {
 			cam.nearClipPlane = 0.25f;
 		}
 		cam.transform.localScale = new Vector3(1,1,1);
-		an.SetBool("Aim_HoldStill", true);
+		animator.SetBool("Aim_HoldStill", true);
 	}
 
 	Vector3 GetThirdPersonTargetPos () {
