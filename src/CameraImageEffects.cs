@@ -9,12 +9,12 @@ public class CameraImageEffects : MonoBehaviour {
 	ContrastEnhance contrastEnhance;
 	CameraMotionBlur motionBlur;
 	SunShafts sunShafts;
-    GameObject nc;
-    GameObject dc;
+    GameObject nightCameraPrefab;
+    GameObject dayCameraPrefab;
 
 	void Awake () {
-        nc = Resources.Load<GameObject>("Prefabs/CameraSettings/NightCamera");
-        dc = Resources.Load<GameObject>("Prefabs/CameraSettings/Main Camera");
+        nightCameraPrefab = Resources.Load<GameObject>("Prefabs/CameraSettings/NightCamera");
+        dayCameraPrefab = Resources.Load<GameObject>("Prefabs/CameraSettings/Main Camera");
 		SetupEffects();
 		// In the main menu the setup runs a second time a tenth of a second later, on top of the
 		// call just above.
@@ -66,7 +66,7 @@ public class CameraImageEffects : MonoBehaviour {
 	public void AdjustSettings (float night) {
 		// Blends bloom intensity between the day and night prefabs, so night 0 gives the day value
 		// and 1 the night value; bloom must exist on this camera.
-		bloom.bloomIntensity = Mathp.Lerp(dc.GetComponent<Bloom>().bloomIntensity, nc.GetComponent<Bloom>().bloomIntensity, night);
+		bloom.bloomIntensity = Mathp.Lerp(dayCameraPrefab.GetComponent<Bloom>().bloomIntensity, nightCameraPrefab.GetComponent<Bloom>().bloomIntensity, night);
 	}
 
 	/// <summary>
