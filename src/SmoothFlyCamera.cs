@@ -14,19 +14,19 @@ public class SmoothFlyCamera : MonoBehaviour {
 	private Vector3 midPoint = Vector3.zero;
 	private Vector3 heightVector = Vector3.zero;
 
-	private float rotX = 0f;
-	private float rotY = 0f;
+	private float yaw = 0f;
+	private float pitch = 0f;
 	private float angle = 0f;
 
 	private InputField selectedInputField;
 
-	private float vInput = 0f;
-	private float hInput = 0f;
+	private float smoothedVertical = 0f;
+	private float smoothedHorizontal = 0f;
 
 	private void Start()
 	{
-		rotX = gameObject.transform.rotation.eulerAngles.y;
-		rotY = -gameObject.transform.rotation.eulerAngles.x;
+		yaw = gameObject.transform.rotation.eulerAngles.y;
+		pitch = -gameObject.transform.rotation.eulerAngles.x;
 	}
 
 	private void LateUpdate ()
@@ -41,9 +41,9 @@ public class SmoothFlyCamera : MonoBehaviour {
 		{			
 			// Look only while the right mouse button is held; pitch is clamped to straight up or
 			// down.
-			rotX += Input.GetAxis ("Mouse X") * Settings.mouseSensitivity * dt * 7f;
-			rotY += Input.GetAxis ("Mouse Y") * Settings.mouseSensitivity * dt * 7f;
-			rotY = Mathf.Clamp(rotY, -90f, 90f);
+			yaw += Input.GetAxis ("Mouse X") * Settings.mouseSensitivity * dt * 7f;
+			pitch += Input.GetAxis ("Mouse Y") * Settings.mouseSensitivity * dt * 7f;
+			pitch = Mathf.Clamp(pitch, -90f, 90f);
 			// The cursor is locked and hidden while looking and released afterwards.
 			if(Cursor.lockState == CursorLockMode.None)
 			{
@@ -60,12 +60,12 @@ public class SmoothFlyCamera : MonoBehaviour {
 			}
 		}
 		// Only the upper bound wraps, so yaw can keep decreasing below zero.
-		if(rotX > 360f)
+		if(yaw > 360f)
 		{
-			rotX -= 360f;
+			yaw -= 360f;
 		}
-		Quaternion rotation = Quaternion.AngleAxis(rotX, Vector3.up);
-		rotation *= Quaternion.AngleAxis(rotY, Vector3.left);
+		Quaternion rotation = Quaternion.AngleAxis(yaw, Vector3.up);
+		rotation *= Quaternion.AngleAxis(pitch, Vector3.left);
 		// Rotation eases toward the target at smoothTime times the step, about a sixth per frame
 		// at defaults.
 		gameObject.transform.localRotation = Quaternion.Slerp(gameObject.transform.localRotation, rotation, smoothTime * dt);
@@ -108,14 +108,14 @@ public class SmoothFlyCamera : MonoBehaviour {
     {
 		float value = Input.GetAxisRaw("Horizontal");
 		// Moves at most 0.05 per frame, so going from 0 to full input takes 20 frames.
-		hInput = Mathf.MoveTowards(hInput, value, 0.05f);
-		return hInput;
+		smoothedHorizontal = Mathf.MoveTowards(smoothedHorizontal, value, 0.05f);
+		return smoothedHorizontal;
 	}
 
 	private float GetSmoothedVerticalAxis()
     {
 		float value = Input.GetAxisRaw("Vertical");
-		vInput = Mathf.MoveTowards(vInput, value, 0.05f);
-		return vInput;
+		smoothedVertical = Mathf.MoveTowards(smoothedVertical, value, 0.05f);
+		return smoothedVertical;
 	}
 }
