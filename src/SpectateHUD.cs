@@ -29,7 +29,7 @@ public class SpectateHUD : MonoBehaviour
         // Keeps the button icon in step with the pause menu.
         PauseMenu.Instance.onChanged += SetPauseButton;
 
-        timeSlider.onValueChanged.AddListener((a) => {
+        timeSlider.onValueChanged.AddListener((value) => {
             // Speed and pause input are ignored while the pause menu is open.
             if(!PauseMenu.Instance.isActive) {
                 TimeController.Instance.SetTimeScale(timeSlider.value);

@@ -31,7 +31,7 @@ public class ZombieModePreparePanel : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        mapDropdown.onValueChanged.AddListener(delegate(int a)
+        mapDropdown.onValueChanged.AddListener(delegate(int index)
         {
             mapSourceImage.sprite = currentMaps[mapDropdown.value].icon;
         });
