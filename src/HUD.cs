@@ -397,14 +397,14 @@ public class HUD : MonoBehaviour
             {
                 // The crosshair is placed at a point 35 units along the weapon's bullet direction
                 // in world space, not at the screen centre.
-                Vector3 p = Camera.main.WorldToScreenPoint(currentPlayerWeapon.transform.position + currentPlayerWeapon.transform.TransformDirection(currentPlayerWeapon.bulletDirection) * 35.0f);
+                Vector3 crosshairPosition = Camera.main.WorldToScreenPoint(currentPlayerWeapon.transform.position + currentPlayerWeapon.transform.TransformDirection(currentPlayerWeapon.bulletDirection) * 35.0f);
 
                 // Dividing by the HUD's own scale turns screen pixels into canvas units; a canvas
                 // scaled by 0.5 makes a 400-pixel position become 800 units.
-                p.x /= gameObject.transform.localScale.x;
-                p.y /= gameObject.transform.localScale.y;
+                crosshairPosition.x /= gameObject.transform.localScale.x;
+                crosshairPosition.y /= gameObject.transform.localScale.y;
 
-                crosshair.GetComponent<RectTransform>().anchoredPosition = p;
+                crosshair.GetComponent<RectTransform>().anchoredPosition = crosshairPosition;
             }
 
             healthProgressbar.fillAmount = player.NormalizedHealth;
