@@ -12,37 +12,37 @@ public class Horse : Animal
 	
 	private Unit lastTarget;
 
-	private float t1, t2;
+	private float flankTimer, attackTimer;
 
 	private bool customUpdateRunning;
 
 	private bool left;
 
 	protected override void OnUpdate() {
-		// t1 limits how often the flanking destination is chosen; t2 is the cooldown between
-		// attacks.
-		if (t1 > 0f) t1 -= Time.deltaTime;
-		if (t2 > 0f) t2 -= Time.deltaTime;
+		// flankTimer limits how often the flanking destination is chosen; attackTimer is the
+		// cooldown between attacks.
+		if (flankTimer > 0f) flankTimer -= Time.deltaTime;
+		if (attackTimer > 0f) attackTimer -= Time.deltaTime;
 
 		if (riderAI == null || riderAI.Target == null)
 			return;
 
-		if (agent.remainingDistance <= attackModeDistance && t1 <= 0f) {
+		if (agent.remainingDistance <= attackModeDistance && flankTimer <= 0f) {
 			// Steers to a point offset to one side of the target, with the side chosen randomly in
 			// NavigationUpdate.
 			agent.SetDestination(currentTargetPos + (!left ? t.right : -t.right) * attackOffset);
-			t1 = 1f;
+			flankTimer = 1f;
 			customUpdateRunning = true;
 		}
 
-		if (Vector3.Distance(currentTargetPos, currentPos) < attackStartDistance && !riderAI.isModern && t2 <= 0f) {
-			// Strikes on whichever side is nearer the target, then rides 30 units past it; t1 = 3
-			// keeps the flanking path from overriding that run-through.
+		if (Vector3.Distance(currentTargetPos, currentPos) < attackStartDistance && !riderAI.isModern && attackTimer <= 0f) {
+			// Strikes on whichever side is nearer the target, then rides 30 units past it;
+			// flankTimer = 3 keeps the flanking path from overriding that run-through.
 			riderAncientAnimationHelper.Attack((Vector3.Distance(currentPos + t.right, currentTargetPos) < Vector3.Distance(currentPos - t.right, currentTargetPos) ? CharacterAnimationHelper.AttackType.Riding_Right : CharacterAnimationHelper.AttackType.Riding_Left));
 			agent.SetDestination(currentTargetPos + (!left ? t.right : -t.right) * attackOffset + t.forward * 30f);
             
-			t2 = 1.5f;
-			t1 = 3f;
+			attackTimer = 1.5f;
+			flankTimer = 3f;
 		}
 	}
 	
