@@ -45,21 +45,21 @@ public abstract class Animal : MonoBehaviour
         riderAncientAnimationHelper = unit.GetComponent<CharacterAnimationHelper>();
         riderModernAnimationHelper = unit.GetComponent<AnimationHelper>();
 
-        Animator ra = unit.GetComponent<Animator>();
-        if (ra != null)
+        Animator riderAnimator = unit.GetComponent<Animator>();
+        if (riderAnimator != null)
         {
             // Both riding flags are cleared first so a rider moved from one mount type to the
             // other does not keep the old pose; IsRidingElephant is only touched when that
             // parameter exists.
-            ra.SetBool("IsRiding", false);
-            if (ra.parameters.FirstOrDefault(n => n.name == "IsRidingElephant") != null)
-                ra.SetBool("IsRidingElephant", false);
+            riderAnimator.SetBool("IsRiding", false);
+            if (riderAnimator.parameters.FirstOrDefault(n => n.name == "IsRidingElephant") != null)
+                riderAnimator.SetBool("IsRidingElephant", false);
 
             // Exact type checks, so a subclass of Elephant or Horse sets neither flag.
             if (GetType() == typeof(Elephant))
-                ra.SetBool("IsRidingElephant", true);
+                riderAnimator.SetBool("IsRidingElephant", true);
             else if (GetType() == typeof(Horse))
-                ra.SetBool("IsRiding", true);
+                riderAnimator.SetBool("IsRiding", true);
         }
         // The mount takes over navigation: the rider's own NavMeshAgent is destroyed and its AI
         // pushes movement requests into NavigationUpdate instead.
