@@ -50,10 +50,10 @@ public class BloodManager : MonoBehaviour {
             blueBloodMaterial = Resources.Load<Material>("Materials/BlueBlood_ParticleMaterial");
             preparedPrefabs = true;
         }
-        GameObject b = GameObject.Instantiate(bloodPrefab);
+        GameObject blood = GameObject.Instantiate(bloodPrefab);
         // Blue units get blue blood and every other unit type gets red.
-        b.GetComponent<ParticleSystemRenderer>().sharedMaterial = type == Unit.UnitType.Blue ? blueBloodMaterial : redBloodMaterial;
-        registerBloodParticleSystem(b);
-		return b;
+        blood.GetComponent<ParticleSystemRenderer>().sharedMaterial = type == Unit.UnitType.Blue ? blueBloodMaterial : redBloodMaterial;
+        registerBloodParticleSystem(blood);
+		return blood;
     }
 }
