@@ -13,7 +13,7 @@ public class CharacterBodyParts : MonoBehaviour
 	public Transform middleBone;
 	public bool isAnimal;
 		
-	private Animator an;
+	private Animator animator;
 	private bool isRagdoll = false;
 	private CharacterHelpComponent characterHelpComponent;
 
@@ -28,7 +28,7 @@ public class CharacterBodyParts : MonoBehaviour
 
 	void Awake()
 	{
-		an = gameObject.GetComponent<Animator>();
+		animator = gameObject.GetComponent<Animator>();
 		animHelper = gameObject.GetComponent<AnimationHelper>();
 		for (int i = 0; i < singlePartRenderer.Length; i++)
 		{
@@ -55,7 +55,7 @@ public class CharacterBodyParts : MonoBehaviour
 		
 		// The animator is disabled before joints are created so it stops posing the bones the
 		// physics now drives.
-		an.enabled = false;
+		animator.enabled = false;
 		for (int i = 0; i < bodyParts.Length; i++)
 		{
 			bodyParts[i].CreateCharacterJoint();
