@@ -29,7 +29,7 @@ public static class Armorizer
         //Get Character Components
         CharacterArmorBones armorBones = instance.GetComponent<CharacterArmorBones>();
         AnimationHelper animationHelper = instance.GetComponent<AnimationHelper>();
-        PlayerHelpComponent characterHelpComponent = instance.GetComponent<PlayerHelpComponent>();
+        PlayerHelpComponent playerHelpComponent = instance.GetComponent<PlayerHelpComponent>();
         CharacterAnimationHelper ancientAnimationHelper = instance.GetComponent<CharacterAnimationHelper>();
 
         GameObject primaryWeaponPrefab;
@@ -71,14 +71,14 @@ public static class Armorizer
         }
 
         // Secondary and support items are only equipped when PlayerHelpComponent is present.
-        if (characterHelpComponent != null)
+        if (playerHelpComponent != null)
         {
             if (secondaryWeaponPrefab != null)
             {
                 GameObject secondaryWeapon = Object.Instantiate(secondaryWeaponPrefab);
                 // restAtPrimary is read from the prefab, not the instance, to pick the rest bone.
-                Transform trans = secondaryWeaponPrefab.GetComponent<Weapon>().restAtPrimary == true ? characterHelpComponent.primaryWeaponRestTransform : characterHelpComponent.secondaryWeaponRestTransform;
-                secondaryWeapon.transform.SetParent(trans);
+                Transform restTransform = secondaryWeaponPrefab.GetComponent<Weapon>().restAtPrimary == true ? playerHelpComponent.primaryWeaponRestTransform : playerHelpComponent.secondaryWeaponRestTransform;
+                secondaryWeapon.transform.SetParent(restTransform);
                 // The rest pose is applied 0.05 later, not straight after parenting.
                 secondaryWeapon.GetComponent<Weapon>().SuperInvoke(delegate ()
                 {
@@ -91,7 +91,7 @@ public static class Armorizer
             if (supportPrefab != null)
             {
                 GameObject support = Object.Instantiate(supportPrefab);
-                support.transform.SetParent(characterHelpComponent.supportRestTransform);
+                support.transform.SetParent(playerHelpComponent.supportRestTransform);
 
                 ancientAnimationHelper.PickupSupport(support.GetComponent<SupportEquipment>());
             }
@@ -155,10 +155,10 @@ public static class Armorizer
         //Siege weapon
         if (data.siegeWeapon != 0)
         {
-            GameObject siegeW = EquipmentPanel.GetSiegeWeapon(data.siegeWeapon);
-            if (siegeW != null)
+            GameObject siegeWeaponPrefab = EquipmentPanel.GetSiegeWeapon(data.siegeWeapon);
+            if (siegeWeaponPrefab != null)
             {
-                GameObject siege = Object.Instantiate(siegeW);
+                GameObject siege = Object.Instantiate(siegeWeaponPrefab);
                 siege.transform.position = instance.transform.position;
                 siege.GetComponent<SiegeWeapon>().SetControlUnit(instance.GetComponent<Unit>());
                 siege.transform.rotation = Quaternion.Euler(siege.transform.eulerAngles.x, instance.transform.rotation.eulerAngles.y, siege.transform.eulerAngles.z);
