@@ -143,7 +143,7 @@ public class CharacterMovementController : MonoBehaviour
         	if (currentSiegeWeapon.playerCanAdjustTarget) {
 	        	// The marker is created lazily the first time an adjustable siege weapon is
 	        	// controlled. It is destroyed when control ends or the weapon cannot be aimed.
-	        	if (currentTargetMarker == null) currentTargetMarker = Instantiate(targetMarkerPrefab) as GameObject;
+	        	if (currentTargetMarker == null) currentTargetMarker = Instantiate(targetMarkerPrefab);
 	        	if (Input.GetKey(Controls.increaseSiegeRangeKey)) currentRange += Time.deltaTime * 5;
 	        	else if (Input.GetKey(Controls.decreaseSiegeRangeKey)) currentRange -= Time.deltaTime * 5;
 	        	// The range changes by 5 units per second of key hold, limited to 5 to 100 units

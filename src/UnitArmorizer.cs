@@ -57,7 +57,7 @@ public static class UnitArmorizer
         // first weapon
         if (weapon != null && weapon.prefab != null)
         {
-            GameObject weaponItem = GameObject.Instantiate(weapon.prefab) as GameObject;
+            GameObject weaponItem = GameObject.Instantiate(weapon.prefab);
             if (weaponItem.GetComponent<Weapon>() == null)
             {
                 Debug.Log("Critical Error[UnitArmorizer]->The weapon prefab doesn't have the script \"weapon\" attacked!");
@@ -77,7 +77,7 @@ public static class UnitArmorizer
         // second shield
         if (shield != null && shield.prefab != null && allowShield)
         {
-            GameObject shieldItem = GameObject.Instantiate(shield.prefab) as GameObject;
+            GameObject shieldItem = GameObject.Instantiate(shield.prefab);
 
             shieldItem.transform.SetParent(GetBone(unit, "LeftHand_end"));
             shieldItem.transform.localPosition = shieldItem.GetComponent<Shield>().defaultPosition;
@@ -100,7 +100,7 @@ public static class UnitArmorizer
         // third helmet
         if (helmet != null && helmet.prefab != null)
         {
-            GameObject helmetItem = GameObject.Instantiate(helmet.prefab) as GameObject;
+            GameObject helmetItem = GameObject.Instantiate(helmet.prefab);
             helmetItem.transform.SetParent(GetBone(unit, "Head_end"));
             helmetItem.transform.localPosition = helmetItem.GetComponent<Armor>().defaultPosition;
             helmetItem.transform.localRotation = Quaternion.Euler(helmetItem.GetComponent<Armor>().defaultRotation);
@@ -109,7 +109,7 @@ public static class UnitArmorizer
         // fourth chestPlate
         if (chestPlate != null && chestPlate.prefab != null)
         {
-            GameObject chestPlateItem = GameObject.Instantiate(chestPlate.prefab) as GameObject;
+            GameObject chestPlateItem = GameObject.Instantiate(chestPlate.prefab);
             chestPlateItem.transform.SetParent(GetBone(unit, "Middle"));
             chestPlateItem.transform.localPosition = chestPlateItem.GetComponent<Armor>().defaultPosition;
             chestPlateItem.transform.localRotation = Quaternion.Euler(chestPlateItem.GetComponent<Armor>().defaultRotation);
@@ -118,14 +118,14 @@ public static class UnitArmorizer
         // fivth arms
         if (armPlate != null && armPlate.prefab != null)
         {
-            GameObject armPlateItem1 = GameObject.Instantiate(armPlate.prefab) as GameObject;
+            GameObject armPlateItem1 = GameObject.Instantiate(armPlate.prefab);
             armPlateItem1.transform.SetParent(GetBone(unit, "LeftArm"));
             armPlateItem1.transform.localPosition = armPlateItem1.GetComponent<Armor>().defaultPosition;
             armPlateItem1.transform.localRotation = Quaternion.Euler(armPlateItem1.GetComponent<Armor>().defaultRotation);
 
             // One prefab is used for both arms. The right copy uses its own position and rotation
             // and is flagged as the right plate.
-            GameObject armPlateItem2 = GameObject.Instantiate(armPlate.prefab) as GameObject;
+            GameObject armPlateItem2 = GameObject.Instantiate(armPlate.prefab);
             armPlateItem2.transform.SetParent(GetBone(unit, "RightArm"));
             armPlateItem2.transform.localPosition = armPlateItem2.GetComponent<Armor>().rightArmPosition;
             armPlateItem2.transform.localRotation = Quaternion.Euler(armPlateItem2.GetComponent<Armor>().rightArmRotation);
@@ -214,11 +214,11 @@ public static class UnitArmorizer
         // If both flags are set, the horse wins and no elephant is spawned.
         if (equipment.data.useHorse)
         {
-            instancedAnimal = GameObject.Instantiate(GameManager.HorsePrefab) as GameObject;
+            instancedAnimal = GameObject.Instantiate(GameManager.HorsePrefab);
         }
         else if (equipment.data.useElephant)
         {
-            instancedAnimal = GameObject.Instantiate(GameManager.ElephantPrefab) as GameObject;
+            instancedAnimal = GameObject.Instantiate(GameManager.ElephantPrefab);
         }
         if (instancedAnimal != null)
         {
@@ -242,7 +242,7 @@ public static class UnitArmorizer
 
             if (siegeWeapon != null)
             {
-                GameObject instance = GameObject.Instantiate(siegeWeapon) as GameObject;
+                GameObject instance = GameObject.Instantiate(siegeWeapon);
                 instance.transform.position = unit.transform.position;
                 instance.GetComponent<SiegeWeapon>().SetControlUnit(unit.GetComponent<Unit>());
 
