@@ -118,18 +118,18 @@ public static class UnitArmorizer
         // fivth arms
         if (armPlate != null && armPlate.prefab != null)
         {
-            GameObject armPlateItem1 = GameObject.Instantiate(armPlate.prefab);
-            armPlateItem1.transform.SetParent(GetBone(unit, "LeftArm"));
-            armPlateItem1.transform.localPosition = armPlateItem1.GetComponent<Armor>().defaultPosition;
-            armPlateItem1.transform.localRotation = Quaternion.Euler(armPlateItem1.GetComponent<Armor>().defaultRotation);
+            GameObject leftArmPlateItem = GameObject.Instantiate(armPlate.prefab);
+            leftArmPlateItem.transform.SetParent(GetBone(unit, "LeftArm"));
+            leftArmPlateItem.transform.localPosition = leftArmPlateItem.GetComponent<Armor>().defaultPosition;
+            leftArmPlateItem.transform.localRotation = Quaternion.Euler(leftArmPlateItem.GetComponent<Armor>().defaultRotation);
 
             // One prefab is used for both arms. The right copy uses its own position and rotation
             // and is flagged as the right plate.
-            GameObject armPlateItem2 = GameObject.Instantiate(armPlate.prefab);
-            armPlateItem2.transform.SetParent(GetBone(unit, "RightArm"));
-            armPlateItem2.transform.localPosition = armPlateItem2.GetComponent<Armor>().rightArmPosition;
-            armPlateItem2.transform.localRotation = Quaternion.Euler(armPlateItem2.GetComponent<Armor>().rightArmRotation);
-            armPlateItem2.GetComponent<Armor>().isRightPlate = true;
+            GameObject rightArmPlateItem = GameObject.Instantiate(armPlate.prefab);
+            rightArmPlateItem.transform.SetParent(GetBone(unit, "RightArm"));
+            rightArmPlateItem.transform.localPosition = rightArmPlateItem.GetComponent<Armor>().rightArmPosition;
+            rightArmPlateItem.transform.localRotation = Quaternion.Euler(rightArmPlateItem.GetComponent<Armor>().rightArmRotation);
+            rightArmPlateItem.GetComponent<Armor>().isRightPlate = true;
         }
 
         if (usedWeapon != null)
@@ -262,11 +262,11 @@ public static class UnitArmorizer
     /// </summary>
     static Transform GetBone(GameObject unit, string name)
     {
-        Transform[] array = unit.transform.Find("Armature").GetComponentsInChildren<Transform>();
-        foreach (Transform t in array)
+        Transform[] bones = unit.transform.Find("Armature").GetComponentsInChildren<Transform>();
+        foreach (Transform bone in bones)
         {
-            if (t.name == name)
-                return t;
+            if (bone.name == name)
+                return bone;
         }
 
         return null;
