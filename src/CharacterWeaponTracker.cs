@@ -30,39 +30,39 @@ public class CharacterWeaponTracker : MonoBehaviour
         /// magazine capacity) * 3, and both guns add to one entry when they share a caliber. Every
         /// other caliber gets table amount * 3, or 30 * 3 = 90 when it is missing from the table.
         /// </summary>
-        public PlayerAmmunition(ModernWeapon w1, ModernWeapon w2)
+        public PlayerAmmunition(ModernWeapon primary, ModernWeapon secondary)
         {
             List<Tuple<ModernWeapon.Caliber, int>> magList = new List<Tuple<ModernWeapon.Caliber, int>>();
 
             List<ModernWeapon.Caliber> addedCalibers = new List<ModernWeapon.Caliber>();
 
-            if (w1 != null)
+            if (primary != null)
             {
                 // FirstOrDefault gives null when the caliber is not in the table, so that case
                 // falls back to the magazine capacity alone.
-                Tuple<ModernWeapon.Caliber, int> defaultAmount = defaultBulletAmounts.FirstOrDefault(n => n.item1 == w1.caliber);
+                Tuple<ModernWeapon.Caliber, int> defaultAmount = defaultBulletAmounts.FirstOrDefault(n => n.item1 == primary.caliber);
 
-                addedCalibers.Add(w1.caliber);
+                addedCalibers.Add(primary.caliber);
                 // Example: a 12 gauge gun with an 8-round magazine gets max(10, 8) * 3 = 30
                 // rounds, and a 30-round rifle with no table row gets 30 * 3 = 90.
-                magList.Add(new Tuple<ModernWeapon.Caliber, int>(w1.caliber, (((defaultAmount != null ? defaultAmount.item2 : 0) > w1.magazineCapacity) ? defaultAmount.item2 : w1.magazineCapacity) * defaultMagazineAmount));
+                magList.Add(new Tuple<ModernWeapon.Caliber, int>(primary.caliber, (((defaultAmount != null ? defaultAmount.item2 : 0) > primary.magazineCapacity) ? defaultAmount.item2 : primary.magazineCapacity) * defaultMagazineAmount));
             }
-            if (w2 != null)
+            if (secondary != null)
             {
-                Tuple<ModernWeapon.Caliber, int> defaultAmount = defaultBulletAmounts.FirstOrDefault(n => n.item1 == w2.caliber);
+                Tuple<ModernWeapon.Caliber, int> defaultAmount = defaultBulletAmounts.FirstOrDefault(n => n.item1 == secondary.caliber);
 
                 // Two guns sharing a caliber add to the existing entry instead of making a second
                 // tuple for the same caliber.
-                if (addedCalibers.Contains(w2.caliber))
+                if (addedCalibers.Contains(secondary.caliber))
                 {
                     // This writes item2 in place, so the Tuple type used here must have a settable
                     // item2.
-                    magList.First(n => n.item1 == w2.caliber).item2 += (((defaultAmount != null ? defaultAmount.item2 : 0) > w2.magazineCapacity) ? defaultAmount.item2 : w2.magazineCapacity) * defaultMagazineAmount;
+                    magList.First(n => n.item1 == secondary.caliber).item2 += (((defaultAmount != null ? defaultAmount.item2 : 0) > secondary.magazineCapacity) ? defaultAmount.item2 : secondary.magazineCapacity) * defaultMagazineAmount;
                 }
                 else
                 {
-                    addedCalibers.Add(w2.caliber);
-                    magList.Add(new Tuple<ModernWeapon.Caliber, int>(w2.caliber, (((defaultAmount != null ? defaultAmount.item2 : 0) > w2.magazineCapacity) ? defaultAmount.item2 : w2.magazineCapacity) * defaultMagazineAmount));
+                    addedCalibers.Add(secondary.caliber);
+                    magList.Add(new Tuple<ModernWeapon.Caliber, int>(secondary.caliber, (((defaultAmount != null ? defaultAmount.item2 : 0) > secondary.magazineCapacity) ? defaultAmount.item2 : secondary.magazineCapacity) * defaultMagazineAmount));
                 }
             }
 
