@@ -404,11 +404,10 @@ public class UnitManager : MonoBehaviour
         int toReturn = tempTarget;
         try
         {
-            int index = units.IndexOf((from n in units
+            toReturn = units.IndexOf((from n in units
                            where n.type == units[tempTarget].type && !n.nonTargetable && dm[tempTarget, n.index] < maxTempTargetDistance
                            orderby n.target.targetedAmount, dm[source, n.index] ascending
                            select n).ToArray()[0]);
-            toReturn = index;
         }
         catch
         {
