@@ -499,20 +499,20 @@ public class UnitManager : MonoBehaviour
     /// <summary>
     /// Creates a distance matrix that stores distances for a set of units, calculated by getting the distance from one to another
     /// </summary>
-    /// <param name="units"></param>
+    /// <param name="positions"></param>
     /// <returns></returns>
-    public float[,] CreateDistanceMatrix(Vector3[] units)
+    public float[,] CreateDistanceMatrix(Vector3[] positions)
     {
         // Symmetric matrix with a zero diagonal. Each pair is computed once and written to both
         // cells.
-        var dm = new float[units.Length, units.Length];
-        for (int i = 0; i < units.Length; i++)
+        var dm = new float[positions.Length, positions.Length];
+        for (int i = 0; i < positions.Length; i++)
         {
-            for (int j = i; j < units.Length; j++)
+            for (int j = i; j < positions.Length; j++)
             {
                 if (i == j)
                     continue;
-                float d = Vector3.Distance(units[i], units[j]);
+                float d = Vector3.Distance(positions[i], positions[j]);
                 dm[i, j] = d;
                 dm[j, i] = d;
             }
