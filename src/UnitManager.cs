@@ -105,7 +105,7 @@ public class UnitManager : MonoBehaviour
     /// </summary>
     const int minIterationsPerSeconds = 20;
 
-    float[,] dm;
+    float[,] distanceMatrix;
 
     public void StartWork()
     {
@@ -212,7 +212,7 @@ public class UnitManager : MonoBehaviour
             // units[i] again. Removed units are never added, so both lists end up the same length.
             unitPositions.Reverse();
 
-            dm = CreateDistanceMatrix(unitPositions.ToArray());
+            distanceMatrix = CreateDistanceMatrix(unitPositions.ToArray());
 
             for (int i = 0; i < units.Count; i++)
             {
@@ -225,13 +225,13 @@ public class UnitManager : MonoBehaviour
                     // attack, but must keep at least minAttackDistance from their target.
                     if (units[i].type == units[j].type || units[j].nonTargetable)
                         continue;
-                    if (dm[i, j] <= units[i].followDistance)
+                    if (distanceMatrix[i, j] <= units[i].followDistance)
                     {
-                        if (!units[i].nonTargetable || dm[i, j] >= units[i].minAttackDistance)
+                        if (!units[i].nonTargetable || distanceMatrix[i, j] >= units[i].minAttackDistance)
                         {
                             if (target == -1)
                                 target = j;
-                            else if (dm[i, j] < dm[i, target])
+                            else if (distanceMatrix[i, j] < distanceMatrix[i, target])
                                 target = j;
                         }
                     }
@@ -331,7 +331,7 @@ public class UnitManager : MonoBehaviour
                         {
                             if (units[i].type != units[j].type && !units[j].nonTargetable)
                             {
-                                var distance = dm[i, j];
+                                var distance = distanceMatrix[i, j];
                                 if(distance < targetDistance)
                                 {
                                     targetDistance = distance;
@@ -405,8 +405,8 @@ public class UnitManager : MonoBehaviour
         try
         {
             toReturn = units.IndexOf((from n in units
-                           where n.type == units[tempTarget].type && !n.nonTargetable && dm[tempTarget, n.index] < maxTempTargetDistance
-                           orderby n.target.targetedAmount, dm[source, n.index] ascending
+                           where n.type == units[tempTarget].type && !n.nonTargetable && distanceMatrix[tempTarget, n.index] < maxTempTargetDistance
+                           orderby n.target.targetedAmount, distanceMatrix[source, n.index] ascending
                            select n).ToArray()[0]);
         }
         catch
