@@ -468,16 +468,16 @@ public class CharacterMovementController : MonoBehaviour
 		SiegeWeapon siege = null;
 		
 		while(true) {
-			GameObject[] animals = GameObject.FindGameObjectsWithTag("Animal");
+			GameObject[] candidates = GameObject.FindGameObjectsWithTag("Animal");
 			yield return null;
-			animals = animals.Concat(GameObject.FindGameObjectsWithTag("SiegeWeapon")).ToArray();
+			candidates = candidates.Concat(GameObject.FindGameObjectsWithTag("SiegeWeapon")).ToArray();
 			yield return null;
 			
 			GameObject selectedObject = null;
 			var minDst = 4f;
 			
-			for(int i = 0; i < animals.Length; i++) {
-				var g = animals[i];
+			for(int i = 0; i < candidates.Length; i++) {
+				var g = candidates[i];
 				if(g != null) {
 					if(g.tag == "Animal") {
 						animal = g.GetComponent<Animal>();
