@@ -149,11 +149,11 @@ public class Vehicle : AI
         /// <summary>
         /// Seated AI always guards. Only Modern_AI gets the place's added attack and follow range.
         /// </summary>
-        public void SetUnit(GameObject u)
+        public void SetUnit(GameObject unit)
         {
-            currentUnit = u.GetComponent<Unit>();
-            currentAI = u.GetComponent<AI>();
-            currentTransform = u.GetComponent<Transform>();
+            currentUnit = unit.GetComponent<Unit>();
+            currentAI = unit.GetComponent<AI>();
+            currentTransform = unit.GetComponent<Transform>();
 
             if (currentAI != null)
             {
