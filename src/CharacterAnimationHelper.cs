@@ -207,9 +207,9 @@ public class CharacterAnimationHelper : MonoBehaviour
 		}
 	}
 
-	public void UseEquipment(int n)
+	public void UseEquipment(int slot)
 	{
-		switch (n)
+		switch (slot)
 		{
 			case 1:
 				if (weaponTracker.primaryWeapon != null)
