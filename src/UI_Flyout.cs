@@ -16,8 +16,8 @@ public class UI_Flyout : MonoBehaviour {
     public bool dontHideFlyOutButton;
     public bool dontHideFlyInButton;
 
-    Coroutine c1;
-    Coroutine c2;
+    Coroutine flyInRoutine;
+    Coroutine flyOutRoutine;
 
 	// Use this for initialization
 	void Start () {
@@ -37,23 +37,23 @@ public class UI_Flyout : MonoBehaviour {
     /// position.
     /// </summary>
     public void flyIn () {
-        if(c1 != null) {
-            StopCoroutine(c1);
+        if(flyInRoutine != null) {
+            StopCoroutine(flyInRoutine);
         }
-        if(c2 != null) {
-            StopCoroutine(c2);
+        if(flyOutRoutine != null) {
+            StopCoroutine(flyOutRoutine);
         }
-        c1 = StartCoroutine(flyInSmooth());
+        flyInRoutine = StartCoroutine(flyInSmooth());
     }
 
     public void flyOut () {
-        if (c1 != null) {
-            StopCoroutine(c1);
+        if (flyInRoutine != null) {
+            StopCoroutine(flyInRoutine);
         }
-        if (c2 != null) {
-            StopCoroutine(c2);
+        if (flyOutRoutine != null) {
+            StopCoroutine(flyOutRoutine);
         }
-        c2 = StartCoroutine(flyOutSmooth());
+        flyOutRoutine = StartCoroutine(flyOutSmooth());
     }
 
     IEnumerator flyInSmooth () {
