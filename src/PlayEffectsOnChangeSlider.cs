@@ -16,7 +16,7 @@ public class PlayEffectsOnChangeSlider : MonoBehaviour {
 
     private StandaloneInputModule module;
     private PointerEventData eventData;
-    private MethodInfo currentPointerData;
+    private MethodInfo getPointerDataMethod;
 
     public bool isAncient;
     public AncientWeaponSoundDataAsset soundAsset;
@@ -40,7 +40,7 @@ public class PlayEffectsOnChangeSlider : MonoBehaviour {
 
         module = EventSystem.current.GetComponent<StandaloneInputModule>();
         // Looked up once by reflection with NonPublic flags and invoked every frame in Update.
-        currentPointerData = module.GetType().GetMethod("GetPointerData", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+        getPointerDataMethod = module.GetType().GetMethod("GetPointerData", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
     }
 
     private void Update() {
@@ -54,7 +54,7 @@ public class PlayEffectsOnChangeSlider : MonoBehaviour {
         // Pointer id -1 is the left mouse button, and create is true; the out parameter is written
         // back into args, so eventData is read from args[1].
         object[] args = new object[] { -1, eventData, true };
-        currentPointerData.Invoke(module, args);
+        getPointerDataMethod.Invoke(module, args);
         eventData = args[1] as PointerEventData;
         // A drag starts only when the button is pressed over the slider, then continues until
         // release even if the pointer leaves it.
