@@ -170,7 +170,7 @@ public class UI_ListView : MonoBehaviour {
         int count = Mathf.FloorToInt(sr.viewport.rect.height / (itemPrefab.GetComponent<RectTransform>().sizeDelta.y + itemMargin)) + 2;
         int i = 0;
         for (; i < count && i < data.Count; i++) {
-            GameObject newItem = Instantiate(itemPrefab.gameObject) as GameObject;
+            GameObject newItem = Instantiate(itemPrefab.gameObject);
             UI_ListViewItem item = newItem.GetComponent<UI_ListViewItem>();
             item.rectTransform.SetParent(sr.content);
             item.rectTransform.localScale = new Vector3(1, 1, 1);
