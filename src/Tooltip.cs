@@ -95,15 +95,15 @@ public class Tooltip : MonoBehaviour {
         }
         // Only the Free mode is clamped to the canvas; anchored modes may extend off-screen.
         if(position == TextTooltip.TooltipPosition.Free) {
-            Vector3 temp = rt.localPosition;
+            Vector3 clampedPosition = rt.localPosition;
             // Clamp bounds subtract the tooltip's own rect extents, so the whole box, not just its
             // pivot, stays inside the canvas.
             Vector3 min = (canvas.GetComponent<RectTransform>().rect.min - rt.rect.min);
             Vector3 max = (canvas.GetComponent<RectTransform>().rect.max - rt.rect.max);
 
-            temp.x = Mathp.Clamp(rt.localPosition.x, min.x, max.x);
-            temp.y = Mathp.Clamp(rt.localPosition.y, min.y, max.y);
-            rt.localPosition = temp;
+            clampedPosition.x = Mathp.Clamp(rt.localPosition.x, min.x, max.x);
+            clampedPosition.y = Mathp.Clamp(rt.localPosition.y, min.y, max.y);
+            rt.localPosition = clampedPosition;
         }
     }
 
