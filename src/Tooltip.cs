@@ -35,13 +35,12 @@ public class Tooltip : MonoBehaviour {
         // matches the tooltip's local units; for example, mouse x 900 with canvas at 400 and scale
         // 2 gives 250.
         Vector3 mousePos = Input.mousePosition - canvas.GetComponent<RectTransform>().localPosition;
-        mousePos = new Vector3(mousePos.x, mousePos.y, mousePos.z) / canvas.GetComponent<RectTransform>().localScale.x;
+        mousePos = mousePos / canvas.GetComponent<RectTransform>().localScale.x;
 
         switch (position) {
             case TextTooltip.TooltipPosition.Free:
                 gameObject.transform.SetParent(originalParent);
                 rt.sizeDelta = preferedSize();
-                float width = rt.sizeDelta.x;
                 float height = rt.sizeDelta.y;
             // The tooltip is centred on the cursor horizontally and pushed down by 55% of its
             // height, so its top edge sits just below the pointer.
