@@ -124,11 +124,11 @@ public class DynamicMeshBuilder
     {
         Mesh target = new Mesh();
 
-        List<int> tnewTriangles = new List<int>();
-        List<Vector3> tnewVerticles = new List<Vector3>();
-        List<Color> tnewColor = new List<Color>();
-        List<Vector3> tnewNormals = new List<Vector3>();
-        List<Vector2> tnewUv = new List<Vector2>();
+        List<int> newTriangles = new List<int>();
+        List<Vector3> newVertices = new List<Vector3>();
+        List<Color> newColors = new List<Color>();
+        List<Vector3> newNormals = new List<Vector3>();
+        List<Vector2> newUvs = new List<Vector2>();
 
         List<int> indices = new List<int>();
 
@@ -145,20 +145,20 @@ public class DynamicMeshBuilder
             {
                 index = newIndex;
                 indices.Add(vertexIndex);
-                tnewVerticles.Add(source.vertices[vertexIndex]);
+                newVertices.Add(source.vertices[vertexIndex]);
                 // Colors, normals and UVs are copied only when the source has them; if only some
                 // vertices had them the lists would end up shorter than the vertex list.
                 if (source.colors != null && source.colors.Length > vertexIndex)
                 {
-                    tnewColor.Add(source.colors[vertexIndex]);
+                    newColors.Add(source.colors[vertexIndex]);
                 }
                 if (source.normals.Length > vertexIndex)
                 {
-                    tnewNormals.Add(source.normals[vertexIndex]);
+                    newNormals.Add(source.normals[vertexIndex]);
                 }
                 if (source.uv != null && source.uv.Length > vertexIndex)
                 {
-                    tnewUv.Add(source.uv[vertexIndex]);
+                    newUvs.Add(source.uv[vertexIndex]);
                 }
 
                 newIndex++;
@@ -168,20 +168,20 @@ public class DynamicMeshBuilder
                 index = indices.IndexOf(vertexIndex);
             }
 
-            tnewTriangles.Add(index);
+            newTriangles.Add(index);
         }
-        target.vertices = tnewVerticles.ToArray();
-        target.triangles = tnewTriangles.ToArray();
-        target.normals = tnewNormals.ToArray();
+        target.vertices = newVertices.ToArray();
+        target.triangles = newTriangles.ToArray();
+        target.normals = newNormals.ToArray();
 
-        if (tnewUv.Count > 0)
+        if (newUvs.Count > 0)
         {
-            target.uv = tnewUv.ToArray();
+            target.uv = newUvs.ToArray();
         }
 
-        if (tnewColor.Count > 0)
+        if (newColors.Count > 0)
         {
-            target.colors = tnewColor.ToArray();
+            target.colors = newColors.ToArray();
         }
         return target;
     }
