@@ -86,10 +86,10 @@ public class DynamicMeshBuilder
         {
             // Triangle indices point into the source mesh, so they are shifted by the chunk's
             // current vertex count; with 100 vertices already present, index 3 becomes 103.
-            int index2 = chunks[index].data.vertices.Count;
+            int vertexOffset = chunks[index].data.vertices.Count;
             for (int t = 0; t < mesh.triangles.Length; t++)
             {
-                tris[t] += index2;
+                tris[t] += vertexOffset;
             }
 
             chunks[index].data.vertices.AddRange(verts);
@@ -103,11 +103,11 @@ public class DynamicMeshBuilder
     /// Returns the first chunk with the same material and room for the new vertices, or -1 when a
     /// new chunk is needed.
     /// </summary>
-    private int FindChunkIndex(int verts, Material material)
+    private int FindChunkIndex(int vertexCount, Material material)
     {
         for (int i = 0; i < chunks.Count; i++)
         {
-            if (chunks[i].material == material && chunks[i].data.vertices.Count + verts <= 65000)
+            if (chunks[i].material == material && chunks[i].data.vertices.Count + vertexCount <= 65000)
             {
                 return i;
             }
