@@ -81,7 +81,7 @@ public sealed class DynamicMeshCombiner
 
         for (int i = 0; i < groupedObjects.Count; ++i)
         {
-            int tempInt = 0;
+            int batchVertexCount = 0;
             List<MeshFilter> tempList = new List<MeshFilter>();
 
             for (int j = 0; j < groupedObjects[i].Length; ++j)
@@ -90,16 +90,16 @@ public sealed class DynamicMeshCombiner
                 // or deactivated either.
                 if (groupedObjects[i][j].GetComponent<MeshFilter>() != null)
                 {
-                    tempInt += groupedObjects[i][j].GetComponent<MeshFilter>().sharedMesh.vertices.Length;
+                    batchVertexCount += groupedObjects[i][j].GetComponent<MeshFilter>().sharedMesh.vertices.Length;
 
                     // Objects are batched so that no combined mesh passes the 16-bit index limit
                     // of 65535 vertices. With meshes of 40000 and 30000 vertices, the running
                     // total hits 70000 on the second one, so the first is closed as its own batch
                     // and the second starts the next.
-                    if (tempInt >= 60000)
+                    if (batchVertexCount >= 60000)
                     {
                         // The new batch's count starts with the mesh that crossed the limit.
-                        tempInt = groupedObjects[i][j].GetComponent<MeshFilter>().sharedMesh.vertices.Length;
+                        batchVertexCount = groupedObjects[i][j].GetComponent<MeshFilter>().sharedMesh.vertices.Length;
                         splittedMeshFilters.Add(tempList.ToArray());
 
                         // Each split duplicates this group's material at the index of the batch
@@ -216,21 +216,21 @@ public sealed class DynamicMeshCombiner
 
         //Separate grouped source objects at vertex limit
         List<GameObject[]> splittedObjects = new List<GameObject[]>();
-        int tempInt = 0;
+        int batchVertexCount = 0;
         List<GameObject> tempList = new List<GameObject>();
 
         for (int i = 0; i < sourceObjects.Length; ++i)
         {
             if (sourceObjects[i] != null && sourceObjects[i].GetComponent<MeshCollider>() != null)
             {
-                tempInt += sourceObjects[i].GetComponent<MeshCollider>().sharedMesh.vertices.Length;
+                batchVertexCount += sourceObjects[i].GetComponent<MeshCollider>().sharedMesh.vertices.Length;
 
                 // Same 60000-vertex batching as CombineObjects. The counter restarts with the
                 // crossing mesh, which starts the new batch.
-                if (tempInt >= 60000)
+                if (batchVertexCount >= 60000)
                 {
                     splittedObjects.Add(tempList.ToArray());
-                    tempInt = sourceObjects[i].GetComponent<MeshCollider>().sharedMesh.vertices.Length;
+                    batchVertexCount = sourceObjects[i].GetComponent<MeshCollider>().sharedMesh.vertices.Length;
                     tempList = new List<GameObject>();
                 }
 
