@@ -347,7 +347,7 @@ public sealed class DynamicMeshCombiner
     {
         Mesh extractedMesh = new Mesh();
 
-        List<int> triangles = new List<int>();
+        List<int> oldVertices = new List<int>();
         List<Vector3> vertices = new List<Vector3>();
         List<Color> colors = new List<Color>();
         List<Vector3> normals = new List<Vector3>();
@@ -357,8 +357,8 @@ public sealed class DynamicMeshCombiner
         List<Vector2> uv3 = new List<Vector2>();
         List<int> newTriangles = new List<int>();
 
-        // Here the triangles list holds the old vertex indices already copied, so the position in
-        // that list is the new index.
+        // Here oldVertices holds the old vertex indices already copied, so the position in that
+        // list is the new index.
         extractedMesh.Clear();
 
         int oldVertex = 0;
@@ -369,10 +369,10 @@ public sealed class DynamicMeshCombiner
         {
             oldVertex = subMeshTriangles[i];
 
-            if (!triangles.Contains(oldVertex))
+            if (!oldVertices.Contains(oldVertex))
             {
                 newVertex = currentVertex;
-                triangles.Add(oldVertex);
+                oldVertices.Add(oldVertex);
                 vertices.Add(source.vertices[oldVertex]);
                 // Each optional channel is copied only when the source has it for this vertex, and
                 // is assigned only when non-empty. A channel shorter than the vertex array is
@@ -424,7 +424,7 @@ public sealed class DynamicMeshCombiner
             {
                 // IndexOf is a linear search, so the cost grows with the square of the vertex
                 // count on large submeshes.
-                newVertex = triangles.IndexOf(oldVertex);
+                newVertex = oldVertices.IndexOf(oldVertex);
             }
 
             newTriangles.Add(newVertex);
