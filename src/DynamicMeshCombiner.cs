@@ -274,9 +274,9 @@ public sealed class DynamicMeshCombiner
 
     /// <summary>
     /// First splits multi-material objects into one object per submesh, so they are merged too
-    /// instead of dropped. deactivateFilter is passed on as CombineObjects' deactivateCollider.
+    /// instead of dropped.
     /// </summary>
-    public static GameObject[] CombineObjectsComplex(GameObject[] sourceObjects, GameObject parent, bool destroySource, bool deactivateSource, bool deactivateRenderer, bool deactivateFilter, bool addCollider)
+    public static GameObject[] CombineObjectsComplex(GameObject[] sourceObjects, GameObject parent, bool destroySource, bool deactivateSource, bool deactivateRenderer, bool deactivateCollider, bool addCollider)
     {
         List<GameObject> tempObjects = new List<GameObject>();
 
@@ -296,7 +296,7 @@ public sealed class DynamicMeshCombiner
             }
         }
 
-        return CombineObjects(tempObjects.ToArray(), parent, destroySource, deactivateSource, deactivateRenderer, deactivateFilter, addCollider);
+        return CombineObjects(tempObjects.ToArray(), parent, destroySource, deactivateSource, deactivateRenderer, deactivateCollider, addCollider);
     }
 
     /// <summary>
