@@ -33,15 +33,13 @@ public class MeshData
     /// </summary>
     public static MeshData fromMesh(Mesh mesh)
     {
-        MeshData result = new MeshData()
+        return new MeshData()
         {
             vertices = mesh.vertices.ToList(),
             triangles = mesh.triangles.ToList(),
             normals = mesh.normals.ToList(),
             uv = mesh.uv.ToList()
         };
-
-        return result;
     }
 }
 
