@@ -188,7 +188,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 		}
 
 		// Takes the first environment whose type matches. It is null when no entry matches.
-		RandomEnvironmentData data2 = environments.FirstOrDefault(n => n.type == type);
+		RandomEnvironmentData environment = environments.FirstOrDefault(n => n.type == type);
 
 		GameObject plane = new GameObject("Terrain");
 		plane.tag = "TerrainPlane";
@@ -196,7 +196,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 		plane.transform.localScale = new Vector3(sizeScale, sizeScale, sizeScale);
 
 		plane.AddComponent<MeshFilter>().sharedMesh = data.ToMesh();
-		plane.AddComponent<MeshRenderer>().sharedMaterial = data2.terrainMaterial;
+		plane.AddComponent<MeshRenderer>().sharedMaterial = environment.terrainMaterial;
 		plane.AddComponent<MeshCollider>();
 
 		// The bounds are read after scaling, so they are in world units. SetupLighting orbits the
@@ -236,25 +236,25 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 		EnvironmentObstacle[] obstacles = FindObjectsOfType<EnvironmentObstacle>();
 
 		if (placeGrass) {
-			CreateObjectsLegacy(gridSize, data2.grassAmount * islandScaleDivider, data2.overrideGrassMaterial, data2.grassObjects, height, obstacles, false, plane, false);
+			CreateObjectsLegacy(gridSize, environment.grassAmount * islandScaleDivider, environment.overrideGrassMaterial, environment.grassObjects, height, obstacles, false, plane, false);
 		}
 
 		if (placeRocks) {
-			CreateObjectsLegacy(gridSize, data2.stoneAmount * islandScaleDivider, data2.overrideStoneMaterial, data2.stoneObjects, height, obstacles, false, plane, true);
+			CreateObjectsLegacy(gridSize, environment.stoneAmount * islandScaleDivider, environment.overrideStoneMaterial, environment.stoneObjects, height, obstacles, false, plane, true);
 		}
 
 		if (placeTrees) {
-			CreateObjectsLegacy(gridSize, data2.treeAmount * islandScaleDivider, data2.overrideTreeMaterial, data2.treeObjects, height, obstacles, true, plane, true);
+			CreateObjectsLegacy(gridSize, environment.treeAmount * islandScaleDivider, environment.overrideTreeMaterial, environment.treeObjects, height, obstacles, true, plane, true);
 		}
 
-		if (data2.others != null && placeGrass == true) {
-			for (int i = 0; i < data2.others.Length; i++) {
-				CreateObjectsLegacy(gridSize, data2.others[i].amountToPlace, data2.others[i].overrideMaterial, data2.others[i].objectPrefabs, height, obstacles, data2.others[i].detectObstacles, plane, data2.others[i].addCollider);
+		if (environment.others != null && placeGrass == true) {
+			for (int i = 0; i < environment.others.Length; i++) {
+				CreateObjectsLegacy(gridSize, environment.others[i].amountToPlace, environment.others[i].overrideMaterial, environment.others[i].objectPrefabs, height, obstacles, environment.others[i].detectObstacles, plane, environment.others[i].addCollider);
 			}
 		}
 
 		if (cloudAmount != CloudAmount.None) {
-			CreateClouds(plane, seed, gridSize, gridSize, weather && data2.darkCloudMaterial != null, cloudAmount, data2);
+			CreateClouds(plane, seed, gridSize, gridSize, weather && environment.darkCloudMaterial != null, cloudAmount, environment);
 		}
 
 		SetupLighting(time);
@@ -273,7 +273,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 			Destroy(terrainPlane.GetComponentInChildren<LowPolyWaterScript>().gameObject);
 		}
 
-		RandomEnvironmentData data2 = environments.FirstOrDefault(n => n.type == type);
+		RandomEnvironmentData environment = environments.FirstOrDefault(n => n.type == type);
 		var cloud = (GameObject)Instantiate(waterPrefab_HQ, terrainPlane.transform);
 		cloud.transform.localPosition = new Vector3(50, waterHeight, 50);
 
@@ -377,13 +377,13 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 	}
 
 	public void SetupWeather(bool weather, TerrainType type) {
-		RandomEnvironmentData data2 = environments.FirstOrDefault(n => n.type == type);
+		RandomEnvironmentData environment = environments.FirstOrDefault(n => n.type == type);
 
 		if (currentTerrain != null) {
 			if (weather) {
 				//Add new weather
-				if (currentTerrain.GetComponentInChildren<Weather>() == null && data2 != null && data2.weatherPrefab != null) {
-					GameObject weatherPrefab = Instantiate(data2.weatherPrefab, currentTerrain.transform, false);
+				if (currentTerrain.GetComponentInChildren<Weather>() == null && environment != null && environment.weatherPrefab != null) {
+					GameObject weatherPrefab = Instantiate(environment.weatherPrefab, currentTerrain.transform, false);
 
 					if (weatherPrefab.GetComponent<ParticleSystem>() != null) {
 						// Simulate(25) prewarms the particles so that the weather already looks
@@ -408,18 +408,18 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 
 		// The overlay needs drawScreenSpaceOverlay. Without weather it also needs
 		// drawScreenSpaceOverlayWithoutWeather.
-		bool enableOverlay = data2.drawScreenSpaceOverlay;
+		bool enableOverlay = environment.drawScreenSpaceOverlay;
 
-		if(!weather && !data2.drawScreenSpaceOverlayWithoutWeather) {
+		if(!weather && !environment.drawScreenSpaceOverlayWithoutWeather) {
 			enableOverlay = false;
 		}
 
 		screenSpaceOverlay.enabled = enableOverlay;
 
 		if (screenSpaceOverlay.enabled) {
-			screenSpaceOverlay.texture = data2.screenSpaceOverlayTexture;
-			screenSpaceOverlay.intensity = data2.screenSpaceOverlayIntensity;
-			screenSpaceOverlay.blendMode = data2.blendMode;
+			screenSpaceOverlay.texture = environment.screenSpaceOverlayTexture;
+			screenSpaceOverlay.intensity = environment.screenSpaceOverlayIntensity;
+			screenSpaceOverlay.blendMode = environment.blendMode;
 		}
 	}
 
