@@ -213,7 +213,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 		island.transform.SetParent(plane.transform);
 
 		//Scaling islands
-		int islandScaleDivider = 1;
+		int objectAmountMultiplier = 1;
 
 		switch (size) {
 			case TerrainSize.Default:
@@ -223,7 +223,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 			case TerrainSize.Large:
 				island.transform.localScale = new Vector3(0f, 0f, 0f);
 				island.transform.localPosition = new Vector3(gridSize * 0.5f, -84.64f, gridSize * 0.5f);
-				islandScaleDivider = 4;
+				objectAmountMultiplier = 4;
 				break;
 
 		}
@@ -236,15 +236,15 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 		EnvironmentObstacle[] obstacles = FindObjectsOfType<EnvironmentObstacle>();
 
 		if (placeGrass) {
-			CreateObjectsLegacy(gridSize, environment.grassAmount * islandScaleDivider, environment.overrideGrassMaterial, environment.grassObjects, height, obstacles, false, plane, false);
+			CreateObjectsLegacy(gridSize, environment.grassAmount * objectAmountMultiplier, environment.overrideGrassMaterial, environment.grassObjects, height, obstacles, false, plane, false);
 		}
 
 		if (placeRocks) {
-			CreateObjectsLegacy(gridSize, environment.stoneAmount * islandScaleDivider, environment.overrideStoneMaterial, environment.stoneObjects, height, obstacles, false, plane, true);
+			CreateObjectsLegacy(gridSize, environment.stoneAmount * objectAmountMultiplier, environment.overrideStoneMaterial, environment.stoneObjects, height, obstacles, false, plane, true);
 		}
 
 		if (placeTrees) {
-			CreateObjectsLegacy(gridSize, environment.treeAmount * islandScaleDivider, environment.overrideTreeMaterial, environment.treeObjects, height, obstacles, true, plane, true);
+			CreateObjectsLegacy(gridSize, environment.treeAmount * objectAmountMultiplier, environment.overrideTreeMaterial, environment.treeObjects, height, obstacles, true, plane, true);
 		}
 
 		if (environment.others != null && placeGrass == true) {
@@ -274,10 +274,10 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 		}
 
 		RandomEnvironmentData environment = environments.FirstOrDefault(n => n.type == type);
-		var cloud = (GameObject)Instantiate(waterPrefab_HQ, terrainPlane.transform);
-		cloud.transform.localPosition = new Vector3(50, waterHeight, 50);
+		var water = (GameObject)Instantiate(waterPrefab_HQ, terrainPlane.transform);
+		water.transform.localPosition = new Vector3(50, waterHeight, 50);
 
-		AdjustWaterSettings(cloud.GetComponent<LowPolyWaterScript>());
+		AdjustWaterSettings(water.GetComponent<LowPolyWaterScript>());
 	}
 
 	void AdjustWaterSettings(LowPolyWaterScript water) {
@@ -352,20 +352,20 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 		}
 
 		//Make sure haloes are off when intensity is zero
-		Behaviour haloB = (Behaviour)sun.GetComponent("Halo");
+		Behaviour halo = (Behaviour)sun.GetComponent("Halo");
 		if (sun.intensity < 0.05f) {
-			haloB.enabled = false;
+			halo.enabled = false;
 		}
 		else {
-			haloB.enabled = true;
+			halo.enabled = true;
 		}
 
-		haloB = (Behaviour)moon.GetComponent("Halo");
+		halo = (Behaviour)moon.GetComponent("Halo");
 		if (moon.intensity == 0) {
-			haloB.enabled = false;
+			halo.enabled = false;
 		}
 		else {
-			haloB.enabled = true;
+			halo.enabled = true;
 		}
 		
 		//Update water cycling
@@ -383,13 +383,13 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 			if (weather) {
 				//Add new weather
 				if (currentTerrain.GetComponentInChildren<Weather>() == null && environment != null && environment.weatherPrefab != null) {
-					GameObject weatherPrefab = Instantiate(environment.weatherPrefab, currentTerrain.transform, false);
+					GameObject weatherObject = Instantiate(environment.weatherPrefab, currentTerrain.transform, false);
 
-					if (weatherPrefab.GetComponent<ParticleSystem>() != null) {
+					if (weatherObject.GetComponent<ParticleSystem>() != null) {
 						// Simulate(25) prewarms the particles so that the weather already looks
 						// established when it first appears.
-						weatherPrefab.GetComponent<ParticleSystem>().Simulate(25);
-						weatherPrefab.GetComponent<ParticleSystem>().Play();
+						weatherObject.GetComponent<ParticleSystem>().Simulate(25);
+						weatherObject.GetComponent<ParticleSystem>().Play();
 					}
 				}
 			}
@@ -521,8 +521,8 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 
 			if (detectObstacles && obstacles != null) {
 				bool blocked = false;
-				for (int i2 = 0; i2 < obstacles.Length; i2++) {
-					if (Vector3.Distance(srcVec, obstacles[i2].transform.position) <= obstacles[i2].range) {
+				for (int j = 0; j < obstacles.Length; j++) {
+					if (Vector3.Distance(srcVec, obstacles[j].transform.position) <= obstacles[j].range) {
 						blocked = true;
 						break;
 					}
@@ -556,9 +556,9 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 			else if (obj.placementType == RandomEnvironmentData.EnvironmentObject.PlacementType.BoundsPlacement) {
 				// Bounds placement lifts the object by half its height so that its bounds sit on
 				// the hit point.
-				Bounds b = instance.GetComponent<Renderer>().bounds;
+				Bounds bounds = instance.GetComponent<Renderer>().bounds;
 
-				srcVec.y += b.extents.y;
+				srcVec.y += bounds.extents.y;
 				srcVec.y += obj.heightModifier;
 			}
 
@@ -648,8 +648,8 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 
 			if (detectObstacles && obstacles != null) {
 				bool blocked = false;
-				for (int i2 = 0; i2 < obstacles.Length; i2++) {
-					if (Vector3.Distance(srcVec, obstacles[i2].transform.position) <= obstacles[i2].range) {
+				for (int j = 0; j < obstacles.Length; j++) {
+					if (Vector3.Distance(srcVec, obstacles[j].transform.position) <= obstacles[j].range) {
 						blocked = true;
 						break;
 					}
@@ -667,9 +667,9 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 			else if (obj.placementType == RandomEnvironmentData.EnvironmentObject.PlacementType.BoundsPlacement) {
 				Renderer renderer = obj.prefab.GetComponent<Renderer>();
 
-				Bounds b = renderer.bounds;
+				Bounds bounds = renderer.bounds;
 
-				srcVec.y += b.extents.y;
+				srcVec.y += bounds.extents.y;
 				srcVec.y += obj.heightModifier;
 			
 			}
@@ -741,15 +741,15 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 		for (int i = 0; i < goalClouds; i++) {
 			int bigCloudSize = UnityEngine.Random.Range(5, 15);
 			float xPos = 0;
-			float yPos = 0;
+			float zPos = 0;
 
 			xPos = UnityEngine.Random.Range(-sizeX * bigCloudSizeScale.x * 0.5f, sizeX * bigCloudSizeScale.x * 1.5f);
 			// Positions span from half a map before the terrain to half a map past it, so clouds
 			// extend beyond the edges.
-			yPos = UnityEngine.Random.Range(-sizeX * bigCloudSizeScale.x * 0.5f, sizeZ * bigCloudSizeScale.z * 1.5f);
+			zPos = UnityEngine.Random.Range(-sizeX * bigCloudSizeScale.x * 0.5f, sizeZ * bigCloudSizeScale.z * 1.5f);
 
 			//On top
-			Vector3 startPosition = new Vector3(xPos, UnityEngine.Random.Range(150f, 155f), yPos);
+			Vector3 startPosition = new Vector3(xPos, UnityEngine.Random.Range(150f, 155f), zPos);
 
 			for (int j = 0; j < bigCloudSize; j++) {
 				var cloud = GameObject.CreatePrimitive(PrimitiveType.Sphere);
