@@ -112,7 +112,6 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 						data.normals.Add(Vector3.up);
 						break;
 					case TerrainHeightType.Plains:
-						int index = data.vertices.Count;
 						// Plains heights come from PerlinNoise and lie roughly in 0..1. Hills
 						// multiply them by 3. Adding the seed to the coordinates shifts the noise
 						// so that each seed samples a different area.
@@ -209,7 +208,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 		plane.AddComponent<CustomTerrain>().SetOriginalHeights(heights.ToArray());
 		plane.GetComponent<CustomTerrain>().SetRootHeights(rootHeights.ToArray());
 
-		GameObject island = Instantiate(islandPrefab) as GameObject;
+		GameObject island = Instantiate(islandPrefab);
 		island.transform.SetParent(plane.transform);
 
 		//Scaling islands
@@ -274,7 +273,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 		}
 
 		RandomEnvironmentData environment = environments.FirstOrDefault(n => n.type == type);
-		var water = (GameObject)Instantiate(waterPrefab_HQ, terrainPlane.transform);
+		var water = Instantiate(waterPrefab_HQ, terrainPlane.transform);
 		water.transform.localPosition = new Vector3(50, waterHeight, 50);
 
 		AdjustWaterSettings(water.GetComponent<LowPolyWaterScript>());
