@@ -494,7 +494,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 		}
 
 		//CHANGE UP THE SIZE
-		size = size * 3;
+		size = size * sizeScale;
 
 		//SPAWN LOGIC
 		List<GameObject> createdObjects = new List<GameObject>();
@@ -625,7 +625,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 		}
 
 		//CHANGE UP THE SIZE
-		size = size * 3;
+		size = size * sizeScale;
 
 		//SPAWN LOGIC
 		DynamicMeshBuilder builder = new DynamicMeshBuilder();
