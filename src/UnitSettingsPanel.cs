@@ -260,14 +260,14 @@ public class UnitSettingsPanel : MonoBehaviour
 
     private void DrawProgress()
     {
-        // The count is cast to int, so the division is done in float. With a slider value of 0,
+        // The int count over the float slider value is a float division. With a slider value of 0,
         // the fill becomes infinite or NaN.
-        redProgressbar.fillAmount = (int)RedUnitsAmount / playerAmountSlider.value;
-        blueProgressbar.fillAmount = (int)BlueUnitsAmount / playerAmountSlider.value;
+        redProgressbar.fillAmount = RedUnitsAmount / playerAmountSlider.value;
+        blueProgressbar.fillAmount = BlueUnitsAmount / playerAmountSlider.value;
         redAmountText.text = RedUnitsAmount + "/" + playerAmountSlider.value;
         blueAmountText.text = BlueUnitsAmount + "/" + playerAmountSlider.value;
 
-        if ((int)RedUnitsAmount > playerAmountSlider.value)
+        if (RedUnitsAmount > playerAmountSlider.value)
         {
             tooManyUnitsRed.SetActive(true);
         }
@@ -276,7 +276,7 @@ public class UnitSettingsPanel : MonoBehaviour
             tooManyUnitsRed.SetActive(false);
         }
 
-        if ((int)BlueUnitsAmount > playerAmountSlider.value)
+        if (BlueUnitsAmount > playerAmountSlider.value)
         {
             tooManyUnitsBlue.SetActive(true);
         }
