@@ -72,22 +72,22 @@ public class UnitSettingsPanel : MonoBehaviour
     {
         get
         {
-            List<Tuple<int, Unit.UnitType, int>> dictionary = new List<Tuple<int, Unit.UnitType, int>>();
+            List<Tuple<int, Unit.UnitType, int>> selectedUnits = new List<Tuple<int, Unit.UnitType, int>>();
             listView.data.Where(n => ((UnitSettingsItemData)n).redAmount > 0).ToList().ForEach(delegate (UI_ListView.UI_ListViewItemData n)
             {
-                dictionary.Add(new Tuple<int, Unit.UnitType, int>(((UnitSettingsItemData)n).unitId, Unit.UnitType.Red, ((UnitSettingsItemData)n).redAmount));
+                selectedUnits.Add(new Tuple<int, Unit.UnitType, int>(((UnitSettingsItemData)n).unitId, Unit.UnitType.Red, ((UnitSettingsItemData)n).redAmount));
             });
             listView.data.Where(n => ((UnitSettingsItemData)n).blueAmount > 0).ToList().ForEach(delegate (UI_ListView.UI_ListViewItemData n)
             {
-                dictionary.Add(new Tuple<int, Unit.UnitType, int>(((UnitSettingsItemData)n).unitId, Unit.UnitType.Blue, ((UnitSettingsItemData)n).blueAmount));
+                selectedUnits.Add(new Tuple<int, Unit.UnitType, int>(((UnitSettingsItemData)n).unitId, Unit.UnitType.Blue, ((UnitSettingsItemData)n).blueAmount));
             });
 
             if (controlPlayerToggle.isOn)
             {
-                dictionary.Add(new Tuple<int, Unit.UnitType, int>(-1, (Unit.UnitType)(CustomBattleEditor.Instance != null ? CustomBattleEditor.Instance.playerTypeSwitch.SelectedIndex : (int)Settings.playerType), 1));
+                selectedUnits.Add(new Tuple<int, Unit.UnitType, int>(-1, (Unit.UnitType)(CustomBattleEditor.Instance != null ? CustomBattleEditor.Instance.playerTypeSwitch.SelectedIndex : (int)Settings.playerType), 1));
             }
 
-            return dictionary;
+            return selectedUnits;
         }
     }
 
@@ -171,23 +171,23 @@ public class UnitSettingsPanel : MonoBehaviour
             // The display name replaces underscores with spaces and "Character" with "Unit". The
             // armour suffix and everything after it are cut to LA, MA or HA. For example,
             // "Spear_LightArmored" becomes "Spear LA".
-            string n = infUnits[i].prefab.name.Replace("_", " ").Replace("Character", "Unit");
-            if (n.Contains("LightArmored"))
+            string displayName = infUnits[i].prefab.name.Replace("_", " ").Replace("Character", "Unit");
+            if (displayName.Contains("LightArmored"))
             {
-                n = n.Remove(n.IndexOf("LightArmored"));
-                n += "LA";
+                displayName = displayName.Remove(displayName.IndexOf("LightArmored"));
+                displayName += "LA";
             }
-            else if (n.Contains("MediumArmored"))
+            else if (displayName.Contains("MediumArmored"))
             {
-                n = n.Remove(n.IndexOf("MediumArmored"));
-                n += "MA";
+                displayName = displayName.Remove(displayName.IndexOf("MediumArmored"));
+                displayName += "MA";
             }
-            else if (n.Contains("HeavyArmored"))
+            else if (displayName.Contains("HeavyArmored"))
             {
-                n = n.Remove(n.IndexOf("HeavyArmored"));
-                n += "HA";
+                displayName = displayName.Remove(displayName.IndexOf("HeavyArmored"));
+                displayName += "HA";
             }
-            itemsData.Add(new UnitSettingsItemData(n, infUnits[i].id, this));
+            itemsData.Add(new UnitSettingsItemData(displayName, infUnits[i].id, this));
         }
 
         listView.SetData(itemsData);
@@ -248,9 +248,9 @@ public class UnitSettingsPanel : MonoBehaviour
                 // compositions.
                 for (int i = 0; i < (int)playerAmountSlider.value; i++)
                 {
-                    int x = Random.Range(0, listView.data.Count);
-                    ((UnitSettingsItemData)listView.data[x]).redAmount++;
-                    ((UnitSettingsItemData)listView.data[x]).blueAmount++;
+                    int row = Random.Range(0, listView.data.Count);
+                    ((UnitSettingsItemData)listView.data[row]).redAmount++;
+                    ((UnitSettingsItemData)listView.data[row]).blueAmount++;
                 }
                 DrawProgress();
                 listView.ForceDrawAllItems();
