@@ -1859,10 +1859,10 @@ public class CustomBattleEditor : MonoBehaviour
         // The destroyed objects vanish at the end of the frame.
         DestroyCurrentPreview();
         SelectUnits();
-        CustomBattleEditorUnit[] billies = FindObjectsOfType<CustomBattleEditorUnit>();
-        for (int i = 0; i < billies.Length; i++)
+        CustomBattleEditorUnit[] editorUnits = FindObjectsOfType<CustomBattleEditorUnit>();
+        for (int i = 0; i < editorUnits.Length; i++)
         {
-            Destroy(billies[i].gameObject);
+            Destroy(editorUnits[i].gameObject);
         }
 
         currentPlayer = null;
