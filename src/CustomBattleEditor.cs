@@ -974,12 +974,12 @@ public class CustomBattleEditor : MonoBehaviour
                 {
                     Vector3 position = hit.point;
 
-                    Animal hasAnimal = currentPreview[0].GetComponentInFirstChildRow<Animal>();
-                    if (hasAnimal != null)
+                    Animal animal = currentPreview[0].GetComponentInFirstChildRow<Animal>();
+                    if (animal != null)
                     {
                         // A mounted preview is lifted by its animal's height so the mount stands
                         // on the ground.
-                        position.y += hasAnimal.GetHeightDifference();
+                        position.y += animal.GetHeightDifference();
                     }
 
                     currentPreview[0].transform.position = position;
@@ -1585,7 +1585,7 @@ public class CustomBattleEditor : MonoBehaviour
     private void ReplaceAllUnits()
     {
         AlignToGround alignToGround = null;
-        Animal hasAnimal = null;
+        Animal animal = null;
         foreach (CustomBattleEditorUnit b in FindObjectsOfType<CustomBattleEditorUnit>())
         {
             Vector3 position = b.transform.position;
@@ -1632,14 +1632,14 @@ public class CustomBattleEditor : MonoBehaviour
                 position.y = 0;
             }
 
-            hasAnimal = b.GetComponentInFirstChildRow<Animal>();
-            if (hasAnimal != null)
+            animal = b.GetComponentInFirstChildRow<Animal>();
+            if (animal != null)
             {
                 // Mounted units stand higher than the ground point by the animal's height
                 // difference. The preview, the loader and this method all add it back, and saving
                 // subtracts it.
-                position.y += hasAnimal.GetHeightDifference();
-                hasAnimal = null;
+                position.y += animal.GetHeightDifference();
+                animal = null;
             }
 
             b.transform.position = position;
@@ -1761,32 +1761,32 @@ public class CustomBattleEditor : MonoBehaviour
 
         List<CustomBattleData.CustomBattleObject> unitList = new List<CustomBattleData.CustomBattleObject>();
 
-        Animal isUnitAnimal = null;
-        CustomUnit isCustomUnit = null;
+        Animal animal = null;
+        CustomUnit customUnit = null;
         Vector3 pos = Vector3.zero;
         foreach (CustomBattleEditorUnit cbe in FindObjectsOfType<CustomBattleEditorUnit>().Where(u => currentPreview == null || !currentPreview.Contains(u.gameObject)))
         {
             pos = cbe.transform.position;
-            isUnitAnimal = cbe.GetComponentInFirstChildRow<Animal>();
-            if (isUnitAnimal != null)
+            animal = cbe.GetComponentInFirstChildRow<Animal>();
+            if (animal != null)
             {
                 // The animal height is removed so the saved y is ground level. The loader adds it
                 // back.
-                pos.y -= isUnitAnimal.GetHeightDifference();
-                isUnitAnimal = null;
+                pos.y -= animal.GetHeightDifference();
+                animal = null;
             }
 
             if (cbe.id >= 10000)
             {
-                isCustomUnit = cbe.GetComponent<CustomUnit>();
+                customUnit = cbe.GetComponent<CustomUnit>();
             }
 
             // Custom unit data is only written for ids of 10000 and up that carry a CustomUnit.
-            unitList.Add(new CustomBattleData.CustomBattleObject(cbe.id, cbe.unitType, cbe.isObject, pos, cbe.transform.rotation.eulerAngles, cbe.behaviour, cbe.id >= 10000, cbe.id >= 10000 && isCustomUnit != null ? isCustomUnit.data : null));
+            unitList.Add(new CustomBattleData.CustomBattleObject(cbe.id, cbe.unitType, cbe.isObject, pos, cbe.transform.rotation.eulerAngles, cbe.behaviour, cbe.id >= 10000, cbe.id >= 10000 && customUnit != null ? customUnit.data : null));
 
             if (cbe.id >= 10000)
             {
-                isCustomUnit = null;
+                customUnit = null;
             }
         }
         result.objects = unitList.ToArray();
@@ -1904,7 +1904,7 @@ public class CustomBattleEditor : MonoBehaviour
         // Objects are created in order of x position.
         data.objects = data.objects.OrderBy(n => n.pos.x).ToArray();
 
-        Animal isUnitAnimal = null;
+        Animal animal = null;
         for (int i = 0; i < data.objects.Length; i++)
         {
             GameObject g = null;
@@ -1966,11 +1966,11 @@ public class CustomBattleEditor : MonoBehaviour
                 PrepareUnit(g);
 
                 Vector3 pos = data.objects[i].pos;
-                isUnitAnimal = g.GetComponentInFirstChildRow<Animal>();
-                if (isUnitAnimal != null)
+                animal = g.GetComponentInFirstChildRow<Animal>();
+                if (animal != null)
                 {
-                    pos.y += isUnitAnimal.GetHeightDifference();
-                    isUnitAnimal = null;
+                    pos.y += animal.GetHeightDifference();
+                    animal = null;
                 }
 
                 g.transform.position = pos;
