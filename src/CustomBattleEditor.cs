@@ -541,40 +541,40 @@ public class CustomBattleEditor : MonoBehaviour
 
             for (int i = 0; i < selectedUnits.Count; i++)
             {
-                CustomBattleEditorUnit data = selectedUnits[i].GetComponent<CustomBattleEditorUnit>();
-                if (data != null)
+                CustomBattleEditorUnit editorUnit = selectedUnits[i].GetComponent<CustomBattleEditorUnit>();
+                if (editorUnit != null)
                 {
-                    if (data.isObject == false && data.id != -1)
+                    if (editorUnit.isObject == false && editorUnit.id != -1)
                     {
                         // Ids of 10000 and up are custom units. Their CustomUnit data is needed to
                         // rebuild the same unit for the other side.
-                        if (data.id >= 10000)
+                        if (editorUnit.id >= 10000)
                         {
-                            currentCustomUnit = data.GetComponent<CustomUnit>();
+                            currentCustomUnit = editorUnit.GetComponent<CustomUnit>();
                         }
 
                         // The replacement is built for the opposite side and takes the old unit's
                         // place, rotation and behaviour.
-                        GameObject g = Instantiate(GameManager.unitDatabase.GetPrefab(data.id, data.unitType == Unit.UnitType.Blue ? Unit.UnitType.Red : Unit.UnitType.Blue, currentCustomUnit != null ? currentCustomUnit.data : null));
+                        GameObject replacement = Instantiate(GameManager.unitDatabase.GetPrefab(editorUnit.id, editorUnit.unitType == Unit.UnitType.Blue ? Unit.UnitType.Red : Unit.UnitType.Blue, currentCustomUnit != null ? currentCustomUnit.data : null));
 
-                        if (data.id >= 10000)
+                        if (editorUnit.id >= 10000)
                         {
                             currentCustomUnit = null;
                         }
 
 
-                        g.transform.position = data.transform.position;
-                        g.transform.rotation = data.transform.rotation;
+                        replacement.transform.position = editorUnit.transform.position;
+                        replacement.transform.rotation = editorUnit.transform.rotation;
 
                         // PrepareUnit copies currentId and currentIsObject into the new editor
                         // unit, so it keeps the original id and is saved as a unit.
-                        currentId = data.id;
+                        currentId = editorUnit.id;
                         currentIsObject = false;
-                        PrepareUnit(g);
+                        PrepareUnit(replacement);
 
-                        g.GetComponent<CustomBattleEditorUnit>().behaviour = data.behaviour;
+                        replacement.GetComponent<CustomBattleEditorUnit>().behaviour = editorUnit.behaviour;
 
-                        Destroy(data.gameObject);
+                        Destroy(editorUnit.gameObject);
                     }
                 }
             }
@@ -1319,12 +1319,12 @@ public class CustomBattleEditor : MonoBehaviour
         // Index 0 lists blue units, index 1 red units, and any other index lists objects.
         if (placementTypeSwitch.SelectedIndex <= 1)
         {
-            foreach (var a in GameManager.unitDatabase.units.Concat(GameManager.unitDatabase.customUnits))
+            foreach (var unit in GameManager.unitDatabase.units.Concat(GameManager.unitDatabase.customUnits))
             {
                 // Every unit is listed once for each side. The filter below keeps only the side
                 // being shown. Ally, Enemy and Character in names are shown as Unit.
-                toSort.Add(new Tuple<int, Unit.UnitType, bool, string, string, Sprite, Unit.UnitEra, bool>(a.id, Unit.UnitType.Red, false, a.name.Replace("Ally", "Unit").Replace("Enemy", "Unit").Replace("Character", "Unit"), a.description, a.redIcon, a.area, a.allowInDemo));
-                toSort.Add(new Tuple<int, Unit.UnitType, bool, string, string, Sprite, Unit.UnitEra, bool>(a.id, Unit.UnitType.Blue, false, a.name.Replace("Ally", "Unit").Replace("Enemy", "Unit").Replace("Character", "Unit"), a.description, a.blueIcon, a.area, a.allowInDemo));
+                toSort.Add(new Tuple<int, Unit.UnitType, bool, string, string, Sprite, Unit.UnitEra, bool>(unit.id, Unit.UnitType.Red, false, unit.name.Replace("Ally", "Unit").Replace("Enemy", "Unit").Replace("Character", "Unit"), unit.description, unit.redIcon, unit.area, unit.allowInDemo));
+                toSort.Add(new Tuple<int, Unit.UnitType, bool, string, string, Sprite, Unit.UnitEra, bool>(unit.id, Unit.UnitType.Blue, false, unit.name.Replace("Ally", "Unit").Replace("Enemy", "Unit").Replace("Character", "Unit"), unit.description, unit.blueIcon, unit.area, unit.allowInDemo));
             }
 
             // The era order is Medieval, Stone Age, High Culture, Modern, WWI, WWII, Future, All,
@@ -1333,9 +1333,9 @@ public class CustomBattleEditor : MonoBehaviour
         }
         else
         {
-            foreach (var a in GameManager.objectDatabase.objects)
+            foreach (var obj in GameManager.objectDatabase.objects)
             {
-                toSort.Add(new Tuple<int, Unit.UnitType, bool, string, string, Sprite, Unit.UnitEra, bool>(a.id, Unit.UnitType.None, true, a.name, a.description, a.icon, a.area, a.allowInDemo));
+                toSort.Add(new Tuple<int, Unit.UnitType, bool, string, string, Sprite, Unit.UnitEra, bool>(obj.id, Unit.UnitType.None, true, obj.name, obj.description, obj.icon, obj.area, obj.allowInDemo));
             }
         }
 
@@ -1489,15 +1489,15 @@ public class CustomBattleEditor : MonoBehaviour
             return;
         }
 
-        Unit ou = unit.GetComponent<Unit>();
-        if (ou != null)
+        Unit runtimeUnit = unit.GetComponent<Unit>();
+        if (runtimeUnit != null)
         {
             // The runtime Unit is replaced by an editor component that keeps its side, area,
             // player flag, id and object flag. Saving and selection read only this component.
             CustomBattleEditorUnit u = unit.AddComponent<CustomBattleEditorUnit>();
-            u.unitArea = ou.unitArea;
-            u.unitType = ou.unitType;
-            u.isPlayer = ou.isPlayer;
+            u.unitArea = runtimeUnit.unitArea;
+            u.unitType = runtimeUnit.unitType;
+            u.isPlayer = runtimeUnit.isPlayer;
             u.id = currentId;
             u.isObject = currentIsObject;
 
@@ -1511,7 +1511,7 @@ public class CustomBattleEditor : MonoBehaviour
                 u.tag = "EditorRedUnit";
             }
 
-            Destroy(ou);
+            Destroy(runtimeUnit);
         }
         else
         {
@@ -1586,25 +1586,25 @@ public class CustomBattleEditor : MonoBehaviour
     {
         AlignToGround alignToGround = null;
         Animal animal = null;
-        foreach (CustomBattleEditorUnit b in FindObjectsOfType<CustomBattleEditorUnit>())
+        foreach (CustomBattleEditorUnit editorUnit in FindObjectsOfType<CustomBattleEditorUnit>())
         {
-            Vector3 position = b.transform.position;
+            Vector3 position = editorUnit.transform.position;
             position.y = 0;
 
             // The height is the unit's stored y plus the terrain height under it at the new
             // terrain shape. The raycast below then snaps the result to the surface it actually
             // hits.
-            float heightAtPoint = b.lastPosition.y + TerrainHeightAtPoint(position);
+            float heightAtPoint = editorUnit.lastPosition.y + TerrainHeightAtPoint(position);
             position.y = heightAtPoint;
 
             // The ray starts 1.5 units above the estimated height so it still hits ground that has
             // risen slightly. Objects only snap to the terrain plane, while units can also stand
             // on the placement layer.
-            if (Physics.Raycast(position + Vector3.up * 1.5f, Vector3.down, out RaycastHit hit, float.PositiveInfinity, b.isObject ? LayerMask.GetMask("TerrainPlane") : LayerMask.GetMask("TerrainPlane", "PlacementLayer")))
+            if (Physics.Raycast(position + Vector3.up * 1.5f, Vector3.down, out RaycastHit hit, float.PositiveInfinity, editorUnit.isObject ? LayerMask.GetMask("TerrainPlane") : LayerMask.GetMask("TerrainPlane", "PlacementLayer")))
             {
                 position = hit.point;
 
-                alignToGround = b.GetComponent<AlignToGround>();
+                alignToGround = editorUnit.GetComponent<AlignToGround>();
                 if (alignToGround != null)
                 {
                     if (alignToGround.alignToGround)
@@ -1632,7 +1632,7 @@ public class CustomBattleEditor : MonoBehaviour
                 position.y = 0;
             }
 
-            animal = b.GetComponentInFirstChildRow<Animal>();
+            animal = editorUnit.GetComponentInFirstChildRow<Animal>();
             if (animal != null)
             {
                 // Mounted units stand higher than the ground point by the animal's height
@@ -1642,8 +1642,8 @@ public class CustomBattleEditor : MonoBehaviour
                 animal = null;
             }
 
-            b.transform.position = position;
-            b.lastPosition = position;
+            editorUnit.transform.position = position;
+            editorUnit.lastPosition = position;
         }
     }
 
