@@ -1895,7 +1895,7 @@ public class CustomBattleEditor : MonoBehaviour
         playerTypeSwitch.SelectedIndex = data.playerType == Unit.UnitType.Blue ? 0 : 1;
 
         unitSettingsPanel.Load(data.unitSpawnData);
-        unitSettingsPanel.ticketSlider.value = (float)data.tickets;
+        unitSettingsPanel.ticketSlider.value = data.tickets;
 
         // Waiting one frame lets the deferred destroys and the rebuild settle before objects are
         // created.
