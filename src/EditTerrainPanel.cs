@@ -47,14 +47,14 @@ public class EditTerrainPanel : MonoBehaviour {
             if (CustomBattleEditor.Instance.currentTerrain.GetComponentInChildren<LPWAsset.LowPolyWaterScript>() != null) {
                 // Any captured height at or below -0.05 counts as underwater, so the water added
                 // in OnEnable is kept.
-                bool below0 = false;
+                bool hadWater = false;
                 for (int i = 0; i < initHeights.Length; i++) {
-                    if (initHeights[i] <= -0.05f) {
-                        below0 = true;
+                    if (initHeights[i] <= RandomEnvironmentGenerator.waterActivationHeight) {
+                        hadWater = true;
                     }
                 }
 
-                if (!below0) {
+                if (!hadWater) {
                     Destroy(CustomBattleEditor.Instance.currentTerrain.GetComponentInChildren<LPWAsset.LowPolyWaterScript>().gameObject);
                 }
             }
@@ -200,7 +200,7 @@ public class EditTerrainPanel : MonoBehaviour {
                 // sqrt(2 × slider); with slider 8 that is 4, so a vertex 1 away gets 3 × the base
                 // step.
                 value *= Mathf.Sqrt(radiusSlider.value * 2f) - Mathp.FlatDistance(midPoint, verts[indexList[i]] * terrainScale);
-                if (toolSwitch.SelectedIndex != 3f) {
+                if (toolSwitch.SelectedIndex != 3) {
                     // Except when digging, the falloff is damped to a fifth and never negative;
                     // digging keeps it negative past the edge.
                     value *= 0.2f;
