@@ -51,7 +51,7 @@ public class Arsenal : MonoBehaviour
         // Sorts primary weapons first, then secondary, support, shield, chest plate and helmet.
         // Any other type comes last. Each key sorts true before false, so the chain fixes the
         // group order.
-        allObjects = (EquipmentDatabase.ED_Object[])Resources.Load<EquipmentDatabase>("CustomAssets/EquipmentDatabase").objects
+        allObjects = Resources.Load<EquipmentDatabase>("CustomAssets/EquipmentDatabase").objects
 		.OrderByDescending(n => n.type == EquipmentDatabase.EquipmentType.PrimaryWeapon)
 		.ThenByDescending(n => n.type == EquipmentDatabase.EquipmentType.SecondaryWeapon)
 		.ThenByDescending(n => n.type == EquipmentDatabase.EquipmentType.Support)
