@@ -75,16 +75,16 @@ public class Arsenal : MonoBehaviour
     }
 	
 	float targetHeight;
-	float x;
+	float mouseDeltaX;
     // Update is called once per frame
     void Update()
     {
         if(Input.GetKey(KeyCode.Mouse0) &&  currentObject != null)
 		{
-			x = -Input.GetAxis("Mouse X");
+			mouseDeltaX = -Input.GetAxis("Mouse X");
 			// Spins the model about the vertical axis through its own renderer's bounds centre, so
 			// it turns in place instead of orbiting the world origin.
-			currentObject.transform.RotateAround(currentObject.GetComponent<Renderer>().bounds.center, new Vector3(0, 1, 0), x * Time.deltaTime * 100);
+			currentObject.transform.RotateAround(currentObject.GetComponent<Renderer>().bounds.center, new Vector3(0, 1, 0), mouseDeltaX * Time.deltaTime * 100);
 		}
 		// Eases the panel height toward targetHeight each frame instead of jumping to it when the
 		// stats change.
@@ -166,9 +166,9 @@ public class Arsenal : MonoBehaviour
 		{
 			ModernWeapon w = o.prefab.GetComponent<ModernWeapon>();
 			List<string> firemodes = new List<string>();
-			foreach(ModernWeapon.Firemode i in w.supportedFireModes)
+			foreach(ModernWeapon.Firemode mode in w.supportedFireModes)
 			{
-				firemodes.Add(i.ToString());
+				firemodes.Add(mode.ToString());
 			}
 			DrawStats(new Tuple<string, object>[]
 			{
@@ -258,18 +258,18 @@ public class Arsenal : MonoBehaviour
 			text.alignment = TextAnchor.MiddleLeft;
 			if(data[i].item2.GetType() == typeof(string[]))
 			{
-				string[] d = (string[])data[i].item2; 
+				string[] tags = (string[])data[i].item2; 
 				// An empty tag list shows a single "None" tag, so the row never appears blank.
-				if(d.Length == 0)
+				if(tags.Length == 0)
 				{
-					d = new string[]{"None"};
+					tags = new string[]{"None"};
 				}
 				float tx = 150;
-				for(int j = 0; j < d.Length; j++)
+				for(int j = 0; j < tags.Length; j++)
 				{
 					// Tag width is estimated at 15 units per character, not measured from the
 					// font.
-					float w = d[j].Length * 15;
+					float w = tags[j].Length * 15;
 					//Draw tag
 					go = new GameObject("Tag");
 					rt = go.AddComponent<RectTransform>();
@@ -302,21 +302,21 @@ public class Arsenal : MonoBehaviour
 					text.font = nameText.font;
 					text.fontSize = 15;
 					text.alignment = TextAnchor.MiddleCenter;
-					text.text = d[j];
+					text.text = tags[j];
 				}
 
 			}
 			if(data[i].item2.GetType() == typeof(Vector2))
 			{
-				UI_Progressbar up = UI_Progressbar.Create(new Vector2(200, 20), progressBackgroundColor, progressFillColor);
-				rt = up.GetComponent<RectTransform>();
+				UI_Progressbar progressbar = UI_Progressbar.Create(new Vector2(200, 20), progressBackgroundColor, progressFillColor);
+				rt = progressbar.GetComponent<RectTransform>();
 				rt.SetParent(objectPanel);
 				rt.localScale = new Vector3(1, 1, 1);
 				rt.anchorMin = new Vector2(0, 1);
 				rt.anchorMax = new Vector2(0, 1);
 				rt.anchoredPosition = new Vector2(150 + rt.sizeDelta.x * 0.5f + 2, y + rt.sizeDelta.y * 0.5f + 2 + 5);
 				// Fill is value over maximum. A zero maximum divides by zero.
-				up.Progress = ((Vector2)(data[i].item2)).x / ((Vector2)(data[i].item2)).y;
+				progressbar.Progress = ((Vector2)(data[i].item2)).x / ((Vector2)(data[i].item2)).y;
 				//Draw value
 				go = new GameObject("Text");
 				rt = go.AddComponent<RectTransform>();
