@@ -63,10 +63,10 @@ public class CustomUnitCreator : MonoBehaviour {
             if(healthInputField.text == null || healthInputField.text == string.Empty) {
                 healthInputField.text = "100";
             }else {
-                int h = int.Parse(healthInputField.text);
-                if(h <= 0) {
+                int health = int.Parse(healthInputField.text);
+                if(health <= 0) {
                     healthInputField.text = "1";
-                }else if(h > 500) {
+                }else if(health > 500) {
                     healthInputField.text = "500";
                 }
             }
@@ -228,17 +228,17 @@ public class CustomUnitCreator : MonoBehaviour {
         foreach(string file in Directory.GetFiles(GameManager.CustomUnitSavePath)) {
             if(file.Contains(".xml")) {
                 try {
-                    CustomUnitData tmp = null;
+                    CustomUnitData unit = null;
                     XmlSerializer serializer = new XmlSerializer(typeof(CustomUnitData));
                     using (StreamReader reader = new StreamReader(file)) {
                         // XmlResolver is null so the reader does not resolve external entities or
                         // DTDs.
-                        tmp = (CustomUnitData)serializer.Deserialize(XmlReader.Create(reader, new XmlReaderSettings { XmlResolver = null }));
+                        unit = (CustomUnitData)serializer.Deserialize(XmlReader.Create(reader, new XmlReaderSettings { XmlResolver = null }));
                     }
                     // Icons load separately; a missing PNG leaves that sprite null without
                     // dropping the unit.
-                    tmp.LoadIcons();
-                    customUnits.Add(tmp);
+                    unit.LoadIcons();
+                    customUnits.Add(unit);
                 }catch(Exception ex) {
                     print(ex.Message + ex.StackTrace);
                 }
@@ -248,11 +248,11 @@ public class CustomUnitCreator : MonoBehaviour {
     }
     
     private void DrawCustomUnitList() {
-        List<UI_ListView.UI_ListViewItemData> Data = new List<UI_ListView.UI_ListViewItemData>();
+        List<UI_ListView.UI_ListViewItemData> itemData = new List<UI_ListView.UI_ListViewItemData>();
         for (int i = 0; i < customUnits.Count; i++) {
-            Data.Add(new CustomUnitItemData(customUnits[i]));
+            itemData.Add(new CustomUnitItemData(customUnits[i]));
         }
-        customUnitsListView.SetData(Data);
+        customUnitsListView.SetData(itemData);
     }
 
     /// <summary>
@@ -374,8 +374,8 @@ public class CustomUnitCreator : MonoBehaviour {
     private void CreateCurrentIcon(int index, Unit.UnitType type) {
         Unit.UnitType oldType = currentUnit.GetComponent<Unit>().unitType;
         if(type != oldType) {
-            foreach(SkinnedMeshRenderer i in currentUnit.GetComponentsInChildren<SkinnedMeshRenderer>()) {
-                i.sharedMaterial = type == Unit.UnitType.Blue ? GameManager.BlueUnitMaterial : GameManager.RedUnitMaterial;
+            foreach(SkinnedMeshRenderer skinnedRenderer in currentUnit.GetComponentsInChildren<SkinnedMeshRenderer>()) {
+                skinnedRenderer.sharedMaterial = type == Unit.UnitType.Blue ? GameManager.BlueUnitMaterial : GameManager.RedUnitMaterial;
             }
         }
         Shield currentShield = currentUnit.GetComponentInChildren<Shield>();
@@ -420,8 +420,8 @@ public class CustomUnitCreator : MonoBehaviour {
         Destroy(currentCamera.gameObject);
 
         if (type != oldType) {
-            foreach (SkinnedMeshRenderer i in currentUnit.GetComponentsInChildren<SkinnedMeshRenderer>()) {
-                i.sharedMaterial = oldType == Unit.UnitType.Blue ? GameManager.BlueUnitMaterial : GameManager.RedUnitMaterial;
+            foreach (SkinnedMeshRenderer skinnedRenderer in currentUnit.GetComponentsInChildren<SkinnedMeshRenderer>()) {
+                skinnedRenderer.sharedMaterial = oldType == Unit.UnitType.Blue ? GameManager.BlueUnitMaterial : GameManager.RedUnitMaterial;
             }
         }
     }
