@@ -257,7 +257,7 @@ public class EquipmentPanel : MonoBehaviour
                 if (!meleeWeaponsToggle.isOn) { return false; }
                 // Sharp versus blunt is decided by cutBodyParts, and both rules apply only after
                 // the melee toggle is on.
-                if ((arg.GetComponent<AncientWeapon>().GetComponent<AncientWeapon>()).cutBodyParts) { return sharpWeaponsToggle.isOn; }
+                if (arg.GetComponent<AncientWeapon>().cutBodyParts) { return sharpWeaponsToggle.isOn; }
                 else { return bluntWeaponsToggle.isOn; }
             }
             // A Weapon that is neither modern nor ancient is always filtered out.
