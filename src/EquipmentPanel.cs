@@ -201,11 +201,11 @@ public class EquipmentPanel : MonoBehaviour
     /// <summary>
     /// Gets the ListViewItemData from a given database obj
     /// </summary>
-    public static List<UI_ListView.UI_ListViewItemData> GetListViewDataFromDatabaseObjects(IEnumerable<EquipmentDatabase.ED_Object> o)
+    public static List<UI_ListView.UI_ListViewItemData> GetListViewDataFromDatabaseObjects(IEnumerable<EquipmentDatabase.ED_Object> objects)
     {
-        List<UI_ListView.UI_ListViewItemData> uiLvi = new List<UI_ListView.UI_ListViewItemData>();
-        foreach (EquipmentDatabase.ED_Object obj in o) { uiLvi.Add(new EquipmentPanelItemData(obj)); }
-        return uiLvi;
+        List<UI_ListView.UI_ListViewItemData> itemData = new List<UI_ListView.UI_ListViewItemData>();
+        foreach (EquipmentDatabase.ED_Object obj in objects) { itemData.Add(new EquipmentPanelItemData(obj)); }
+        return itemData;
     }
 
     /// <summary>
