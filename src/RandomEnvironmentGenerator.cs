@@ -778,7 +778,7 @@ public class RandomEnvironmentGenerator : MonoBehaviour {
 			}
 		}
 
-		GameObject[] gameobjects = DynamicMeshCombiner.CombineObjects(createdClouds.ToArray(), plane, true, false, false, false, false);
+		DynamicMeshCombiner.CombineObjects(createdClouds.ToArray(), plane, true, false, false, false, false);
 	}
 
 	/// <summary>
