@@ -55,8 +55,8 @@ public class EquipmentPanelScrollView : MonoBehaviour {
 
 			// Copies the loop counter so each click handler keeps its own row instead of the final
 			// value of i.
-			int index = i;
-			item.GetComponent<Button>().onClick.AddListener(() => { SelectItem(objects[index].id); });
+			int row = i;
+			item.GetComponent<Button>().onClick.AddListener(() => { SelectItem(objects[row].id); });
 
 			items.Add(item);
         }
