@@ -14,35 +14,35 @@ public class Shell : MonoBehaviour
         switch (caliber)
         {
             case ModernWeapon.Caliber._556mm:
-                GameManager.SHELLS_556_POOL.Add(base.gameObject);
+                GameManager.SHELLS_556_POOL.Add(gameObject);
                 break;
 
             case ModernWeapon.Caliber._762mm:
-                GameManager.SHELLS_762_POOL.Add(base.gameObject);
+                GameManager.SHELLS_762_POOL.Add(gameObject);
                 break;
 
             case ModernWeapon.Caliber._127mm:
-                GameManager.SHELLS_127_POOL.Add(base.gameObject);
+                GameManager.SHELLS_127_POOL.Add(gameObject);
                 break;
 
             case ModernWeapon.Caliber._9mm:
-                GameManager.SHELLS_9MM_POOL.Add(base.gameObject);
+                GameManager.SHELLS_9MM_POOL.Add(gameObject);
                 break;
 
             case ModernWeapon.Caliber._Gauge12:
-                GameManager.SHELLS_G12_POOL.Add(base.gameObject);
+                GameManager.SHELLS_G12_POOL.Add(gameObject);
                 break;
 
             case ModernWeapon.Caliber._45ACP:
-                GameManager.SHELLS_45ACP_POOL.Add(base.gameObject);
+                GameManager.SHELLS_45ACP_POOL.Add(gameObject);
                 break;
 
             case ModernWeapon.Caliber._460mm:
-                GameManager.SHELLS_460_POOL.Add(base.gameObject);
+                GameManager.SHELLS_460_POOL.Add(gameObject);
                 break;
 
             case ModernWeapon.Caliber._44Magnum:
-                GameManager.SHELLS_44MAGNUM_POOL.Add(base.gameObject);
+                GameManager.SHELLS_44MAGNUM_POOL.Add(gameObject);
                 break;
 
             default:

@@ -12,7 +12,7 @@ public class SiegeShield : SiegeWeapon
     protected override void OnStart()
     {
         // Only the first object returned by the combiner is kept and hidden on death.
-        combinedObject = DynamicMeshCombiner.CombineObjects(parts, base.gameObject, false, false, true, false, false)[0];
+        combinedObject = DynamicMeshCombiner.CombineObjects(parts, gameObject, false, false, true, false, false)[0];
         gameObject.GetComponent<HealthComponent>().onKill += delegate
         {
             combinedObject.SetActive(false);
@@ -42,7 +42,7 @@ public class SiegeShield : SiegeWeapon
     /// </summary>
     public override void NavigationUpdate(bool moveToPos, Vector3 targetPos, Unit target)
     {
-        if (!(controlUnitAI == null))
+        if (controlUnitAI != null)
         {
             bool stop = false;
             if (moveToPos)

@@ -68,7 +68,7 @@ public abstract class SiegeWeapon : MonoBehaviour
     /// </summary>
     public void SetControlUnit(Unit unit)
     {
-        if (!(unit == null))
+        if (unit != null)
         {
             ResetControlUnit();
             controlUnit = unit;
@@ -122,7 +122,7 @@ public abstract class SiegeWeapon : MonoBehaviour
 
     public void MoveRelative(Vector3 pos)
     {
-        base.transform.Translate(pos, Space.World);
+        transform.Translate(pos, Space.World);
         UpdateControlUnit();
     }
 
@@ -145,7 +145,7 @@ public abstract class SiegeWeapon : MonoBehaviour
     /// </summary>
     private void UpdateControlUnit()
     {
-        if (!(controlUnit == null))
+        if (controlUnit != null)
         {
             controlUnit.transform.position = unitSpawnPos.TransformPoint(Mathp.zeroVector);
             controlUnit.transform.rotation = Quaternion.Euler(unitRotationTransform.rotation.eulerAngles + unitSpawnPos.localRotation.eulerAngles);
@@ -166,7 +166,7 @@ public abstract class SiegeWeapon : MonoBehaviour
 
     private void Start()
     {
-        base.gameObject.tag = "SiegeWeapon";
+        gameObject.tag = "SiegeWeapon";
         thisTransform = gameObject.transform;
         if (destroyControlUnitOnDestruction && gameObject.GetComponent<HealthComponent>() != null)
         {
@@ -178,7 +178,7 @@ public abstract class SiegeWeapon : MonoBehaviour
         // No agent is made in the custom battle editor or for fixed weapons, so agent can be null.
         if (!GameManager.IsCustomBattleEditor && canMove)
         {
-            agent = base.gameObject.AddComponent<NavMeshAgent>();
+            agent = gameObject.AddComponent<NavMeshAgent>();
             agent.speed = speed;
             agent.isStopped = true;
         }

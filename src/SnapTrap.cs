@@ -47,7 +47,7 @@ public class SnapTrap : MonoBehaviour
         snapped = true;
         StartCoroutine(Snap(c));
         // The trap removes itself after a random despawn time.
-        UnityEngine.Object.Destroy(base.gameObject, UnityEngine.Random.Range(DespawnData.minObjectTime, DespawnData.maxObjectTime));
+        Destroy(gameObject, UnityEngine.Random.Range(DespawnData.minObjectTime, DespawnData.maxObjectTime));
     }
 
     private IEnumerator Snap(Collider c)
