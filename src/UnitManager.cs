@@ -464,7 +464,7 @@ public class UnitManager : MonoBehaviour
         unitData.source = unit;
         unitData.nonTargetable = unit.nonTargetable;
         unitData.ai = unit.GetComponent<AI>();
-        unitData.isAncientAI = (bool)unit.GetComponent<Ancient_AI>();
+        unitData.isAncientAI = unit.GetComponent<Ancient_AI>();
         unitData.index = unitIndex;
         unitIndex++;
         unitData.isPlayer = unit.isPlayer;

@@ -36,12 +36,12 @@ public class Vehicle : AI
 
     protected override void OnStart()
     {
-        thisUnit = base.gameObject.GetComponent<Unit>();
+        thisUnit = gameObject.GetComponent<Unit>();
 
         // On death: parts are rotated or removed, fire is attached, every occupant takes 1000
         // damage, navigation switches from agent to obstacle, and the wreck despawns after a
         // random delay.
-        base.gameObject.GetComponent<HealthComponent>().onKill += () =>
+        gameObject.GetComponent<HealthComponent>().onKill += () =>
         {
             for(int i = 0;i < destructionParts.Length;i++)
             {
@@ -61,7 +61,7 @@ public class Vehicle : AI
             if (fireParticleSytem != null)
             {
                 var ps = Instantiate(fireParticleSytem);
-                ps.transform.SetParent(base.gameObject.transform);
+                ps.transform.SetParent(gameObject.transform);
                 ps.transform.localPosition = fireParticleSystemPosition;
             }
 
@@ -73,18 +73,18 @@ public class Vehicle : AI
                 }
             }
 
-            if(base.gameObject.GetComponent<NavMeshAgent>() != null)
+            if(gameObject.GetComponent<NavMeshAgent>() != null)
             {
-                base.gameObject.GetComponent<NavMeshAgent>().enabled = false;
+                gameObject.GetComponent<NavMeshAgent>().enabled = false;
             }
-            if(base.gameObject.GetComponent<NavMeshObstacle>() != null)
+            if(gameObject.GetComponent<NavMeshObstacle>() != null)
             {
-                base.gameObject.GetComponent<NavMeshObstacle>().enabled = true;
+                gameObject.GetComponent<NavMeshObstacle>().enabled = true;
             }
 
-            Destroy(base.gameObject, UnityEngine.Random.Range(DespawnData.minUnitTime, DespawnData.maxUnitTime));
+            Destroy(gameObject, UnityEngine.Random.Range(DespawnData.minUnitTime, DespawnData.maxUnitTime));
             Destroy(thisUnit);
-            Destroy(base.gameObject.GetComponent<HealthComponent>());
+            Destroy(gameObject.GetComponent<HealthComponent>());
             Destroy(this);
         };
 
@@ -116,13 +116,13 @@ public class Vehicle : AI
                     {
                         toSpawn.transform.position = places[i].unitSpawnPos.position;
                         toSpawn.transform.rotation = Quaternion.Euler(places[i].rotationObject.rotation.eulerAngles + places[i].unitSpawnPos.localRotation.eulerAngles);
-                        toSpawn.transform.SetParent(base.gameObject.transform);
+                        toSpawn.transform.SetParent(gameObject.transform);
                     }
                 }
             }
         }
 
-        thisTransform = base.gameObject.transform;
+        thisTransform = gameObject.transform;
 
         OnStartLayer2();
     }
