@@ -26,8 +26,8 @@ public class EquipmentPanel : MonoBehaviour
     public Dropdown siegeWeaponDropdown;
 
     private IEnumerable<EquipmentDatabase.ED_Object> primaryWeapons, secondaryWeapons, shields, supports, helmets, chestPlates, armPlates;
-    private List<UI_ListView.UI_ListViewItemData> pwD, swD, sD, eD, hD, cpD, apD;
-    private EquipmentPanelItemData pwID, swID, sID, eID, hID, cpID, apID;
+    private List<UI_ListView.UI_ListViewItemData> primaryWeaponItems, secondaryWeaponItems, shieldItems, supportItems, helmetItems, chestPlateItems, armPlateItems;
+    private EquipmentPanelItemData selectedPrimaryWeapon, selectedSecondaryWeapon, selectedShield, selectedSupport, selectedHelmet, selectedChestPlate, selectedArmPlate;
 
     [Header("FilterPanel")]
     public Button filterButton;
@@ -43,13 +43,13 @@ public class EquipmentPanel : MonoBehaviour
     /// <summary>
     /// The current data used in this panel
     /// </summary>
-    public EquipmentPanelData CurrentData { get { return new EquipmentPanelData(pwID == null ? -1 : pwID.item.id, 
-                                                                  swID == null ? -1 : swID.item.id, 
-                                                                  sID == null ? -1 : sID.item.id, 
-                                                                  eID == null ? -1 : eID.item.id,
-                                                                  hID == null ? -1 : hID.item.id,
-                                                                  cpID == null ? -1 : cpID.item.id, 
-                                                                  apID == null ? -1 : apID.item.id, 
+    public EquipmentPanelData CurrentData { get { return new EquipmentPanelData(selectedPrimaryWeapon == null ? -1 : selectedPrimaryWeapon.item.id, 
+                                                                  selectedSecondaryWeapon == null ? -1 : selectedSecondaryWeapon.item.id, 
+                                                                  selectedShield == null ? -1 : selectedShield.item.id, 
+                                                                  selectedSupport == null ? -1 : selectedSupport.item.id,
+                                                                  selectedHelmet == null ? -1 : selectedHelmet.item.id,
+                                                                  selectedChestPlate == null ? -1 : selectedChestPlate.item.id, 
+                                                                  selectedArmPlate == null ? -1 : selectedArmPlate.item.id, 
                                                                   useHorseToggle.isOn, 
                                                                   useElephantToggle.isOn,
                                                                   siegeWeaponDropdown.value); } }
@@ -99,44 +99,44 @@ public class EquipmentPanel : MonoBehaviour
         // The None entry is prepended so it is always the first row; the null check only guards a
         // Where result, which LINQ never returns as null.
         primaryWeapons = new EquipmentDatabase.ED_Object[] { none }.Concat(primaryWeapons ?? new EquipmentDatabase.ED_Object[0]);
-        pwD = GetListViewDataFromDatabaseObjects(primaryWeapons);
-        primaryWeaponScrollView.SetData(pwD);
+        primaryWeaponItems = GetListViewDataFromDatabaseObjects(primaryWeapons);
+        primaryWeaponScrollView.SetData(primaryWeaponItems);
 
         secondaryWeapons = GameManager.equipmentDatabase.objects
             .Where(n => n.type == EquipmentDatabase.EquipmentType.SecondaryWeapon || n.type == EquipmentDatabase.EquipmentType.PrimaryWeapon);
         secondaryWeapons = new EquipmentDatabase.ED_Object[] { none }.Concat(secondaryWeapons ?? new EquipmentDatabase.ED_Object[0]);
-        swD = GetListViewDataFromDatabaseObjects(secondaryWeapons);
-        secondaryWeaponScrollView.SetData(swD);
+        secondaryWeaponItems = GetListViewDataFromDatabaseObjects(secondaryWeapons);
+        secondaryWeaponScrollView.SetData(secondaryWeaponItems);
 
         shields = GameManager.equipmentDatabase.objects
             .Where(n => n.type == EquipmentDatabase.EquipmentType.Shield);
         shields = new EquipmentDatabase.ED_Object[] { none }.Concat(shields ?? new EquipmentDatabase.ED_Object[0]);
-        sD = GetListViewDataFromDatabaseObjects(shields);
-        shieldScrollView.SetData(sD);
+        shieldItems = GetListViewDataFromDatabaseObjects(shields);
+        shieldScrollView.SetData(shieldItems);
 
         supports = GameManager.equipmentDatabase.objects
             .Where(n => n.type == EquipmentDatabase.EquipmentType.Support || n.type == EquipmentDatabase.EquipmentType.Grenade || n.type == EquipmentDatabase.EquipmentType.Rpg);
         supports = new EquipmentDatabase.ED_Object[] { none }.Concat(supports ?? new EquipmentDatabase.ED_Object[0]);
-        eD = GetListViewDataFromDatabaseObjects(supports);
-        supportScrollView.SetData(eD);
+        supportItems = GetListViewDataFromDatabaseObjects(supports);
+        supportScrollView.SetData(supportItems);
 
         helmets = GameManager.equipmentDatabase.objects
             .Where(n => n.type == EquipmentDatabase.EquipmentType.Helmet);
         helmets = new EquipmentDatabase.ED_Object[] { none }.Concat(helmets ?? new EquipmentDatabase.ED_Object[0]);
-        hD = GetListViewDataFromDatabaseObjects(helmets);
-        helmetScrollView.SetData(hD);
+        helmetItems = GetListViewDataFromDatabaseObjects(helmets);
+        helmetScrollView.SetData(helmetItems);
 
         chestPlates = GameManager.equipmentDatabase.objects
             .Where(n => n.type == EquipmentDatabase.EquipmentType.ChestPlate);
         chestPlates = new EquipmentDatabase.ED_Object[] { none }.Concat(chestPlates ?? new EquipmentDatabase.ED_Object[0]);
-        cpD = GetListViewDataFromDatabaseObjects(chestPlates);
-        chestPlateScrollView.SetData(cpD);
+        chestPlateItems = GetListViewDataFromDatabaseObjects(chestPlates);
+        chestPlateScrollView.SetData(chestPlateItems);
 
         armPlates = GameManager.equipmentDatabase.objects
             .Where(n => n.type == EquipmentDatabase.EquipmentType.ArmPlate);
         armPlates = new EquipmentDatabase.ED_Object[] { none }.Concat(armPlates ?? new EquipmentDatabase.ED_Object[0]);
-        apD = GetListViewDataFromDatabaseObjects(armPlates);
-        armPlateScrollView.SetData(apD);
+        armPlateItems = GetListViewDataFromDatabaseObjects(armPlates);
+        armPlateScrollView.SetData(armPlateItems);
 
         // Categories
         categorySwitch.onValueChanged += delegate { categoryPanels.ToList().ForEach(n => n.SetActive(false)); categoryPanels[categorySwitch.SelectedIndex].SetActive(true); };
@@ -216,13 +216,13 @@ public class EquipmentPanel : MonoBehaviour
         // The selection is captured before SetData, because replacing the list data can change
         // what the list views report as selected.
         EquipmentPanelData oldData = CurrentData;
-        primaryWeaponScrollView.SetData(GetFilteredList(pwD));
-        secondaryWeaponScrollView.SetData(GetFilteredList(swD));
-        shieldScrollView.SetData(GetFilteredList(sD));
-        supportScrollView.SetData(GetFilteredList(eD));
-        helmetScrollView.SetData(GetFilteredList(hD));
-        chestPlateScrollView.SetData(GetFilteredList(cpD));
-        armPlateScrollView.SetData(GetFilteredList(apD));
+        primaryWeaponScrollView.SetData(GetFilteredList(primaryWeaponItems));
+        secondaryWeaponScrollView.SetData(GetFilteredList(secondaryWeaponItems));
+        shieldScrollView.SetData(GetFilteredList(shieldItems));
+        supportScrollView.SetData(GetFilteredList(supportItems));
+        helmetScrollView.SetData(GetFilteredList(helmetItems));
+        chestPlateScrollView.SetData(GetFilteredList(chestPlateItems));
+        armPlateScrollView.SetData(GetFilteredList(armPlateItems));
 
         // Init passes true here because it selects the saved items itself right after, and
         // selecting the old state first would be wasted.
@@ -230,13 +230,13 @@ public class EquipmentPanel : MonoBehaviour
 
         // Reselection looks up the unfiltered list, so an item hidden by the filter is still
         // passed to SelectItem by its old id.
-        primaryWeaponScrollView.SelectItem(pwD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == oldData.primaryWeaponId));
-        secondaryWeaponScrollView.SelectItem(swD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == oldData.secondaryWeaponId));
-        shieldScrollView.SelectItem(sD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == oldData.shieldId));
-        supportScrollView.SelectItem(eD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == oldData.supportId));
-        helmetScrollView.SelectItem(hD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == oldData.helmetId));
-        chestPlateScrollView.SelectItem(cpD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == oldData.chestPlateId));
-        armPlateScrollView.SelectItem(apD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == oldData.armPlateId));
+        primaryWeaponScrollView.SelectItem(primaryWeaponItems.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == oldData.primaryWeaponId));
+        secondaryWeaponScrollView.SelectItem(secondaryWeaponItems.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == oldData.secondaryWeaponId));
+        shieldScrollView.SelectItem(shieldItems.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == oldData.shieldId));
+        supportScrollView.SelectItem(supportItems.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == oldData.supportId));
+        helmetScrollView.SelectItem(helmetItems.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == oldData.helmetId));
+        chestPlateScrollView.SelectItem(chestPlateItems.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == oldData.chestPlateId));
+        armPlateScrollView.SelectItem(armPlateItems.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == oldData.armPlateId));
     }
 
     /// <summary>
@@ -319,13 +319,13 @@ public class EquipmentPanel : MonoBehaviour
 
         if (playerData != null)
         {
-            primaryWeaponScrollView.SelectItem(pwD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == playerData.primaryWeaponId));
-            secondaryWeaponScrollView.SelectItem(swD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == playerData.secondaryWeaponId));
-            shieldScrollView.SelectItem(sD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == playerData.shieldId));
-            supportScrollView.SelectItem(eD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == playerData.supportId));
-            helmetScrollView.SelectItem(hD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == playerData.helmetId));
-            chestPlateScrollView.SelectItem(cpD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == playerData.chestPlateId));
-            armPlateScrollView.SelectItem(apD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == playerData.armPlateId));
+            primaryWeaponScrollView.SelectItem(primaryWeaponItems.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == playerData.primaryWeaponId));
+            secondaryWeaponScrollView.SelectItem(secondaryWeaponItems.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == playerData.secondaryWeaponId));
+            shieldScrollView.SelectItem(shieldItems.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == playerData.shieldId));
+            supportScrollView.SelectItem(supportItems.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == playerData.supportId));
+            helmetScrollView.SelectItem(helmetItems.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == playerData.helmetId));
+            chestPlateScrollView.SelectItem(chestPlateItems.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == playerData.chestPlateId));
+            armPlateScrollView.SelectItem(armPlateItems.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == playerData.armPlateId));
 
             // Selecting via SelectItem may not raise onItemSelected, so the stored slot data is
             // read back from the list views here.
@@ -344,13 +344,13 @@ public class EquipmentPanel : MonoBehaviour
     /// </summary>
     void LoadDataFromCurrentListViewState()
     {
-        pwID = primaryWeaponScrollView.SelectedItemData == null ? null : (EquipmentPanelItemData)primaryWeaponScrollView.SelectedItemData;
-        swID = secondaryWeaponScrollView.SelectedItemData == null ? null : (EquipmentPanelItemData)secondaryWeaponScrollView.SelectedItemData;
-        sID = shieldScrollView.SelectedItemData == null ? null : (EquipmentPanelItemData)shieldScrollView.SelectedItemData;
-        eID = supportScrollView.SelectedItemData == null ? null : (EquipmentPanelItemData)supportScrollView.SelectedItemData;
-        hID = helmetScrollView.SelectedItemData == null ? null : (EquipmentPanelItemData)helmetScrollView.SelectedItemData;
-        cpID = chestPlateScrollView.SelectedItemData == null ? null : (EquipmentPanelItemData)chestPlateScrollView.SelectedItemData;
-        apID = armPlateScrollView.SelectedItemData == null ? null : (EquipmentPanelItemData)armPlateScrollView.SelectedItemData;
+        selectedPrimaryWeapon = primaryWeaponScrollView.SelectedItemData == null ? null : (EquipmentPanelItemData)primaryWeaponScrollView.SelectedItemData;
+        selectedSecondaryWeapon = secondaryWeaponScrollView.SelectedItemData == null ? null : (EquipmentPanelItemData)secondaryWeaponScrollView.SelectedItemData;
+        selectedShield = shieldScrollView.SelectedItemData == null ? null : (EquipmentPanelItemData)shieldScrollView.SelectedItemData;
+        selectedSupport = supportScrollView.SelectedItemData == null ? null : (EquipmentPanelItemData)supportScrollView.SelectedItemData;
+        selectedHelmet = helmetScrollView.SelectedItemData == null ? null : (EquipmentPanelItemData)helmetScrollView.SelectedItemData;
+        selectedChestPlate = chestPlateScrollView.SelectedItemData == null ? null : (EquipmentPanelItemData)chestPlateScrollView.SelectedItemData;
+        selectedArmPlate = armPlateScrollView.SelectedItemData == null ? null : (EquipmentPanelItemData)armPlateScrollView.SelectedItemData;
     }
 
     /// <summary>
@@ -363,13 +363,13 @@ public class EquipmentPanel : MonoBehaviour
         // cases below.
         switch (categorySwitch.SelectedIndex)
         {
-            case 0: pwID = data == null ? null : (EquipmentPanelItemData)data; break; // Primary
-            case 1: swID = data == null ? null : (EquipmentPanelItemData)data; break; // Secondary
-            case 2: sID = data == null ? null : (EquipmentPanelItemData)data; break; // Shield
-            case 3: eID = data == null ? null : (EquipmentPanelItemData)data; break; // Support
-            case 4: hID = data == null ? null : (EquipmentPanelItemData)data; break; // Helmet
-            case 5: cpID = data == null ? null : (EquipmentPanelItemData)data; break; // ChestPlate
-            case 6: apID = data == null ? null : (EquipmentPanelItemData)data; break; // ArmPlate
+            case 0: selectedPrimaryWeapon = data == null ? null : (EquipmentPanelItemData)data; break; // Primary
+            case 1: selectedSecondaryWeapon = data == null ? null : (EquipmentPanelItemData)data; break; // Secondary
+            case 2: selectedShield = data == null ? null : (EquipmentPanelItemData)data; break; // Shield
+            case 3: selectedSupport = data == null ? null : (EquipmentPanelItemData)data; break; // Support
+            case 4: selectedHelmet = data == null ? null : (EquipmentPanelItemData)data; break; // Helmet
+            case 5: selectedChestPlate = data == null ? null : (EquipmentPanelItemData)data; break; // ChestPlate
+            case 6: selectedArmPlate = data == null ? null : (EquipmentPanelItemData)data; break; // ArmPlate
             default: print("Switch label missing!"); break;
         }
 
